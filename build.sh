@@ -1,0 +1,29 @@
+#!/usr/bin/env bash
+# Builds the print assistant and runs its tests under Mono.
+#   ./build.sh         build
+#   ./build.sh test    build, then run the tests (fails when a test fails)
+#   ./build.sh run     build, then start the program
+set -euo pipefail
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+
+packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
+
+case "${1:-build}" in
+  build)
+    dotnet build src/EltaRia.csproj -nologo -v q
+    ;;
+  test)
+    dotnet build tests/EltaRia.Tests.csproj -nologo -v q
+    cd tests/bin/Debug/net48
+    mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" EltaRia.Tests.dll -parallel none
+    ;;
+  run)
+    echo "The program has no start yet."
+    exit 1
+    ;;
+  *)
+    echo "usage: $0 [build|test|run]" >&2
+    exit 2
+    ;;
+esac
