@@ -22,7 +22,7 @@ namespace EltaRia
         /// <summary>
         /// 客户端控件
         /// </summary>
-        private WebSocket socketClient;
+        private WebSocket4Net.WebSocket socketClient;
 
         /// <summary>
         /// 连接状态
@@ -120,11 +120,11 @@ namespace EltaRia
                 // the port, so it needs a leading slash to form a valid path.
                 if (port == 28613)
                 {
-                    socketClient = new WebSocket("wss://127.0.0.1:" + port.ToString() + (string.IsNullOrEmpty(apiName) ? "" : apiName), "", null, null, "", "", WebSocketVersion.None, null, SslProtocols.None, 0);
+                    socketClient = new WebSocket4Net.WebSocket("wss://127.0.0.1:" + port.ToString() + (string.IsNullOrEmpty(apiName) ? "" : apiName), "", null, null, "", "", WebSocketVersion.None, null, SslProtocols.None, 0);
                 }
                 else
                 {
-                    socketClient = new WebSocket("ws://127.0.0.1:" + port.ToString() + (string.IsNullOrEmpty(apiName) ? "" : apiName), "", null, null, "", "", WebSocketVersion.None, null, SslProtocols.None, 0);
+                    socketClient = new WebSocket4Net.WebSocket("ws://127.0.0.1:" + port.ToString() + (string.IsNullOrEmpty(apiName) ? "" : apiName), "", null, null, "", "", WebSocketVersion.None, null, SslProtocols.None, 0);
                 }
 
                 socketClient.Opened += SocketClient_Opened;
@@ -147,10 +147,10 @@ namespace EltaRia
         /// 发送消息
         /// </summary>
         /// <param name="msg">消息</param>
-        /// <param name="timeout">超时时间</param>
+        /// <param name="timeOut">超时时间</param>
         /// <param name="isWaitReply">是否等待回复</param>
         /// <returns></returns>
-        public string SendMessage(string msg, int timeout, bool isWaitReply)
+        public string SendMessage(string msg, int timeOut = 5000, bool isWaitReply = false)
         {
             try
             {
@@ -162,7 +162,7 @@ namespace EltaRia
                 {
                     // Polls up to 10 times, timeout/10 ms apart. For example, timeout 3000 waits
                     // at most about 3 s in 300 ms steps.
-                    int timeout1 = timeout / 10;
+                    int timeout1 = timeOut / 10;
                     if (!isConnected)
                     {
                         this.ConnectServer();
@@ -195,7 +195,7 @@ namespace EltaRia
                 thread.Start();
                 // Waits up to twice timeout to leave room for a connect before the send. If the
                 // join expires, the thread keeps running in the background.
-                thread.Join(timeout * 2);
+                thread.Join(timeOut * 2);
 
                 //连接失败
                 if (!string.IsNullOrEmpty(connectMessage))

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using EltaRia.Core;
 using EltaRia.Data;
-using EltaRia.Data.AkcCommand;
 using SuperWebSocket;
 
 namespace EltaRia.Interface

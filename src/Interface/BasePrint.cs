@@ -141,7 +141,7 @@ namespace EltaRia.Interface
         /// <param name="caption"></param>
         /// <param name="fun"></param>
         /// <param name="funError"></param>
-        public static void DoTryCatch(BaseRequest request, string caption, Action fun, Action<Exception> funError)
+        public static void DoTryCatch(BaseRequest request, string caption, Action fun, Action<Exception> funError = null)
         {
             try
             {

@@ -539,7 +539,7 @@ namespace EltaRia.Interface
                 listFile.Add(newfile);
             }
 
-            iTextSharp.text.pdf.PdfReader.unethicalreading = true;
+            iTextSharp.text.pdf.PdfReader.AllowOpenWithFullPermissions = true;
             iTextSharp.text.Document document = new iTextSharp.text.Document();
             iTextSharp.text.pdf.PdfCopy writer = new iTextSharp.text.pdf.PdfCopy(document, new FileStream(localFilePath, FileMode.Create));
             document.Open();

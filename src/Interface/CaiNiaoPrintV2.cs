@@ -610,7 +610,7 @@ namespace EltaRia.Interface
             }
 
             // This static iTextSharp flag applies to every PdfReader in the process.
-            PdfReader.unethicalreading = true;
+            PdfReader.AllowOpenWithFullPermissions = true;
             Document doc = new Document();
             PdfCopy copy = new PdfCopy(doc, new FileStream(outputFilePath, FileMode.Create));
             doc.Open();

@@ -3,7 +3,6 @@ using EltaRia.Data;
 using EltaRia.PrintHelp;
 using EltaRia.PrintUtils;
 using EltaRia.Properties;
-using Spire.Pdf.Print;
 using SuperWebSocket;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using EltaRia.Core;
 using EltaRia.Data;
-using Spire.Pdf.Print;
 using SuperWebSocket;
 using System;
 using System.Collections.Generic;

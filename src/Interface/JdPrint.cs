@@ -1,7 +1,5 @@
 using EltaRia.Core;
-using EltaRia.Core.Calibration;
 using EltaRia.Data;
-using Order;
 using Spire.Pdf;
 using System;
 using System.Collections.Generic;

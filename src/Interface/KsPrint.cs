@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EltaRia.Core;
 using EltaRia.Data;
-using EltaRia.DataController;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 using SuperWebSocket;
 

@@ -527,7 +527,7 @@ namespace EltaRia.Interface
             {
                 // Lets PdfReader open files that carry owner-password restrictions, so such labels
                 // can still be copied into the merge.
-                PdfReader.unethicalreading = true;
+                PdfReader.AllowOpenWithFullPermissions = true;
                 using (PdfCopy copy = new PdfCopy(document, new System.IO.FileStream(filejoinPath, FileMode.Create)))
                 {
                     document.Open();

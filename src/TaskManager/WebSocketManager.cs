@@ -643,7 +643,7 @@ namespace EltaRia.TaskManager
                 }
                 fileList.Add(fp);
             }
-            iTextSharp.text.pdf.PdfReader.unethicalreading = true;
+            iTextSharp.text.pdf.PdfReader.AllowOpenWithFullPermissions = true;
             iTextSharp.text.Document doc = new iTextSharp.text.Document();
             PdfCopy writer = new PdfCopy(doc, new System.IO.FileStream(mergeFile, System.IO.FileMode.Create));
             doc.Open();

@@ -55,7 +55,7 @@ namespace EltaRia.WebSocket
             }
         }
 
-        private void ServerSocket_SessionClosed(WebSocketSession session, CloseReason value)
+        private void ServerSocket_SessionClosed(WebSocketSession session, SuperSocket.SocketBase.CloseReason value)
         {
             session.Close();
         }
