@@ -2,7 +2,7 @@
 # Builds the print assistant and runs its tests under Mono.
 #   ./build.sh         build
 #   ./build.sh test    build, then run the tests (fails when a test fails)
-#   ./build.sh run     build, then start the program
+#   ./build.sh run     build, then start the program (Ctrl+C stops it)
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -12,6 +12,7 @@ packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages:
 case "${1:-build}" in
   build)
     dotnet build src/EltaRia.csproj -nologo -v q
+    dotnet build stubs/ErpClient/ErpClient.csproj -nologo -v q
     ;;
   test)
     dotnet build tests/EltaRia.Tests.csproj -nologo -v q
@@ -19,8 +20,10 @@ case "${1:-build}" in
     mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" EltaRia.Tests.dll -parallel none
     ;;
   run)
-    echo "The program has no start yet."
-    exit 1
+    dotnet build src/EltaRia.csproj -nologo -v q
+    dotnet build stubs/ErpClient/ErpClient.csproj -nologo -v q
+    cd src/bin/Debug/net48
+    exec mono EltaRia.exe
     ;;
   *)
     echo "usage: $0 [build|test|run]" >&2

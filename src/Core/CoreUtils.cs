@@ -7,15 +7,22 @@ namespace EltaRia.Core
     public static class CoreUtils
     {
         /// <summary>
-        /// 以组件目录为工作目录直接启动组件程序
+        /// 以组件目录为工作目录直接启动组件程序；启动失败只记日志
         /// </summary>
         public static void ShellExecute(string folder, string exeName)
         {
-            Process.Start(new ProcessStartInfo(Path.Combine(folder, exeName))
+            try
             {
-                WorkingDirectory = folder,
-                UseShellExecute = false
-            });
+                Process.Start(new ProcessStartInfo(Path.Combine(folder, exeName))
+                {
+                    WorkingDirectory = folder,
+                    UseShellExecute = false
+                });
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteLog(LogLevel.Error, "启动" + exeName + "失败：" + ex.Message);
+            }
         }
 
         public static string GetGuid()

@@ -15,8 +15,6 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using EltaRia.PrintSDK;
-using static EltaRia.Mafang.QianMoPrinter;
 using System.Printing;
 using System.Collections;
 using Newtonsoft.Json.Linq;

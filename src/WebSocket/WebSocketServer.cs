@@ -10,7 +10,7 @@ namespace EltaRia.WebSocket
         private SuperWebSocket.WebSocketServer serverSocket = new SuperWebSocket.WebSocketServer();
         public event ReceivedMessageEventHandler OnReceivedMessage;
 
-        public void Start(int port, string filePath)
+        public void Start(int port, string filePath = null)
         {
             // Each Start builds a fresh server, so Start works again after Stop has disposed and
             // cleared the field.

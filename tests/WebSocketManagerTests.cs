@@ -1,0 +1,212 @@
+using EltaRia.Core;
+using EltaRia.Data;
+using EltaRia.Interface;
+using EltaRia.Properties;
+using EltaRia.TaskManager;
+using EltaRia.View;
+using iTextSharp.text.pdf;
+using System;
+using System.Collections.Generic;
+using System.Drawing.Printing;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace EltaRia.Tests
+{
+    /// <summary>
+    /// The assistant's services as the program starts them: the task manager with the print plug-in,
+    /// which runs the ERP's WebSocket service, and the file server on 8100.
+    /// </summary>
+    public class AssistantFixture : IDisposable
+    {
+        public readonly TaskManager.TaskManager TaskManager = new TaskManager.TaskManager();
+        private readonly MyHttpServer httpServer = new MyHttpServer();
+
+        public AssistantFixture()
+        {
+            TaskManager.Start(new List<TaskManagerPlugInsEnum> { TaskManagerPlugInsEnum.PrintTaskManager });
+            httpServer.Start(8100);
+            for (int i = 0; i < 50 && !Listening(Settings.Default.WsPort); i++)
+            {
+                Thread.Sleep(100);
+            }
+        }
+
+        public static bool Listening(int port)
+        {
+            try
+            {
+                using (var client = new TcpClient())
+                {
+                    client.Connect(IPAddress.Loopback, port);
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        public void Dispose()
+        {
+            TaskManager.Stop();
+            httpServer.close();
+        }
+    }
+
+    [CollectionDefinition("assistant")]
+    public class AssistantCollection : ICollectionFixture<AssistantFixture>
+    {
+    }
+
+    [Collection("assistant")]
+    public class WebSocketManagerTests
+    {
+        private static ErpSession Session() => new ErpSession(Settings.Default.WsPort);
+
+        [Fact]
+        public void GetVersionAnswersTheSettingsVersion()
+        {
+            using (var erp = Session())
+            {
+                erp.Send(new { cmd = "getVersion", state = "v1" });
+                Assert.Equal(Settings.Default.Version, (string)erp.Next("v1")["version"]);
+            }
+        }
+
+        [Fact]
+        public void GetMacAddressAnswersAMacOfThisMachine()
+        {
+            using (var erp = Session())
+            {
+                erp.Send(new { cmd = "getMacAddress", state = "m1" });
+                Assert.Matches("^([0-9A-F]{2}-){5}[0-9A-F]{2}$", (string)erp.Next("m1")["macAddress"]);
+            }
+        }
+
+        [Fact]
+        public void GetPrintersListsTheQueuesAndTheDefault()
+        {
+            using (var erp = Session())
+            {
+                erp.Send(new { cmd = "getPrinters", state = "p1" });
+                var reply = erp.Next("p1");
+                var names = reply["printers"].Select(p => (string)p["name"]).ToList();
+                Assert.Equal(PrinterSettings.InstalledPrinters.Cast<string>(), names);
+                Assert.Contains((string)reply["defaultPrinter"], names);
+            }
+        }
+
+        [Fact]
+        public void AnUnknownCommandIsRefusedByName()
+        {
+            using (var erp = Session())
+            {
+                erp.Send(new { cmd = "hello", state = "u1" });
+                var reply = erp.Next("u1");
+                Assert.False((bool)reply["isSuccess"]);
+                Assert.Equal("未知“hello”的命令", (string)reply["message"]);
+            }
+        }
+
+        [Fact]
+        public void TestPrintPortFailsForAComponentThatIsNotRunning()
+        {
+            using (var erp = Session())
+            {
+                erp.Send(new { cmd = "testPrintPort", state = "t1", printPlat = PrintPlatEnums.得物 });
+                Assert.Equal("FAILED", (string)erp.Next("t1")["message"]);
+            }
+        }
+
+        [Fact]
+        public void StartPrintAppChecksItsListAndAddsThePlatformsToTheAutoStartList()
+        {
+            using (var erp = Session())
+            {
+                erp.Send(new { cmd = "startPrintApp", state = "s0", PrintPlats = new int[0] });
+                Assert.Equal("请输入需要启动的平台值！", (string)erp.Next("s0")["message"]);
+
+                erp.Send(new { cmd = "startPrintApp", state = "s1", PrintPlats = new[] { PrintPlatEnums.爱库存 } });
+                Assert.Equal("【爱库存】打印组件启动异常，请手动启动控件", (string)erp.Next("s1")["message"]);
+                Assert.Contains(((int)PrintPlatEnums.爱库存).ToString(), Settings.Default.PowerOnPrintApps.Split(','));
+            }
+        }
+
+        [Fact]
+        public void PdfMergeJoinsTheFilesAndServesTheResult()
+        {
+            var one = TestFiles.ServedPdf("merge-one.pdf", "ONE");
+            var two = TestFiles.ServedPdf("merge-two.pdf", "TWO", 2);
+            using (var erp = Session())
+            {
+                erp.Send(new { cmd = "pdfMerge", state = "pm1", pdfs = new[] { one, two } });
+                var location = (string)erp.Next("pm1")["pdfLocation"];
+
+                Assert.StartsWith("http://127.0.0.1:8100/", location);
+                var merged = new PdfReader(new WebClient().DownloadData(location));
+                Assert.Equal(3, merged.NumberOfPages);
+                Assert.Contains("TWO page 2", Encoding.UTF8.GetString(merged.GetPageContent(3)).Replace("(", "").Replace(")", ""));
+            }
+        }
+
+        [Fact]
+        public void APrintWithoutLogisticsIsRefused()
+        {
+            using (var erp = Session())
+            {
+                erp.Send(new { cmd = "print", state = "e1", printPlat = PrintPlatEnums.菜鸟, task = new { printer = "x", logistics = new object[0] } });
+                Assert.Equal("打印项不能为空", (string)erp.Next(m => (string)m["message"] == "打印项不能为空")["message"]);
+            }
+        }
+
+        [Fact]
+        public void GetPrintAnswersThroughThePlatformClass()
+        {
+            using (var erp = Session())
+            {
+                erp.Send(new { cmd = "getPrint", state = "g1", printPlat = PrintPlatEnums.万里牛自定义打印 });
+                var reply = erp.Next(m => (string)m["cmd"] == "getPrint");
+                Assert.False((bool)reply["isSuccess"]);
+                Assert.Contains("平台万里牛自定义打印暂不支持设置打印结果查询", (string)reply["message"]);
+            }
+        }
+
+        [Fact]
+        public void AQueuedPrintForAMissingComponentReachesTheSessionAsItsConnectionFailure()
+        {
+            using (var erp = Session())
+            {
+                erp.Send(new { cmd = "print", state = "jd1", printPlat = PrintPlatEnums.京东, task = new { printer = "x", logistics = new[] { new { logisticsNo = "JD1", printDataJson = "{}" } } } });
+                var reply = erp.Next("jd1", 30);
+                Assert.False((bool)reply["isSuccess"]);
+                Assert.Contains("平台京东打印组件连接异常", (string)reply["message"]);
+            }
+        }
+
+        [Fact]
+        public void APrintersJobsRunInOrderAndAJobThatWaitsTakesItsResultBeforeTheNext()
+        {
+            // A waybill of a type the assistant does not print is taken and reported as printed.
+            var waybill = TestFiles.Served("waybill.txt", Encoding.ASCII.GetBytes("nothing"));
+            string printer = new PrinterSettings().PrinterName;
+            using (var erp = Session())
+            {
+                erp.Send(new { cmd = "print", state = "w1", printPlat = PrintPlatEnums.万里牛自定义打印, isWaitTaskComplete = 1, task = new { printer, logistics = new[] { new { logisticsNo = "W1", pdfUrl = waybill } } } });
+                erp.Send(new { cmd = "print", state = "w0", printPlat = PrintPlatEnums.万里牛自定义打印, isWaitTaskComplete = 0, task = new { printer, logistics = new[] { new { logisticsNo = "W0", pdfUrl = waybill } } } });
+
+                var done = erp.Next(m => (int)m["status"] == (int)PrintResultStatus.打印完成, 20);
+                Assert.Equal("w1", (string)done["state"]);
+                Assert.NotNull(erp.Next(m => (string)m["state"] == "w0" && (int)m["status"] == (int)PrintResultStatus.打印完成, 20));
+            }
+            var printManage = new PrintManage();
+            Assert.Equal(PrintResultStatus.打印完成, printManage.JudgePrintComplete(PrintPlatEnums.万里牛自定义打印, new PrintRequest { state = "w0" }));
+            Assert.Equal(PrintResultStatus.打印失败, printManage.JudgePrintComplete(PrintPlatEnums.万里牛自定义打印, new PrintRequest { state = "w1" }));
+        }
+    }
+}
