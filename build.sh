@@ -17,12 +17,16 @@ case "${1:-build}" in
   test)
     dotnet build tests/EltaRia.Tests.csproj -nologo -v q
     cd tests/bin/Debug/net48
-    mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" EltaRia.Tests.dll -parallel none
+    # the window tests need a display: a virtual one where there is none
+    display=()
+    if [ -z "${DISPLAY:-}" ]; then display=(xvfb-run -a -s "-screen 0 1280x900x24"); fi
+    "${display[@]}" mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" EltaRia.Tests.dll -parallel none
     ;;
   run)
     dotnet build src/EltaRia.csproj -nologo -v q
     dotnet build stubs/ErpClient/ErpClient.csproj -nologo -v q
     cd src/bin/Debug/net48
+    if [ -z "${DISPLAY:-}" ]; then exec xvfb-run -a -s "-screen 0 1280x900x24" mono EltaRia.exe; fi
     exec mono EltaRia.exe
     ;;
   *)

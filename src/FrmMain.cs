@@ -145,6 +145,10 @@ namespace EltaRia
             var starts = EltaRia.Properties.Settings.Default.PowerOnPrintApps.Split(',');
             foreach (var item in starts)
             {
+                if (string.IsNullOrEmpty(item))
+                {
+                    continue;
+                }
                 PrintPlatEnums platEnum = (PrintPlatEnums)item.ToInt32();
                 PictureBox picControl = GetPrintPlatPictureBoxControl(platEnum);
                 Task task = new Task(() =>
@@ -880,7 +884,7 @@ namespace EltaRia
         {
             get
             {
-                return FrmMain.HexToColor(0 , "#152E60");
+                return FrmMain.HexToColor(100 , "#152E60");
             }
         }
         /// <summary>
@@ -2445,7 +2449,7 @@ namespace EltaRia
         {
             if (isHover)
             {
-                lb.ForeColor = HexToColor(0 , "#6FFFEF");
+                lb.ForeColor = HexToColor(100 , "#6FFFEF");
                 pic.Image = Properties.Resources.moreClick;
             }
             else

@@ -1032,7 +1032,7 @@ namespace EltaRia
         {
             ToolStripMenuItem item = sender as ToolStripMenuItem;
             IntPtr desktopWindowshand = GetDesktopWindow();//获取桌面句柄
-            PrinterHelper.OpenPrinterProperties(item.Text, this.Handle);
+            PrinterHelper.OpenPrinter(item.Text, this.Handle);
         }
         private void AddLog(string msg)
         {
@@ -1690,7 +1690,7 @@ namespace EltaRia
         }
         private void 系统配置ToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            var frm = new FrmConfig();
+            var frm = new FrmSystemConfig();
             frm.StartPosition = FormStartPosition.CenterScreen;//居中
             frm.TopMost = true;
             frm.ShowDialog();

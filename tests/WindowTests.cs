@@ -1,0 +1,92 @@
+using EltaRia.Core;
+using EltaRia.Properties;
+using EltaRia.View;
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using Xunit;
+
+namespace EltaRia.Tests
+{
+    public class WindowTests
+    {
+        private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
+
+        [Fact]
+        public void ThePrintManagementAutoStartMenuTogglesAPlatformInTheSavedList()
+        {
+            var form = new FrmMain();
+            try
+            {
+                form.Show();
+                Button item = null;
+                for (int i = 0; i < 200 && item == null; i++)
+                {
+                    Application.DoEvents();
+                    item = form.Controls.Find("btnPrintPlatJoinStart_" + (int)PrintPlatEnums.视频号, true).OfType<Button>().FirstOrDefault();
+                }
+                bool before = Settings.Default.PowerOnPrintApps.Split(',').Contains(((int)PrintPlatEnums.视频号).ToString());
+
+                typeof(FrmMain).GetMethod("BtnPrintJoinStartMenu_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { item, EventArgs.Empty });
+                Settings.Default.Reload();
+
+                Assert.NotEqual(before, Settings.Default.PowerOnPrintApps.Split(',').Contains(((int)PrintPlatEnums.视频号).ToString()));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void ThePrinterSettingFormSavesThePaperSizeWhereTheCainiaoPathReadsIt()
+        {
+            using (var form = new FrmPrintSetting("size-test"))
+            {
+                form.Show();
+                Find<NumericUpDown>(form, "numWidth").Value = 100;
+                Find<NumericUpDown>(form, "numHeight").Value = 150;
+                Find<Button>(form, "btnSave").PerformClick();
+            }
+            var file = AppDomain.CurrentDomain.BaseDirectory + "/App_Data/Printer/" + "size-test" + ".json";
+            var saved = JsonUtils.DeJson<PrintPropertyConfig>(File.ReadAllText(file, Encoding.GetEncoding("utf-16")));
+
+            Assert.Equal(100, saved.Width);
+            Assert.Equal(150, saved.Height);
+            using (var again = new FrmPrintSetting("size-test"))
+            {
+                Assert.Equal(150, Find<NumericUpDown>(again, "numHeight").Value);
+            }
+        }
+
+        [Fact]
+        public void TheSystemConfigFormSavesTheSettingsItEdits()
+        {
+            var count = Settings.Default.TaskLogisticsCount;
+            try
+            {
+                using (var form = new FrmSystemConfig())
+                {
+                    form.Show();
+                    Find<NumericUpDown>(form, "numTaskLogisticsCount").Value = count + 5;
+                    Find<CheckBox>(form, "chkIsUsePDFPrint").Checked = !Settings.Default.IsUsePDFPrint;
+                    Find<Button>(form, "btnSave").PerformClick();
+                }
+                var pdf = Settings.Default.IsUsePDFPrint;
+                Settings.Default.Reload();
+
+                Assert.Equal(count + 5, Settings.Default.TaskLogisticsCount);
+                Assert.Equal(pdf, Settings.Default.IsUsePDFPrint);
+            }
+            finally
+            {
+                Settings.Default.TaskLogisticsCount = count;
+                Settings.Default.IsUsePDFPrint = false;
+                Settings.Default.Save();
+            }
+        }
+    }
+}
