@@ -20,7 +20,7 @@ case "${1:-build}" in
     # the window tests need a display: a virtual one where there is none
     display=()
     if [ -z "${DISPLAY:-}" ]; then display=(xvfb-run -a -s "-screen 0 1280x900x24"); fi
-    "${display[@]}" mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" EltaRia.Tests.dll -parallel none
+    "${display[@]}" mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" EltaRia.Tests.dll -parallel none -noshadow
     ;;
   run)
     dotnet build src/EltaRia.csproj -nologo -v q

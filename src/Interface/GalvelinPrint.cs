@@ -157,6 +157,7 @@ namespace EltaRia.Interface
                             message = ex.Message.ToString()
                         });
                         session.Send(JsonUtils.ToJson(response));
+                        continue;
                     }
 
                     response.logisticsResults.Add(new PrintResponse.LogiticsResult()
@@ -169,6 +170,7 @@ namespace EltaRia.Interface
 
                 }
 
+                var printResults = response.logisticsResults;
                 response.status = PrintResultStatus.渲染中;
                 response.logisticsResults = request.task.logistics.Select(t => new PrintResponse.LogiticsResult()
                 {
@@ -178,7 +180,7 @@ namespace EltaRia.Interface
                 }).ToList();
                 session.Send(JsonUtils.ToJson(response));
 
-                if (response.logisticsResults.Any(z => z.isSuccess))
+                if (printResults.Any(z => z.isSuccess))
                 {
                     response.status = PrintResultStatus.打印完成;
                 }
@@ -190,7 +192,7 @@ namespace EltaRia.Interface
                 this.AddMemeryPrintResult(new NotifyPrintResponse()
                 {
                     state = request.state,
-                    status = PrintResultStatus.打印完成
+                    status = response.status
                 });
                 #endregion
             }, ex =>

@@ -143,6 +143,7 @@ namespace EltaRia.Interface
                                 message = ex.Message.ToString()
                             });
                             session.Send(JsonUtils.ToJson(response));
+                            continue;
                         }
                         response.logisticsResults.Add(new PrintResponse.LogiticsResult
                         {
@@ -152,6 +153,7 @@ namespace EltaRia.Interface
                             message = "SUCCESS"
                         });
                     }
+                    var printResults = response.logisticsResults;
                     response.status = PrintResultStatus.渲染中;
                     response.logisticsResults = request.task.logistics.Select(t => new PrintResponse.LogiticsResult
                     {
@@ -160,14 +162,14 @@ namespace EltaRia.Interface
                         status = PrintStatus.渲染中,
                     }).ToList();
                     session.Send(JsonUtils.ToJson(response));
-                    if (response.logisticsResults.Any(z => z.isSuccess))
+                    if (printResults.Any(z => z.isSuccess))
                         response.status = PrintResultStatus.打印完成;
                     else response.status = PrintResultStatus.打印失败;
                     session.Send(JsonUtils.ToJson(response));
                     AddMemeryPrintResult(new NotifyPrintResponse
                     {
                         state = request.state,
-                        status = PrintResultStatus.打印完成
+                        status = response.status
                     });
 
                 }

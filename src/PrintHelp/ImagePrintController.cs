@@ -1,5 +1,6 @@
 using System;
 using System.Drawing.Printing;
+using System.Reflection;
   
 namespace EltaRia.PrintHelp
 {
@@ -20,7 +21,18 @@ namespace EltaRia.PrintHelp
                 this._document = document;
                 this._printEventArgs = e;
             }
+            else if (graphicsContext != null)
+            {
+                // Mono keeps the open job in the event arguments, not in the controller, so a
+                // later document is handed the first one's.
+                var context = graphicsContext.GetValue(this._printEventArgs);
+                var g = context.GetType().GetProperty("Graphics", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(context);
+                GC.SuppressFinalize(g);
+                graphicsContext.SetValue(e, context);
+            }
         }
+
+        private static readonly PropertyInfo graphicsContext = typeof(PrintEventArgs).GetProperty("GraphicsContext", BindingFlags.Instance | BindingFlags.NonPublic);
 
         public override void OnEndPrint(PrintDocument document, PrintEventArgs e)
         {

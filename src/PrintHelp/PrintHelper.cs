@@ -63,8 +63,6 @@ namespace EltaRia.PrintHelp
                 {
                     using (var pdfDocument = PdfDocument.Load(fileStream))
                     {
-                        pdfDocument.RotatePage(0, PdfRotation.Rotate90);
-                        pdfDocument.Save(fileStream);
                         // Print runs the handler before it returns, so the lambda still sees this
                         // iteration's pageIndex even though the loop variable is shared.
                         for (var pageIndex = 0; pageIndex < pdfDocument.PageCount; pageIndex++)
@@ -74,6 +72,8 @@ namespace EltaRia.PrintHelp
                                 float dpiX = ev.Graphics.DpiX;
                                 float dpiY = ev.Graphics.DpiY;
                                 RectangleF pg = ev.PageSettings.PrintableArea;
+                                // Mono leaves PrintableArea empty; the whole page is printable there.
+                                if (pg.IsEmpty) { pg = ev.PageBounds; }
                                 System.Drawing.SizeF pdfSize = pdfDocument.PageSizes[pageIndex];
                                 ev.Graphics.SmoothingMode = SmoothingMode.HighQuality;
                                 ev.Graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
@@ -176,7 +176,6 @@ namespace EltaRia.PrintHelp
                                         img.Dispose();
                                     }
                                 }
-                                ev.Graphics.Dispose();
                             });
                         }
                         pdfDocument.Dispose();
@@ -232,6 +231,7 @@ namespace EltaRia.PrintHelp
                     using (var imageStream = new MemoryStream(file))
                     {
                         RectangleF pageRectangle = ev.PageSettings.PrintableArea;
+                        if (pageRectangle.IsEmpty) { pageRectangle = ev.PageBounds; }
                         Rectangle rec = new Rectangle(0, 0, (int)pageRectangle.Width, (int)pageRectangle.Height);
                         // The stream stays open while drawing, because GDI+ needs the source
                         // stream for the image's whole lifetime.
@@ -258,6 +258,7 @@ namespace EltaRia.PrintHelp
                     {
                         Metafile metafile = new Metafile(imageStream);
                         RectangleF pageRectangle = ev.PageSettings.PrintableArea;
+                        if (pageRectangle.IsEmpty) { pageRectangle = ev.PageBounds; }
                         Rectangle rec = new Rectangle(0, 0, (int)pageRectangle.Width, (int)pageRectangle.Height);
                         ev.Graphics.DrawImage(metafile, rec);
                         GC.WaitForPendingFinalizers();

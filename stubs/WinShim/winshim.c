@@ -1,8 +1,101 @@
-/* Stand-in for the Windows system libraries the print assistant calls through P/Invoke (user32), which Linux
- * lacks; App.config maps them to this library with dllmap.
- *   user32  GetDesktopWindow: a fixed non-null handle for the desktop; FindWindow: no window is found. */
+/* Stand-in for the Windows system libraries the print assistant calls through P/Invoke (user32, winspool), which
+ * Linux lacks; App.config maps them to this library with dllmap.
+ *   user32    GetDesktopWindow: a fixed non-null handle for the desktop; FindWindow: no window is found.
+ *   winspool  OpenPrinterA .. ClosePrinter: a RAW document is collected in memory and, at EndDocPrinter, handed
+ *             unchanged to CUPS with `lp -d <printer> -o raw`; OpenPrinterA fails for a printer CUPS does not know. */
 #include <stdint.h>
+#include <stdlib.h>
+#include <string.h>
+#include <unistd.h>
+#include <fcntl.h>
+#include <sys/wait.h>
 
 void *GetDesktopWindow(void) { return (void *)(intptr_t)1; }
 
 void *FindWindow(const char *className, const char *windowName) { (void)className; (void)windowName; return 0; }
+
+typedef struct { char *name; char *title; char *data; size_t size; } printer_t;
+typedef struct { const char *docName; const char *outputFile; const char *dataType; } docinfo_t;
+
+/* Runs a program with the given standard input (data may be NULL) and its output discarded; 1 when it exits with 0. */
+static int run(char *const argv[], const char *data, size_t size)
+{
+    int in[2];
+    if (pipe(in) != 0) return 0;
+    pid_t pid = fork();
+    if (pid == 0) {
+        int null = open("/dev/null", O_WRONLY);
+        dup2(in[0], 0); dup2(null, 1); dup2(null, 2);
+        close(in[1]);
+        execvp(argv[0], argv);
+        _exit(127);
+    }
+    close(in[0]);
+    for (size_t done = 0; pid > 0 && data && done < size; ) {
+        ssize_t n = write(in[1], data + done, size - done);
+        if (n <= 0) break;
+        done += (size_t)n;
+    }
+    close(in[1]);
+    int status = 0;
+    return pid > 0 && waitpid(pid, &status, 0) == pid && WIFEXITED(status) && WEXITSTATUS(status) == 0;
+}
+
+int OpenPrinterA(const char *name, void **handle, void *defaults)
+{
+    (void)defaults;
+    char *argv[] = { "lpstat", "-p", (char *)name, 0 };
+    *handle = 0;
+    if (!name || !run(argv, 0, 0)) return 0;
+    printer_t *p = calloc(1, sizeof(printer_t));
+    p->name = strdup(name);
+    *handle = p;
+    return 1;
+}
+
+int StartDocPrinterA(void *handle, int level, docinfo_t *info)
+{
+    printer_t *p = handle;
+    (void)level;
+    if (!p) return 0;
+    free(p->title);
+    p->title = strdup(info && info->docName ? info->docName : "document");
+    p->size = 0;
+    return 1;
+}
+
+int StartPagePrinter(void *handle) { return handle != 0; }
+
+int WritePrinter(void *handle, const void *bytes, int count, int *written)
+{
+    printer_t *p = handle;
+    *written = 0;
+    if (!p || count < 0) return 0;
+    char *grown = realloc(p->data, p->size + (size_t)count);
+    if (!grown) return 0;
+    memcpy(grown + p->size, bytes, (size_t)count);
+    p->data = grown;
+    p->size += (size_t)count;
+    *written = count;
+    return 1;
+}
+
+int EndPagePrinter(void *handle) { return handle != 0; }
+
+int EndDocPrinter(void *handle)
+{
+    printer_t *p = handle;
+    if (!p) return 0;
+    char *argv[] = { "lp", "-d", p->name, "-o", "raw", "-t", p->title ? p->title : "document", 0 };
+    int ok = run(argv, p->data, p->size);
+    p->size = 0;
+    return ok;
+}
+
+int ClosePrinter(void *handle)
+{
+    printer_t *p = handle;
+    if (!p) return 0;
+    free(p->name); free(p->title); free(p->data); free(p);
+    return 1;
+}
