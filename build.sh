@@ -13,9 +13,11 @@ case "${1:-build}" in
   build)
     dotnet build src/EltaRia.csproj -nologo -v q
     dotnet build stubs/ErpClient/ErpClient.csproj -nologo -v q
+    dotnet build stubs/PrintComponents/PrintComponents.csproj -nologo -v q
     ;;
   test)
     dotnet build tests/EltaRia.Tests.csproj -nologo -v q
+    dotnet build stubs/PrintComponents/PrintComponents.csproj -nologo -v q
     cd tests/bin/Debug/net48
     # the window tests need a display: a virtual one where there is none
     display=()
@@ -25,6 +27,7 @@ case "${1:-build}" in
   run)
     dotnet build src/EltaRia.csproj -nologo -v q
     dotnet build stubs/ErpClient/ErpClient.csproj -nologo -v q
+    dotnet build stubs/PrintComponents/PrintComponents.csproj -nologo -v q
     cd src/bin/Debug/net48
     if [ -z "${DISPLAY:-}" ]; then exec xvfb-run -a -s "-screen 0 1280x900x24" mono EltaRia.exe; fi
     exec mono EltaRia.exe

@@ -319,7 +319,7 @@ namespace EltaRia.Interface
                                 code = !string.IsNullOrEmpty(printResponse.msg) && (printResponse.msg.Contains("重复") || printResponse.msg.Contains("redefined")) ? "205" : "",
                                 isSuccess = printResponse.status == "success" ? true : false,
                                 status = printResponse.status == "success" ? PrintResultStatus.打印中 : PrintResultStatus.打印失败,
-                                logisticsResults = lstLogistics == null ? null : lstLogistics.Select(z => new PrintResponse.LogiticsResult() { isSuccess = false, status = PrintStatus.打印失败, message = printResponse.msg, logisticsNo = z }).ToList(),
+                                logisticsResults = lstLogistics == null ? null : lstLogistics.Select(z => new PrintResponse.LogiticsResult() { isSuccess = printResponse.status == "success", status = printResponse.status == "success" ? PrintStatus.打印中 : PrintStatus.打印失败, message = printResponse.msg, logisticsNo = z }).ToList(),
                                 PlatResponse = receivedMessage
                             };
                             AddMemeryPrintResult(response as PrintResponse);
@@ -402,7 +402,7 @@ namespace EltaRia.Interface
                 }
                
 
-                if (response != null && this.DicPrintSession.ContainsKey(response.state) && isResponseReturn)
+                if (response != null && this.DicPrintSession.ContainsKey(response.state) && isResponseReturn && isFresponseReturn)
                 {
                     response.PlatResponse = receivedMessage;
                     LogHelper.WriteLog(LogLevel.Info, this.PrintPlat.ToString() + "-" + response.cmd + "回传: " + JsonUtils.ToJson(response));

@@ -159,7 +159,7 @@ namespace EltaRia.Interface
                         return;
                     }
 
-                    if (((NotifyPrintResponse)response).status == PrintResultStatus.渲染中)
+                    if (((NotifyPrintResponse)response).status == PrintResultStatus.渲染中 || ((NotifyPrintResponse)response).status == PrintResultStatus.打印中)
                     {
                         clearCacheFlag = false;//打印回传渲染中还得接收后面的打印结果，这次不终结打印进程
                     }
@@ -385,10 +385,10 @@ namespace EltaRia.Interface
                                 logisticsResults = lstLogi != null
                                     ? lstLogi.Select(z => new PrintResponse.LogiticsResult()
                                     {
-                                        isSuccess = false,
+                                        isSuccess = proResponse.status == "success",
                                         message = proResponse.msg,
                                         logisticsNo = z,
-                                        status = PrintStatus.打印失败
+                                        status = proResponse.status == "success" ? PrintStatus.打印完成 : PrintStatus.打印失败
                                     }).ToList()
                                     : null
                             };

@@ -141,8 +141,8 @@ namespace EltaRia.Interface
                     LogHelper.WriteLog(LogLevel.Info, PrintPlat.ToString() + "-" + responseData.cmd + "回传: " + JsonUtils.ToJson(responseData));
                     // The session entry stays after a "print" reply, so the notify that follows
                     // for the same task can still reach the client. It is dropped only after a
-                    // notify has been relayed.
-                    if (responseData.cmd != "print")
+                    // notify that is not progress (渲染中) has been relayed.
+                    if (responseData.cmd != "print" && !(responseData is NotifyPrintResponse progress && progress.status == PrintResultStatus.渲染中))
                     {
                         lock (___LOCK___)
                         {

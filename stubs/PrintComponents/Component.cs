@@ -1,0 +1,234 @@
+// Stand-in for a platform's local print component: the protocols, written from what the assistant's platform
+// classes (src/Interface/*Print.cs, src/Data/*Command.cs) send and read. Every answer is computed from the request
+// and goes back only on the connection the request came in on; nothing is pushed unasked. Families:
+//   Cainiao  菜鸟/菜鸟缓存打印/小红书/拼多多/抖音/快手/得物: {cmd, requestID, task{taskID, preview, printer, documents}}
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using SuperWebSocket;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace PrintComponents
+{
+    sealed class Component
+    {
+        readonly Plat plat;
+        readonly object gate = new object();
+        readonly HashSet<string> requests = new HashSet<string>();
+        readonly Dictionary<string, (string printer, List<Doc> docs)> tasks = new Dictionary<string, (string, List<Doc>)>();
+        readonly Dictionary<string, JObject> printerConfigs = new Dictionary<string, JObject>();
+
+        public Component(Plat plat)
+        {
+            this.plat = plat;
+        }
+
+        public void OnMessage(WebSocketSession session, string text)
+        {
+            Program.Log("<- " + text);
+            try
+            {
+                if (!(JToken.Parse(text) is JObject o)) throw new JsonException("not a JSON object");
+                switch (plat.Family)
+                {
+                    case Family.Cainiao: Cainiao(session, o); break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Program.Log("!! " + ex.Message);
+            }
+        }
+
+        static void Reply(WebSocketSession session, object answer)
+        {
+            var text = JsonConvert.SerializeObject(answer);
+            Program.Log("-> " + text);
+            session.Send(text);
+        }
+
+        static void Later(Action work) => Task.Run(() =>
+        {
+            try { work(); } catch (Exception ex) { Program.Log("!! " + ex); }
+        });
+
+        static string Str(JToken t, string key)
+        {
+            var v = (t as JObject)?[key];
+            return v == null || v.Type == JTokenType.Null ? null : v.ToString();
+        }
+
+        bool Taken(string id)
+        {
+            lock (gate) return id != null && requests.Contains(id);
+        }
+
+        void Take(string id)
+        {
+            lock (gate) if (id != null) requests.Add(id);
+        }
+
+        JObject Config(string printer)
+        {
+            lock (gate) return printer != null && printerConfigs.TryGetValue(printer, out var c) ? c : null;
+        }
+
+        /// <summary>
+        /// Keeps a printer's configuration; null on success, else why not.
+        /// </summary>
+        string SetPrinter(JObject printer, out JObject stored)
+        {
+            stored = null;
+            string name = Str(printer, "name");
+            if (printer == null) return "printer为空";
+            if (string.IsNullOrEmpty(name)) return "打印机名称为空";
+            if (!Pages.Installed(name)) return "打印机不存在: " + name;
+            lock (gate) printerConfigs[name] = stored = (JObject)printer.DeepClone();
+            return null;
+        }
+
+        /// <summary>
+        /// Prints the documents that have data, one page each, and marks every document success or failed.
+        /// </summary>
+        void PrintValid(string printer, string named, string job, List<Doc> docs, Action<Doc> pageDone = null)
+        {
+            var ok = docs.Where(d => d.Error == null).ToList();
+            string error = printer == null ? "打印机不存在: " + named
+                : ok.Count == 0 ? null
+                : Pages.Print(printer, plat.Exe + "-" + job, ok, Config(printer), i => pageDone?.Invoke(ok[i]));
+            foreach (var d in ok) d.Error = error;
+            foreach (var d in docs) d.Status = d.Error == null ? "success" : "failed";
+        }
+
+        string Preview(string name, List<Doc> docs, string printer)
+        {
+            var ok = docs.Where(d => d.Error == null).ToList();
+            foreach (var d in docs) d.Status = d.Error == null ? "rendered" : "failed";
+            return ok.Count == 0 ? "" : Pages.WritePdf(name, ok, Config(printer));
+        }
+
+        static string FirstError(List<Doc> docs) => docs.FirstOrDefault(d => d.Error != null)?.Error;
+
+        // ---------------------------------------------------------------- A. Cainiao-style
+        void Cainiao(WebSocketSession s, JObject o)
+        {
+            string cmd = Str(o, "cmd"), req = Str(o, "requestID");
+            bool dw = plat.Name == "得物";
+            switch (cmd)
+            {
+                case "print":
+                case "preview" when dw:
+                    CainiaoPrint(s, o, cmd, req, dw);
+                    return;
+                case "getTaskStatus":
+                    if (dw)
+                    {
+                        Program.Log("   得物's component answers no getTaskStatus");
+                        return;
+                    }
+                    var ids = o["taskID"] is JArray a ? a.Select(x => x.ToString()).ToList() : new List<string> { Str(o, "taskID") ?? req };
+                    List<object> found;
+                    lock (gate)
+                    {
+                        found = ids.Where(id => id != null && tasks.ContainsKey(id)).Select(id => (object)new
+                        {
+                            taskID = id,
+                            detailStatus = tasks[id].docs.Select(d => new { documentID = d.Id, status = d.Status, msg = d.Error ?? "", printer = tasks[id].printer }).ToList()
+                        }).ToList();
+                    }
+                    Reply(s, new { cmd, requestID = req, status = found.Count > 0 ? "success" : "failed", msg = found.Count > 0 ? "" : "任务不存在: " + string.Join(",", ids), printStatus = found });
+                    return;
+                case "setPrinterConfig":
+                    string error = SetPrinter(o["printer"] as JObject, out JObject stored);
+                    Reply(s, new { cmd, requestID = req, status = error == null ? "success" : "failed", msg = error ?? "设置成功", printer = stored });
+                    return;
+                default:
+                    Reply(s, new { cmd, requestID = req, status = "failed", msg = "不支持的命令: " + cmd });
+                    return;
+            }
+        }
+
+        void CainiaoPrint(WebSocketSession s, JObject o, string cmd, string req, bool dw)
+        {
+            var task = o["task"] as JObject ?? new JObject();
+            string taskID = Str(task, "taskID") ?? req, named = Str(task, "printer"), printer = Pages.Resolve(named);
+            bool preview = cmd == "preview" || (bool?)task["preview"] == true;
+            var docs = (task["documents"] as JArray ?? new JArray())
+                .Select((d, i) => Doc.Make(Str(d, "documentID"), i + 1, Doc.Without(d, "documentID"), (d as JObject)?["contents"])).ToList();
+            string error = Taken(req) ? "requestID重复: " + req
+                : docs.Count == 0 ? "documents为空"
+                : printer == null && !preview ? "打印机不存在: " + named
+                : dw && !preview ? FirstError(docs)
+                : preview && docs.All(d => d.Error != null) ? docs[0].Error : null;
+            if (error != null)
+            {
+                if (dw) Reply(s, new { cmd, requestID = req, status = "failed", msg = error, previewUrl = "" });
+                else Reply(s, new { cmd = "print", requestID = req, taskID, status = "failed", msg = error, previewURL = "" });
+                return;
+            }
+            Take(req);
+            foreach (var d in docs) d.Status = d.Error == null ? "printing" : "failed";
+            lock (gate) tasks[taskID ?? ""] = (printer ?? named, docs);
+            if (preview)
+            {
+                string url = Pages.Url(Preview(taskID, docs, printer)), msg = string.Join("; ", docs.Where(d => d.Error != null).Select(d => d.Error));
+                if (dw) Reply(s, new { cmd, requestID = req, status = "success", msg, previewUrl = url });
+                else Reply(s, new { cmd = "print", requestID = req, taskID, status = "success", msg, previewURL = url, previewImage = new string[0] });
+                return;
+            }
+            if (!dw) Reply(s, new { cmd = "print", requestID = req, taskID, status = "success", msg = "", previewURL = "" });
+            Later(() => CainiaoNotify(s, req, taskID, printer, docs, dw));
+        }
+
+        /// <summary>
+        /// Renders and prints, and tells the result as each platform's client reads it: 菜鸟/小红书 notify rendered then
+        /// printed; 快手 partPrinted per page then printed; 拼多多 one PrintResultNotify; 抖音 one notify whose final
+        /// state is rendered (DyPrint reads only that as done); 得物 one flat {cmd, requestID, status}.
+        /// </summary>
+        void CainiaoNotify(WebSocketSession s, string req, string taskID, string printer, List<Doc> docs, bool dw)
+        {
+            object Statuses(IEnumerable<Doc> list) => list.Select(d => new
+            {
+                documentID = d.Id,
+                status = d.Status,
+                msg = d.Error ?? (d.Status == "success" ? "打印成功" : "渲染完成"),
+                detail = "",
+                printer
+            }).ToList();
+            if ((plat.Name == "菜鸟" || plat.Name == "菜鸟缓存打印" || plat.Name == "小红书") && docs.Any(d => d.Error == null))
+            {
+                foreach (var d in docs) d.Status = d.Error == null ? "rendered" : "failed";
+                Reply(s, new { cmd = "notifyPrintResult", printer, taskID, taskStatus = "rendered", msg = "", printStatus = Statuses(docs) });
+            }
+            Action<Doc> page = null;
+            var last = docs.LastOrDefault(d => d.Error == null);
+            if (plat.Name == "快手") page = d =>
+            {
+                if (d == last) return;
+                d.Status = "success";
+                Reply(s, new { cmd = "notifyPrintResult", printer, taskID, taskStatus = "partPrinted", msg = "", printStatus = Statuses(new[] { d }) });
+            };
+            PrintValid(printer, printer, taskID, docs, page);
+            string error = FirstError(docs) ?? "";
+            bool failed = docs.All(d => d.Error != null);
+            if (dw)
+            {
+                Reply(s, new { cmd = "print", requestID = req, status = failed ? "failed" : "success", msg = error, previewUrl = "" });
+                return;
+            }
+            Reply(s, new
+            {
+                cmd = plat.Name == "拼多多" ? "PrintResultNotify" : "notifyPrintResult",
+                printer,
+                taskID,
+                requestID = req,
+                taskStatus = failed ? "failed" : plat.Name == "抖音" ? "rendered" : "printed",
+                msg = error,
+                previewURL = "",
+                printStatus = Statuses(docs)
+            });
+        }
+    }
+}

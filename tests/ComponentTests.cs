@@ -1,0 +1,222 @@
+using EltaRia.Core;
+using EltaRia.Properties;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Xunit;
+
+namespace EltaRia.Tests
+{
+    /// <summary>
+    /// The platforms' print components, played by the stand-in in stubs/PrintComponents, one process each.
+    /// </summary>
+    public class ComponentFixture : IDisposable
+    {
+        private static readonly string program = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/PrintComponents/bin/Debug/net48/PrintComponents.exe"));
+        private readonly List<Process> components = new List<Process>();
+
+        public ComponentFixture()
+        {
+            foreach (var plat in new[] { PrintPlatEnums.菜鸟, PrintPlatEnums.拼多多, PrintPlatEnums.抖音, PrintPlatEnums.快手, PrintPlatEnums.小红书, PrintPlatEnums.得物 })
+            {
+                components.Add(Process.Start(new ProcessStartInfo("mono", "\"" + program + "\" --plat " + plat) { UseShellExecute = false, RedirectStandardOutput = true }));
+                int port = MyDescriptionAttribute.GetAttribute(plat).WsPort;
+                for (int i = 0; i < 100 && !AssistantFixture.Listening(port); i++)
+                {
+                    Thread.Sleep(100);
+                }
+                // the assistant's first connection to a component compiles its client: done here, not in a test's probe
+                new WebSocketClient(port, "").JudgeIsConnected(5000);
+            }
+        }
+
+        public void Dispose()
+        {
+            components.ForEach(p => p.Kill());
+        }
+    }
+
+    [Collection("assistant")]
+    public class ComponentTests : IClassFixture<ComponentFixture>
+    {
+        private static string Waybill(string no, bool empty = false) => JsonConvert.SerializeObject(new
+        {
+            documentID = no,
+            contents = new[] { new { templateURL = "http://127.0.0.1/template.xml", data = empty ? new JObject() : new JObject { ["waybillCode"] = no, ["recipient"] = "张三" } } }
+        });
+
+        private static object Print(string state, PrintPlatEnums plat, bool preview, params object[] logistics) =>
+            new { cmd = "print", state, printPlat = plat, task = new { printer = "PDF", preview, platAppId = "app-1", logistics } };
+
+        private static object Bill(string no, bool empty = false, string type = null) => new { logisticsNo = no, printDataJson = Waybill(no, empty), type };
+
+        /// <summary>
+        /// The first message for the state that reports it done: neither waiting, printing nor rendering.
+        /// </summary>
+        private static JObject Done(ErpSession erp, string state, List<JObject> before = null) => erp.Next(m =>
+        {
+            if ((string)m["state"] != state || m["status"] == null) return false;
+            if (new[] { PrintResultStatus.打印中, PrintResultStatus.渲染中, PrintResultStatus.处理中 }.Contains((PrintResultStatus)(int)m["status"]))
+            {
+                before?.Add(m);
+                return false;
+            }
+            return true;
+        }, 30);
+
+        private static Dictionary<string, bool> Waybills(JObject message) => message["logisticsResults"].ToDictionary(r => (string)r["logisticsNo"], r => (bool)r["isSuccess"]);
+
+        [Theory]
+        [InlineData(PrintPlatEnums.菜鸟, PrintResultStatus.打印完成)]
+        [InlineData(PrintPlatEnums.菜鸟缓存打印, PrintResultStatus.打印成功)]
+        [InlineData(PrintPlatEnums.拼多多, PrintResultStatus.打印完成)]
+        [InlineData(PrintPlatEnums.抖音, PrintResultStatus.打印完成)]
+        [InlineData(PrintPlatEnums.快手, PrintResultStatus.打印完成)]
+        [InlineData(PrintPlatEnums.小红书, PrintResultStatus.打印完成)]
+        [InlineData(PrintPlatEnums.得物, PrintResultStatus.打印完成)]
+        public void TwoWaybillsPrintAndTheSessionHearsTheirCompletion(PrintPlatEnums plat, PrintResultStatus done)
+        {
+            var state = "two-" + (int)plat;
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(Print(state, plat, false, Bill(state + "-A"), Bill(state + "-B")));
+                var progress = new List<JObject>();
+                var last = Done(erp, state, progress);
+
+                Assert.Equal(done, (PrintResultStatus)(int)last["status"]);
+                Assert.Equal(new Dictionary<string, bool> { [state + "-A"] = true, [state + "-B"] = true }, Waybills(last));
+                Assert.All(progress, m => Assert.True((bool)m["isSuccess"] && Waybills(m).Values.All(ok => ok), "progress before completion tells no failure: " + m));
+            }
+        }
+
+        [Fact]
+        public void TheCainiaoComponentPrintsOnePagePerWaybillWithItsData()
+        {
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+            var since = DateTime.Now.AddSeconds(-1);
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(Print("pages", PrintPlatEnums.菜鸟, false, Bill("PAGES-A"), Bill("PAGES-B")));
+                Done(erp, "pages");
+            }
+            string text = "";
+            for (int i = 0; i < 100 && !(text.Contains("PAGES-A") && text.Contains("PAGES-B")); i++)
+            {
+                Thread.Sleep(100);
+                text = string.Join("\n", Directory.GetFiles(folder, "*.pdf").Where(f => File.GetLastWriteTime(f) >= since).Select(f =>
+                {
+                    var pdftotext = Process.Start(new ProcessStartInfo("pdftotext", "\"" + f + "\" -") { UseShellExecute = false, RedirectStandardOutput = true });
+                    return pdftotext.StandardOutput.ReadToEnd();
+                }));
+            }
+            Assert.Contains("waybillCode: PAGES-A", text);
+            Assert.Contains("waybillCode: PAGES-B", text);
+        }
+
+        [Theory]
+        [InlineData(PrintPlatEnums.菜鸟)]
+        [InlineData(PrintPlatEnums.菜鸟缓存打印)]
+        [InlineData(PrintPlatEnums.拼多多)]
+        [InlineData(PrintPlatEnums.快手)]
+        [InlineData(PrintPlatEnums.小红书)]
+        public void AWaybillTheComponentRefusesReachesTheSessionAsFailed(PrintPlatEnums plat)
+        {
+            var state = "bad-" + (int)plat;
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(Print(state, plat, false, Bill(state + "-A"), Bill(state + "-B", empty: true)));
+
+                Assert.Equal(new Dictionary<string, bool> { [state + "-A"] = true, [state + "-B"] = false }, Waybills(Done(erp, state)));
+            }
+        }
+
+        [Fact]
+        public void AFlatDewuAnswerFailsTheWholeTask()
+        {
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(Print("bad-dw", PrintPlatEnums.得物, false, Bill("DW-A"), Bill("DW-B", empty: true)));
+
+                Assert.Equal(PrintResultStatus.打印失败, (PrintResultStatus)(int)Done(erp, "bad-dw")["status"]);
+            }
+        }
+
+        [Fact]
+        public void ARepeatedRequestIsRefusedWithCode205()
+        {
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(Print("twice", PrintPlatEnums.菜鸟, false, Bill("TWICE-A")));
+                Done(erp, "twice");
+                erp.Send(Print("twice", PrintPlatEnums.菜鸟, false, Bill("TWICE-A")));
+
+                Assert.Equal("205", (string)erp.Next(m => (string)m["state"] == "twice" && (string)m["code"] == "205", 15)["code"]);
+            }
+        }
+
+        [Fact]
+        public void AQuickPrintBatchLargerThanOneTaskIsSentInTasksAndCompletesAsOne()
+        {
+            var bills = Enumerable.Range(1, Settings.Default.TaskLogisticsCount + 5).Select(i => Bill("KJ-" + i, type: "KJ")).ToArray();
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(Print("kj", PrintPlatEnums.菜鸟, false, bills));
+                var last = Done(erp, "kj");
+
+                Assert.Equal(PrintResultStatus.打印完成, (PrintResultStatus)(int)last["status"]);
+                Assert.Equal(bills.Length, Waybills(last).Count(w => w.Value));
+            }
+        }
+
+        [Fact]
+        public void APreviewIsServedByTheComponent()
+        {
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(Print("preview", PrintPlatEnums.菜鸟, true, Bill("PV-A"), Bill("PV-B")));
+                var url = (string)erp.Next(m => (string)m["state"] == "preview" && !string.IsNullOrEmpty((string)m["previewURL"]), 15)["previewURL"];
+
+                Assert.Equal(2, new iTextSharp.text.pdf.PdfReader(new WebClient().DownloadData(url)).NumberOfPages);
+            }
+        }
+
+        [Fact]
+        public void GetPrintAsksTheComponentForTheTasksItTook()
+        {
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(Print("asked", PrintPlatEnums.小红书, false, Bill("ASK-A"), Bill("ASK-B")));
+                Done(erp, "asked");
+                erp.Send(new { cmd = "getPrint", state = "asked", printPlat = PrintPlatEnums.小红书 });
+                var known = erp.Next(m => ((string)m["cmd"]).StartsWith("getPrint") && (string)m["state"] == "asked", 15);
+                erp.Send(new { cmd = "getPrint", state = "never", printPlat = PrintPlatEnums.小红书 });
+                var unknown = erp.Next(m => ((string)m["cmd"]).StartsWith("getPrint") && (string)m["state"] == "never", 15);
+
+                Assert.Equal(PrintResultStatus.打印完成, (PrintResultStatus)(int)known["status"]);
+                Assert.Equal(new[] { "ASK-A", "ASK-B" }, Waybills(known).Keys);
+                Assert.False((bool)unknown["isSuccess"]);
+            }
+        }
+
+        [Fact]
+        public void APrinterConfigurationReachesTheCainiaoComponentAlsoForVipshop()
+        {
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                foreach (var plat in new[] { PrintPlatEnums.菜鸟, PrintPlatEnums.唯品会 })
+                {
+                    erp.Send(new { cmd = "setPrinterConfig", state = "cfg-" + (int)plat, printPlat = plat, printer = new { name = "PDF", paperSize = new { width = 100, height = 150 } } });
+                    Assert.True((bool)erp.Next(m => (string)m["cmd"] == "setPrinterConfig" && (string)m["state"] == "cfg-" + (int)plat, 15)["isSuccess"]);
+                }
+                erp.Send(new { cmd = "setPrinterConfig", state = "cfg-none", printPlat = PrintPlatEnums.菜鸟, printer = new { name = "NoSuchPrinter" } });
+                Assert.False((bool)erp.Next(m => (string)m["cmd"] == "setPrinterConfig" && (string)m["state"] == "cfg-none", 15)["isSuccess"]);
+            }
+        }
+    }
+}
