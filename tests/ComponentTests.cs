@@ -23,7 +23,8 @@ namespace EltaRia.Tests
 
         public ComponentFixture()
         {
-            foreach (var plat in new[] { PrintPlatEnums.菜鸟, PrintPlatEnums.拼多多, PrintPlatEnums.抖音, PrintPlatEnums.快手, PrintPlatEnums.小红书, PrintPlatEnums.得物 })
+            foreach (var plat in new[] { PrintPlatEnums.菜鸟, PrintPlatEnums.拼多多, PrintPlatEnums.抖音, PrintPlatEnums.快手, PrintPlatEnums.小红书, PrintPlatEnums.得物,
+                PrintPlatEnums.京东, PrintPlatEnums.美团, PrintPlatEnums.唯品会, PrintPlatEnums.华为, PrintPlatEnums.视频号, PrintPlatEnums.爱库存 })
             {
                 components.Add(Process.Start(new ProcessStartInfo("mono", "\"" + program + "\" --plat " + plat) { UseShellExecute = false, RedirectStandardOutput = true }));
                 int port = MyDescriptionAttribute.GetAttribute(plat).WsPort;
@@ -45,16 +46,35 @@ namespace EltaRia.Tests
     [Collection("assistant")]
     public class ComponentTests : IClassFixture<ComponentFixture>
     {
-        private static string Waybill(string no, bool empty = false) => JsonConvert.SerializeObject(new
+        /// <summary>
+        /// A waybill's print data in the shape its platform's class sends on; empty gives one without any data.
+        /// </summary>
+        private static string Waybill(PrintPlatEnums plat, string no, bool empty = false)
         {
-            documentID = no,
-            contents = new[] { new { templateURL = "http://127.0.0.1/template.xml", data = empty ? new JObject() : new JObject { ["waybillCode"] = no, ["recipient"] = "张三" } } }
-        });
+            var data = empty ? new JObject() : new JObject { ["waybillCode"] = no, ["recipient"] = "张三" };
+            switch (plat)
+            {
+                case PrintPlatEnums.京东:
+                    return JsonConvert.SerializeObject(new { printName = "PDF", contents = new[] { new { tempUrl = "http://127.0.0.1/template.xml", printData = empty ? "" : data.ToString() } } });
+                case PrintPlatEnums.美团:
+                    return JsonConvert.SerializeObject(new { printName = "PDF", tempUrl = "http://127.0.0.1/template.xml", printData = empty ? "" : data.ToString() });
+                case PrintPlatEnums.唯品会:
+                    return JsonConvert.SerializeObject(new { printId = no, data });
+                case PrintPlatEnums.华为:
+                    return JsonConvert.SerializeObject(new { waybillNo = no, printData = data });
+                case PrintPlatEnums.视频号:
+                    return JsonConvert.SerializeObject(new { printInfo = empty ? "" : data.ToString(), customInfo = "", extendData = "" });
+                case PrintPlatEnums.爱库存:
+                    return JsonConvert.SerializeObject(new { logisticsNo = no, templateUrl = "http://127.0.0.1/template.xml", @params = data });
+                default:
+                    return JsonConvert.SerializeObject(new { documentID = no, contents = new[] { new { templateURL = "http://127.0.0.1/template.xml", data } } });
+            }
+        }
 
         private static object Print(string state, PrintPlatEnums plat, bool preview, params object[] logistics) =>
             new { cmd = "print", state, printPlat = plat, task = new { printer = "PDF", preview, platAppId = "app-1", logistics } };
 
-        private static object Bill(string no, bool empty = false, string type = null) => new { logisticsNo = no, printDataJson = Waybill(no, empty), type };
+        private static object Bill(string no, bool empty = false, string type = null, PrintPlatEnums plat = PrintPlatEnums.菜鸟) => new { logisticsNo = no, printDataJson = Waybill(plat, no, empty), type };
 
         /// <summary>
         /// The first message for the state that reports it done: neither waiting, printing nor rendering.
@@ -80,12 +100,17 @@ namespace EltaRia.Tests
         [InlineData(PrintPlatEnums.快手, PrintResultStatus.打印完成)]
         [InlineData(PrintPlatEnums.小红书, PrintResultStatus.打印完成)]
         [InlineData(PrintPlatEnums.得物, PrintResultStatus.打印完成)]
+        [InlineData(PrintPlatEnums.京东, PrintResultStatus.打印完成)]
+        [InlineData(PrintPlatEnums.唯品会, PrintResultStatus.打印完成)]
+        [InlineData(PrintPlatEnums.华为, PrintResultStatus.打印完成)]
+        [InlineData(PrintPlatEnums.视频号, PrintResultStatus.打印完成)]
+        [InlineData(PrintPlatEnums.爱库存, PrintResultStatus.打印完成)]
         public void TwoWaybillsPrintAndTheSessionHearsTheirCompletion(PrintPlatEnums plat, PrintResultStatus done)
         {
             var state = "two-" + (int)plat;
             using (var erp = new ErpSession(Settings.Default.WsPort))
             {
-                erp.Send(Print(state, plat, false, Bill(state + "-A"), Bill(state + "-B")));
+                erp.Send(Print(state, plat, false, Bill(state + "-A", plat: plat), Bill(state + "-B", plat: plat)));
                 var progress = new List<JObject>();
                 var last = Done(erp, state, progress);
 
@@ -125,38 +150,61 @@ namespace EltaRia.Tests
         [InlineData(PrintPlatEnums.拼多多)]
         [InlineData(PrintPlatEnums.快手)]
         [InlineData(PrintPlatEnums.小红书)]
+        [InlineData(PrintPlatEnums.京东)]
+        [InlineData(PrintPlatEnums.唯品会)]
+        [InlineData(PrintPlatEnums.视频号)]
+        [InlineData(PrintPlatEnums.爱库存)]
         public void AWaybillTheComponentRefusesReachesTheSessionAsFailed(PrintPlatEnums plat)
         {
             var state = "bad-" + (int)plat;
             using (var erp = new ErpSession(Settings.Default.WsPort))
             {
-                erp.Send(Print(state, plat, false, Bill(state + "-A"), Bill(state + "-B", empty: true)));
+                erp.Send(Print(state, plat, false, Bill(state + "-A", plat: plat), Bill(state + "-B", empty: true, plat: plat)));
 
                 Assert.Equal(new Dictionary<string, bool> { [state + "-A"] = true, [state + "-B"] = false }, Waybills(Done(erp, state)));
             }
         }
 
-        [Fact]
-        public void AFlatDewuAnswerFailsTheWholeTask()
+        [Theory]
+        [InlineData(PrintPlatEnums.得物)]
+        [InlineData(PrintPlatEnums.华为)]
+        public void AnAnswerWithoutWaybillResultsFailsTheWholeTask(PrintPlatEnums plat)
         {
+            var state = "whole-" + (int)plat;
             using (var erp = new ErpSession(Settings.Default.WsPort))
             {
-                erp.Send(Print("bad-dw", PrintPlatEnums.得物, false, Bill("DW-A"), Bill("DW-B", empty: true)));
+                erp.Send(Print(state, plat, false, Bill(state + "-A", plat: plat), Bill(state + "-B", empty: true, plat: plat)));
 
-                Assert.Equal(PrintResultStatus.打印失败, (PrintResultStatus)(int)Done(erp, "bad-dw")["status"]);
+                Assert.Equal(PrintResultStatus.打印失败, (PrintResultStatus)(int)Done(erp, state)["status"]);
             }
         }
 
         [Fact]
-        public void ARepeatedRequestIsRefusedWithCode205()
+        public void MeituanPrintsItsFirstWaybillOverWssAndCompletes()
         {
             using (var erp = new ErpSession(Settings.Default.WsPort))
             {
-                erp.Send(Print("twice", PrintPlatEnums.菜鸟, false, Bill("TWICE-A")));
-                Done(erp, "twice");
-                erp.Send(Print("twice", PrintPlatEnums.菜鸟, false, Bill("TWICE-A")));
+                erp.Send(Print("mt", PrintPlatEnums.美团, false, Bill("MT-A", plat: PrintPlatEnums.美团), Bill("MT-B", plat: PrintPlatEnums.美团)));
+                var last = Done(erp, "mt");
 
-                Assert.Equal("205", (string)erp.Next(m => (string)m["state"] == "twice" && (string)m["code"] == "205", 15)["code"]);
+                Assert.Equal(PrintResultStatus.打印完成, (PrintResultStatus)(int)last["status"]);
+                Assert.True((bool)last["isSuccess"]);
+            }
+        }
+
+        [Theory]
+        [InlineData(PrintPlatEnums.菜鸟)]
+        [InlineData(PrintPlatEnums.视频号)]
+        public void ARepeatedRequestIsRefusedWithCode205(PrintPlatEnums plat)
+        {
+            var state = "twice-" + (int)plat;
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(Print(state, plat, false, Bill(state + "-A", plat: plat)));
+                Done(erp, state);
+                erp.Send(Print(state, plat, false, Bill(state + "-A", plat: plat)));
+
+                Assert.Equal("205", (string)erp.Next(m => (string)m["state"] == state && (string)m["code"] == "205", 15)["code"]);
             }
         }
 
@@ -174,13 +222,16 @@ namespace EltaRia.Tests
             }
         }
 
-        [Fact]
-        public void APreviewIsServedByTheComponent()
+        [Theory]
+        [InlineData(PrintPlatEnums.菜鸟)]
+        [InlineData(PrintPlatEnums.京东)]
+        public void APreviewIsServed(PrintPlatEnums plat)
         {
+            var state = "preview-" + (int)plat;
             using (var erp = new ErpSession(Settings.Default.WsPort))
             {
-                erp.Send(Print("preview", PrintPlatEnums.菜鸟, true, Bill("PV-A"), Bill("PV-B")));
-                var url = (string)erp.Next(m => (string)m["state"] == "preview" && !string.IsNullOrEmpty((string)m["previewURL"]), 15)["previewURL"];
+                erp.Send(Print(state, plat, true, Bill("PV-A", plat: plat), Bill("PV-B", plat: plat)));
+                var url = (string)erp.Next(m => (string)m["state"] == state && !string.IsNullOrEmpty((string)m["previewURL"]), 15)["previewURL"];
 
                 Assert.Equal(2, new iTextSharp.text.pdf.PdfReader(new WebClient().DownloadData(url)).NumberOfPages);
             }

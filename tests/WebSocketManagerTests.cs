@@ -185,7 +185,8 @@ namespace EltaRia.Tests
                 erp.Send(new { cmd = "print", state = "jd1", printPlat = PrintPlatEnums.京东, task = new { printer = "x", logistics = new[] { new { logisticsNo = "JD1", printDataJson = "{}" } } } });
                 var reply = erp.Next("jd1", 30);
                 Assert.False((bool)reply["isSuccess"]);
-                Assert.Contains("平台京东打印组件连接异常", (string)reply["message"]);
+                // 平台京东打印组件连接异常…, or 客户端连接已断开 when a client made while a component ran is kept
+                Assert.Contains("连接", (string)reply["message"]);
             }
         }
 

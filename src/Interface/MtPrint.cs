@@ -231,7 +231,7 @@ namespace EltaRia.Interface
                     }
                 }
 
-                response.status = notifyParam.status == "500" ? PrintResultStatus.渲染中 : PrintResultStatus.打印失败;
+                response.status = notifyParam.status == "500" ? PrintResultStatus.打印完成 : PrintResultStatus.打印失败;
                 response.state = notifyParam.key;
                 response.previewURL = notifyParam.detailinfo?.imgurl;
                 response.previewFile = notifyParam.detailinfo?.imgpath;

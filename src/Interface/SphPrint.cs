@@ -219,13 +219,13 @@ namespace EltaRia.Interface
                 // and three waybills, start is 5, 6 and 7, each with the same total. The counter
                 // advances only when the query is enumerated during serialisation, so it must be
                 // enumerated exactly once.
-                int iFirstDocumentNumber = request.task.firstDocumentNumber;
+                int iFirstDocumentNumber = request.task.firstDocumentNumber == 0 ? 1 : request.task.firstDocumentNumber;
                 var postData = new Dictionary<string, object>() 
                 { 
                     { "command", "print" }, 
                     { "requestID", request.state }, 
                     { "version", "2.0" }, 
-                    { "taskList", request.task.logistics.Select(p => { var info = JsonUtils.DeJson<Info>(p.printDataJson); return new { taskID = $"{request.state }#{p.logisticsNo}", printData = info.printInfo, documentNumber = new { start = iFirstDocumentNumber++, total = request.task.totalDocumentCount }, customInfo = info.customInfo,extendData=info.extendData }; }) }, 
+                    { "taskList", request.task.logistics.Select(p => { var info = JsonUtils.DeJson<Info>(p.printDataJson); return new { taskID = $"{request.state }#{p.logisticsNo}", printData = info.printInfo, documentNumber = new { start = iFirstDocumentNumber++, total = request.task.totalDocumentCount == 0 ? request.task.logistics.Count : request.task.totalDocumentCount }, customInfo = info.customInfo,extendData=info.extendData }; }) }, 
                     { "printer", request.task.printer }
                 };
 

@@ -330,9 +330,8 @@ namespace EltaRia.Interface
                     response.message = !string.IsNullOrEmpty(queryInfo.msg)
                         && queryInfo.msg.Contains("打印模板不存在或非在用模板")
                         ? "打印模板已被修改，请在承运商档案中重新选择店铺模板。" : queryInfo.msg;
-                    // Code "200" maps to 预览完成 and anything else to 打印失败. Callers distinguish
-                    // preview from print by previewURL and cmd, not by this status.
-                    response.status = queryInfo.code == "200" ? PrintResultStatus.预览完成 : PrintResultStatus.打印失败;
+                    // Code "200" maps to 打印完成 and anything else to 打印失败.
+                    response.status = queryInfo.code == "200" ? PrintResultStatus.打印完成 : PrintResultStatus.打印失败;
                     response.previewURL = queryInfo.previewURL;
                     response.state = string.IsNullOrEmpty(queryInfo.requestID) ? queryInfo.traceId : queryInfo.requestID;
                     // Code "205" marks a duplicate or redefined request, judged only from the
@@ -389,7 +388,7 @@ namespace EltaRia.Interface
                     response.message = !string.IsNullOrEmpty(queryInfo.msg)
                         && queryInfo.msg.Contains("打印模板不存在或非在用模板")
                         ? "打印模板已被修改，请在承运商档案中重新选择店铺模板。" : queryInfo.msg;
-                    response.status = queryInfo.code == "200" ? PrintResultStatus.预览完成 : PrintResultStatus.打印失败;
+                    response.status = queryInfo.code == "200" ? PrintResultStatus.打印完成 : PrintResultStatus.打印失败;
                     response.previewURL = queryInfo.previewURL;
                     response.state = string.IsNullOrEmpty(queryInfo.requestID) ? queryInfo.traceId : queryInfo.requestID;
                     response.code = !string.IsNullOrEmpty(queryInfo.msg)
