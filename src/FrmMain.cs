@@ -863,7 +863,8 @@ namespace EltaRia
                 
                     filePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "\\xiaohongshu\\logs\\" ;
             }
-            Process.Start("explorer.exe" , filePath);
+            // Mono splits the arguments as a shell does, which drops a '\': the path goes with the system's separator.
+            Process.Start("explorer.exe" , filePath.Replace('\\' , Path.DirectorySeparatorChar));
         }
         #endregion
         /// <summary>

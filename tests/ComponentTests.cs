@@ -32,8 +32,11 @@ namespace EltaRia.Tests
                 {
                     Thread.Sleep(100);
                 }
-                // the assistant's first connection to a component compiles its client: done here, not in a test's probe
-                new WebSocketClient(port, "").JudgeIsConnected(5000);
+                // the assistant's first connection to a component compiles its client (and for wss the TLS code): done
+                // here, not in a test's 3 s probe
+                for (int i = 0; i < 6 && !new WebSocketClient(port, "").JudgeIsConnected(5000); i++)
+                {
+                }
             }
         }
 

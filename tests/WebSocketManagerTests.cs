@@ -132,9 +132,10 @@ namespace EltaRia.Tests
                 erp.Send(new { cmd = "startPrintApp", state = "s0", PrintPlats = new int[0] });
                 Assert.Equal("请输入需要启动的平台值！", (string)erp.Next("s0")["message"]);
 
-                erp.Send(new { cmd = "startPrintApp", state = "s1", PrintPlats = new[] { PrintPlatEnums.爱库存 } });
-                Assert.Equal("【爱库存】打印组件启动异常，请手动启动控件", (string)erp.Next("s1")["message"]);
-                Assert.Contains(((int)PrintPlatEnums.爱库存).ToString(), Settings.Default.PowerOnPrintApps.Split(','));
+                // 得物 is not installed beside the program
+                erp.Send(new { cmd = "startPrintApp", state = "s1", PrintPlats = new[] { PrintPlatEnums.得物 } });
+                Assert.Equal("【得物】打印组件启动异常，请手动启动控件", (string)erp.Next("s1")["message"]);
+                Assert.Contains(((int)PrintPlatEnums.得物).ToString(), Settings.Default.PowerOnPrintApps.Split(','));
             }
         }
 

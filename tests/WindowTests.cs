@@ -42,6 +42,38 @@ namespace EltaRia.Tests
         }
 
         [Fact]
+        public void AComponentThatIsNotInstalledIsDownloadedUnpackedAndStarted()
+        {
+            var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DwPrintClient");
+            var form = new FrmMain();
+            try
+            {
+                form.Show();
+                Application.DoEvents();
+                var tile = (PictureBox)form.Controls.Find("pic_得物", true).Single();
+                var download = new System.Threading.Thread(() => typeof(FrmMain).GetMethod("DownloadPlatApp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { tile, PrintPlatEnums.得物 }));
+                download.Start();
+                for (int i = 0; i < 600 && System.Diagnostics.Process.GetProcessesByName("DwPrintClient").Length == 0; i++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(50);
+                }
+
+                Assert.True(File.Exists(Path.Combine(folder, "DwPrintClient.exe")));
+                Assert.NotEmpty(System.Diagnostics.Process.GetProcessesByName("DwPrintClient"));
+            }
+            finally
+            {
+                System.Diagnostics.Process.GetProcessesByName("DwPrintClient").ToList().ForEach(p => { p.Kill(); p.WaitForExit(5000); });
+                form.Close();
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        [Fact]
         public void ThePrinterSettingFormSavesThePaperSizeWhereTheCainiaoPathReadsIt()
         {
             using (var form = new FrmPrintSetting("size-test"))

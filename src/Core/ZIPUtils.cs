@@ -1,10 +1,14 @@
 using System.IO;
 using System.IO.Compression;
+using System.Runtime.InteropServices;
 
 namespace EltaRia.Core
 {
     public static class ZIPUtils
     {
+        [DllImport("libc", SetLastError = true)]
+        private static extern int chmod(string path, int mode);
+
         /// <summary>
         /// 解压到目标目录，失败时抛出异常
         /// </summary>
@@ -24,6 +28,12 @@ namespace EltaRia.Core
                     }
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     entry.ExtractToFile(path, overwrite);
+                    // a zip made on Unix keeps the file's permissions (an executable stays executable)
+                    int mode = (entry.ExternalAttributes >> 16) & 0x1FF;
+                    if (mode != 0 && Path.DirectorySeparatorChar == '/')
+                    {
+                        chmod(path, mode);
+                    }
                 }
             }
         }

@@ -1,9 +1,14 @@
-/* Stand-in for the Windows system libraries the print assistant calls through P/Invoke (user32, winspool), which
- * Linux lacks; App.config maps them to this library with dllmap.
+/* Stand-in for the Windows system libraries the print assistant calls through P/Invoke (user32, winspool, shell32),
+ * which Linux lacks; App.config maps them to this library with dllmap.
  *   user32    GetDesktopWindow: a fixed non-null handle for the desktop; FindWindow: no window is found.
  *   winspool  OpenPrinterA .. ClosePrinter: a RAW document is collected in memory and, at EndDocPrinter, handed
- *             unchanged to CUPS with `lp -d <printer> -o raw`; OpenPrinterA fails for a printer CUPS does not know. */
+ *             unchanged to CUPS with `lp -d <printer> -o raw`; OpenPrinterA fails for a printer CUPS does not know.
+ *   shell32   ShellExecute: starts <folder>/<file> directly (no shell), in that folder and detached from the caller;
+ *             more than 32 when it started, 2 when the file cannot be started. A Windows path's '\' is read as '/'. */
+#define _GNU_SOURCE
+#include <errno.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <unistd.h>
@@ -98,4 +103,43 @@ int ClosePrinter(void *handle)
     if (!p) return 0;
     free(p->name); free(p->title); free(p->data); free(p);
     return 1;
+}
+
+static char *unix_path(const char *folder, const char *file)
+{
+    size_t size = (folder ? strlen(folder) : 0) + strlen(file) + 2;
+    char *path = malloc(size);
+    if (!folder || !folder[0] || file[0] == '/' || file[0] == '\\') snprintf(path, size, "%s", file);
+    else snprintf(path, size, "%s/%s", folder, file);
+    for (char *c = path; *c; c++) if (*c == '\\') *c = '/';
+    return path;
+}
+
+intptr_t ShellExecute(void *hwnd, const char *operation, const char *file, const char *parameters, const char *folder, int show)
+{
+    (void)hwnd; (void)operation; (void)show;
+    if (!file) return 2;
+    char *dir = folder && folder[0] ? unix_path(0, folder) : 0, *path = unix_path(dir, file);
+    char *argv[] = { path, parameters && parameters[0] ? (char *)parameters : 0, 0 };
+    int report[2], started = 0;
+    if (pipe2(report, O_CLOEXEC) == 0) {
+        pid_t child = fork();
+        if (child == 0) {
+            /* the started program is the grandchild, so no zombie is left to the caller */
+            if (fork() == 0) {
+                setsid();
+                if (!dir || chdir(dir) == 0) execv(path, argv);
+                int e = errno;
+                if (write(report[1], &e, sizeof e)) {}
+                _exit(127);
+            }
+            _exit(0);
+        }
+        close(report[1]);
+        int e;
+        started = child > 0 && waitpid(child, 0, 0) == child && read(report[0], &e, sizeof e) == 0;
+        close(report[0]);
+    }
+    free(path); free(dir);
+    return started ? 42 : 2;
 }
