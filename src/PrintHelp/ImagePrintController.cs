@@ -24,7 +24,9 @@ namespace EltaRia.PrintHelp
             else if (graphicsContext != null)
             {
                 // Mono keeps the open job in the event arguments, not in the controller, so a
-                // later document is handed the first one's.
+                // later document is handed the first one's. Mono then draws the new document with
+                // a Graphics of its own on the same context; the previous one must not be
+                // finalized, which would free the context under the job.
                 var context = graphicsContext.GetValue(this._printEventArgs);
                 var g = context.GetType().GetProperty("Graphics", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(context);
                 GC.SuppressFinalize(g);
