@@ -591,7 +591,7 @@ namespace EltaRia
                     using (var stream = response.GetResponseStream())
                     {
                         byte[] buff = new byte[10240];
-                        FileStream fs = File.Open(saveFilePath , FileMode.OpenOrCreate);
+                        FileStream fs = File.Open(saveFilePath , FileMode.Create);
                         int read = 0;
                         while ((read = stream.Read(buff , 0 , 10240)) != 0)
                         {

@@ -45,6 +45,17 @@ namespace EltaRia.Tests
         public void AComponentThatIsNotInstalledIsDownloadedUnpackedAndStarted()
         {
             var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DwPrintClient");
+            // an earlier, longer package of the same name is overwritten, not left trailing after the new one
+            var package = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Upgrade", "dw.zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(package));
+            File.Delete(package);
+            using (var earlier = System.IO.Compression.ZipFile.Open(package, System.IO.Compression.ZipArchiveMode.Create))
+            using (var entry = earlier.CreateEntry("DwPrintClient/DwPrintClient.exe").Open())
+            {
+                var bytes = new byte[20 * 1024 * 1024];
+                new Random(1).NextBytes(bytes);
+                entry.Write(bytes, 0, bytes.Length);
+            }
             var form = new FrmMain();
             try
             {
