@@ -1,28 +1,22 @@
 using System;
-using System.Diagnostics;
-using System.IO;
+using System.Runtime.InteropServices;
 
 namespace EltaRia.Core
 {
     public static class CoreUtils
     {
+        [DllImport("shell32.dll")]
+        private static extern int ShellExecute(IntPtr hwnd, string lpszOp, string lpszFile, string lpszParams, string lpszDir, int FsShowCmd);
+
         /// <summary>
-        /// 以组件目录为工作目录直接启动组件程序；启动失败只记日志。目录中的 \ 按本系统的分隔符处理
+        /// 以组件目录为工作目录启动组件程序（同窗体所用的 ShellExecute）；启动失败只记日志
         /// </summary>
         public static void ShellExecute(string folder, string exeName)
         {
-            try
+            int result = ShellExecute(IntPtr.Zero, "open", exeName, "", folder, 1);
+            if (result <= 32)
             {
-                folder = folder.Replace('\\', Path.DirectorySeparatorChar);
-                Process.Start(new ProcessStartInfo(Path.Combine(folder, exeName))
-                {
-                    WorkingDirectory = folder,
-                    UseShellExecute = false
-                });
-            }
-            catch (Exception ex)
-            {
-                LogHelper.WriteLog(LogLevel.Error, "启动" + exeName + "失败：" + ex.Message);
+                LogHelper.WriteLog(LogLevel.Error, "启动" + exeName + "失败：" + result);
             }
         }
 
