@@ -3,6 +3,7 @@ using EltaRia.PrintHelp;
 using EltaRia.Properties;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -21,13 +22,13 @@ namespace EltaRia.Tests
     /// </summary>
     public class PrintHelperTests
     {
-        private static readonly string pdfOut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
-        private const string rawOut = "/var/spool/cups-raw";
+        internal static readonly string pdfOut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+        internal const string rawOut = "/var/spool/cups-raw";
 
         /// <summary>
         /// A label PDF whose upper half is black and lower half white, one such page per count.
         /// </summary>
-        private static byte[] Label(int pages)
+        internal static byte[] Label(int pages)
         {
             var stream = new MemoryStream();
             var document = new Document(new iTextSharp.text.Rectangle(288, 432), 0, 0, 0, 0);
@@ -60,7 +61,7 @@ namespace EltaRia.Tests
         /// <summary>
         /// Whether a file that the printer wrote since the given time matches, waiting up to 15 s for it.
         /// </summary>
-        private static bool Printed(string folder, string pattern, DateTime since, Func<string, bool> match)
+        internal static bool Printed(string folder, string pattern, DateTime since, Func<string, bool> match)
         {
             for (int i = 0; i < 150; i++)
             {
@@ -77,7 +78,7 @@ namespace EltaRia.Tests
         /// Whether a printed PDF has the given number of pages, each with a dark upper and a white lower half, as
         /// the labels are drawn: turned or blank pages do not match.
         /// </summary>
-        private static bool Labels(string pdf, int pages)
+        internal static bool Labels(string pdf, int pages)
         {
             var halves = Halves(pdf);
             return halves.Count == pages && halves.All(page => page.Item1 > 0.5 && page.Item2 < 0.1);
@@ -171,6 +172,30 @@ namespace EltaRia.Tests
                 var last = erp.Next(m => (string)m["state"] == "nf1" && (int)m["status"] != (int)PrintResultStatus.打印中 && (int)m["status"] != (int)PrintResultStatus.渲染中, 20);
                 Assert.Equal((int)PrintResultStatus.打印失败, (int)last["status"]);
             }
+        }
+
+        [Fact]
+        public void TwoLocalJobsQueuedAtOnceOnTwoPrintersBothReachTheirPrinter()
+        {
+            var since = DateTime.Now.AddSeconds(-1);
+            var pdf = TestFiles.Served("at-once.pdf", PrintHelperTests.Label(2));
+            var epl = System.Text.Encoding.ASCII.GetBytes("\r\nN\r\nq400\r\nA50,50,0,3,1,1,N,\"AT ONCE\"\r\nP1\r\n");
+            var eplUrl = TestFiles.Served("at-once.epl", epl);
+            var final = new Dictionary<string, PrintResultStatus>();
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(new { cmd = "print", state = "once-pdf", printPlat = PrintPlatEnums.万里牛自定义打印, task = new { printer = "PDF", isScale = true, isRotate = true, logistics = new[] { new { logisticsNo = "O1", pdfUrl = pdf } } } });
+                erp.Send(new { cmd = "print", state = "once-raw", printPlat = PrintPlatEnums.renrinix, task = new { printer = "RAW", logistics = new[] { new { logisticsNo = "O2", pdfUrl = eplUrl } } } });
+                JObject last;
+                while (final.Count < 2 && (last = erp.Next(m => ((string)m["state"]).StartsWith("once-") && m["status"] != null && (int)m["status"] != (int)PrintResultStatus.打印中 && (int)m["status"] != (int)PrintResultStatus.渲染中, 30)) != null)
+                {
+                    final[(string)last["state"]] = (PrintResultStatus)(int)last["status"];
+                }
+            }
+
+            Assert.Equal(new Dictionary<string, PrintResultStatus> { ["once-pdf"] = PrintResultStatus.打印完成, ["once-raw"] = PrintResultStatus.打印完成 }, final);
+            Assert.True(PrintHelperTests.Printed(PrintHelperTests.pdfOut, "*.pdf", since, f => PrintHelperTests.Labels(f, 2)));
+            Assert.True(PrintHelperTests.Printed(PrintHelperTests.rawOut, "*.raw", since, raw => File.ReadAllBytes(raw).SequenceEqual(epl)));
         }
     }
 }

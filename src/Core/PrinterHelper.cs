@@ -11,14 +11,21 @@ namespace EltaRia.Core
     /// </summary>
     public static class PrinterHelper
     {
+        /// <summary>
+        /// Under Mono the installed printers are one shared table: reading the list clears and fills it again,
+        /// and the default printer, a PrinterSettings whose printer is set and a printing job read it. Each of
+        /// these holds this lock, so that print queues running side by side do not meet in it.
+        /// </summary>
+        public static readonly object PrinterListLock = new object();
+
         public static List<string> GetPrintList()
         {
-            return PrinterSettings.InstalledPrinters.Cast<string>().ToList();
+            lock (PrinterListLock) return PrinterSettings.InstalledPrinters.Cast<string>().ToList();
         }
 
         public static string GetDefaultPrinter()
         {
-            return new PrinterSettings().PrinterName;
+            lock (PrinterListLock) return new PrinterSettings().PrinterName;
         }
 
         /// <summary>

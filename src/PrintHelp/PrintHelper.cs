@@ -28,22 +28,25 @@ namespace EltaRia.PrintHelp
         /// </summary>
         public void Print(OutputImage outputImage, string printer, bool isScale = true, bool isRotate = true)
         {
-            string imageType = outputImage.ImageType;
-            if (imageType == "PDF")
+            lock (PrinterHelper.PrinterListLock)
             {
-                PrintPDF(outputImage, printer, isScale, isRotate);
-            }
-            else if (imageType == "EPL" || imageType == "EPL2")
-            {
-                PrintEPL2(outputImage, printer);
-            }
-            else if (imageType == "PNG" || imageType == "JPG")
-            {
-                PrintPNG(outputImage, printer);
-            }
-            else if (imageType == "EMF")
-            {
-                PrintEMF(outputImage, printer);
+                string imageType = outputImage.ImageType;
+                if (imageType == "PDF")
+                {
+                    PrintPDF(outputImage, printer, isScale, isRotate);
+                }
+                else if (imageType == "EPL" || imageType == "EPL2")
+                {
+                    PrintEPL2(outputImage, printer);
+                }
+                else if (imageType == "PNG" || imageType == "JPG")
+                {
+                    PrintPNG(outputImage, printer);
+                }
+                else if (imageType == "EMF")
+                {
+                    PrintEMF(outputImage, printer);
+                }
             }
         }
 

@@ -46,7 +46,8 @@ namespace EltaRia.PrintHelp
         {
             if (this._PagePrinter != null)
             {
-                this._PagePrinter.Dispose();
+                // Ending the job reads its page settings, which Mono checks against the installed printers.
+                lock (Core.PrinterHelper.PrinterListLock) this._PagePrinter.Dispose();
             }
             this._lastImageType = null;
         }
