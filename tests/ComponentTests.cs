@@ -1,4 +1,5 @@
 using EltaRia.Core;
+using EltaRia.Data;
 using EltaRia.Properties;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -18,7 +19,7 @@ namespace EltaRia.Tests
     /// </summary>
     public class ComponentFixture : IDisposable
     {
-        private static readonly string program = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/PrintComponents/bin/Debug/net48/PrintComponents.exe"));
+        internal static readonly string program = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/PrintComponents/bin/Debug/net48/PrintComponents.exe"));
         private readonly List<Process> components = new List<Process>();
 
         public ComponentFixture()
@@ -145,6 +146,51 @@ namespace EltaRia.Tests
             }
             Assert.Contains("waybillCode: PAGES-A", text);
             Assert.Contains("waybillCode: PAGES-B", text);
+        }
+
+        [Theory]
+        [InlineData(PrintPlatEnums.菜鸟, PrintResultStatus.打印完成)]
+        [InlineData(PrintPlatEnums.菜鸟缓存打印, PrintResultStatus.打印成功)]
+        public void WithPreviewBeforePrintingAQuickPrintIsPrintedFromTheComponentsPreview(PrintPlatEnums plat, PrintResultStatus done)
+        {
+            // the component's folder, where it writes its previews, as 检索打印助手 saves it
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "PrintConfig.txt");
+            var saved = File.Exists(file) ? File.ReadAllText(file) : null;
+            MemoryPrintConfig.SavePrintConfig(new List<PrintConfig> { new PrintConfig { PrintPlat = plat, FolderPath = Path.GetDirectoryName(ComponentFixture.program) } });
+            var previewFirst = Settings.Default.IsRunPreviewPrint;
+            Settings.Default.IsRunPreviewPrint = true;
+            var state = "first-preview-" + (int)plat;
+            var since = DateTime.Now.AddSeconds(-1);
+            try
+            {
+                using (var erp = new ErpSession(Settings.Default.WsPort))
+                {
+                    erp.Send(Print(state, plat, false, Bill(state + "-A", type: "KJ"), Bill(state + "-B", type: "KJ")));
+                    var last = Done(erp, state);
+
+                    Assert.Equal(done, (PrintResultStatus)(int)last["status"]);
+                    Assert.Equal(new Dictionary<string, bool> { [state + "-A"] = true, [state + "-B"] = true }, Waybills(last));
+                }
+                // the assistant prints the component's preview as pictures: one page per waybill, not blank
+                Assert.True(PrintHelperTests.Printed(PrintHelperTests.pdfOut, "*.pdf", since, pdf =>
+                {
+                    using (var document = PdfiumViewer.PdfDocument.Load(new MemoryStream(File.ReadAllBytes(pdf))))
+                    {
+                        return document.PageCount == 2 && Enumerable.Range(0, 2).All(page =>
+                        {
+                            using (var image = (System.Drawing.Bitmap)document.Render(page, 200, 280, 72, 72, false))
+                            {
+                                return Enumerable.Range(0, 200 * 280).Any(i => image.GetPixel(i % 200, i / 200).GetBrightness() < 0.5);
+                            }
+                        });
+                    }
+                }));
+            }
+            finally
+            {
+                Settings.Default.IsRunPreviewPrint = previewFirst;
+                if (saved == null) File.Delete(file); else File.WriteAllText(file, saved);
+            }
         }
 
         [Theory]

@@ -142,9 +142,9 @@ namespace EltaRia.Interface
                         {
                             response = new BaseResponse();
                             response.state = printResponse.requestID.Replace("#KJ", "");
-                            if (!this.DicPrintSession.ContainsKey(response.state))
+                            if (!this.DicPrintSession.ContainsKey(printResponse.requestID))
                                 return;
-                            var session = this.DicPrintSession[response.state];
+                            var session = this.DicPrintSession[printResponse.requestID];
                             if (session == null) return;
                             var printerName = "";
                             lock (___LOCK___)
@@ -189,19 +189,19 @@ namespace EltaRia.Interface
                                     };
                                 }
                                 TaskMemoryRequest taskMemoryRequest = null;
-                                // The first "$" segment is taken as the task state and the second
-                                // as the chunk number.
-                                string[] taskArrs = printResponse.requestID.Split('$');
+                                // The last "$" segment of the chunk id is the chunk number, and
+                                // the rest is the task state.
+                                string[] taskArrs = response.state.Split('$');
                                 if (taskArrs != null && taskArrs.Length > 0)
                                 {
                                     lock (___LOCKTask___)
                                     {
-                                        int taskIndex = this.taskMemoryRequests.FindIndex(z => z.state == taskArrs[0]);
+                                        int taskIndex = this.taskMemoryRequests.FindIndex(z => z.state == string.Join("$", taskArrs.Take(taskArrs.Length - 1)));
                                         if (taskIndex >= 0)
                                             taskMemoryRequest = this.taskMemoryRequests[taskIndex];
                                     }
                                 }
-                                int taskN = taskArrs[1].ToInt32();
+                                int taskN = taskArrs[taskArrs.Length - 1].ToInt32();
                                 // The client first sees printing, then rendering, and then
                                 // complete once the local print call returns without throwing.
                                 this.NotifyTaskMemoryStatus(taskMemoryRequest, taskN, PrintStatus.打印中, session);
@@ -731,6 +731,7 @@ namespace EltaRia.Interface
                         if (Properties.Settings.Default.IsRunPreviewPrint)
                         {
                             taskId = request.state + "$" + i + "#KJ"; //22网络打印时使用#KJ后续回传解析
+                            lock (___LOCK___) this.DicPrinter[request.state + "$" + i] = request.task.printer;
                         }
                         // Every chunk id is mapped to the same client session, so a callback for
                         // any chunk can be answered to the client that started the task.
@@ -925,7 +926,7 @@ namespace EltaRia.Interface
                         taskN = taskArrs[taskArrs.Length - 1].ToInt32();
                         lock (___LOCKTask___)
                         {
-                            int taskIndex = this.taskMemoryRequests.FindIndex(z => z.state == taskArrs[0]);
+                            int taskIndex = this.taskMemoryRequests.FindIndex(z => z.state == string.Join("$", taskArrs.Take(taskArrs.Length - 1)));
                             if (taskIndex >= 0)
                                 taskMemoryRequest = this.taskMemoryRequests[taskIndex];
                         }

@@ -179,11 +179,11 @@ namespace EltaRia.Interface
                         {
                             response = new BaseResponse();
                             response.state = proResponse.requestID.Replace("#KJ", "");
-                            if (!this.DicPrintSession.ContainsKey(response.state))
+                            if (!this.DicPrintSession.ContainsKey(proResponse.requestID))
                             {
                                 return;
                             }
-                            SuperWebSocket.WebSocketSession session = this.DicPrintSession[response.state];
+                            SuperWebSocket.WebSocketSession session = this.DicPrintSession[proResponse.requestID];
                             if (session == null)
                             {
                                 return;
@@ -255,21 +255,21 @@ namespace EltaRia.Interface
                                 }
 
                                 TaskMemoryRequest actionBaseTask = null;
-                                string[] taskArrs = proResponse.requestID.Split('$');
+                                string[] taskArrs = response.state.Split('$');
                                 if (taskArrs != null && taskArrs.Length > 0)
                                 {
                                     lock (___LOCKTask___)
                                     {
-                                        // The key rule is the same as in NotifyPrint: the part of
-                                        // the request ID before the first '$'.
-                                        indexForMat = this.taskMemoryRequests.FindIndex(z => z.state == taskArrs[0]);
+                                        // The key rule is the same as in NotifyPrint: the batch ID
+                                        // without its last '$' segment, the batch index.
+                                        indexForMat = this.taskMemoryRequests.FindIndex(z => z.state == string.Join("$", taskArrs.Take(taskArrs.Length - 1)));
                                         if (indexForMat >= 0)
                                         {
                                             actionBaseTask = this.taskMemoryRequests[indexForMat];
                                         }
                                     }
                                 }
-                                int taskIndex = (taskArrs[1]).ToInt32();
+                                int taskIndex = (taskArrs[taskArrs.Length - 1]).ToInt32();
                                 NotifyTaskMemoryStatus(actionBaseTask, taskIndex, PrintStatus.打印中, session);
                                 System.Threading.Thread.Sleep(100);
                                 NotifyTaskMemoryStatus(actionBaseTask, taskIndex, PrintStatus.渲染中, session);
@@ -827,6 +827,7 @@ namespace EltaRia.Interface
                         if (EltaRia.Properties.Settings.Default.IsRunPreviewPrint)
                         {
                             newTaskId = request.state + "$" + printLineIndex.ToString() + "#KJ";
+                            lock (___LOCK___) this.DicPrinter[request.state + "$" + printLineIndex.ToString()] = request.task.printer;
                         }
 
                         lock (___LOCK___)
@@ -1025,9 +1026,7 @@ namespace EltaRia.Interface
                     string refTaskId = string.Join("$", taskArrs.Take(taskArrs.Length - 1));
                     lock (___LOCKTask___)
                     {
-                        // The cached task is looked up by the part before the first '$', so only a
-                        // state without a '$' finds it.
-                        var index = this.taskMemoryRequests.FindIndex(z => z.state == taskArrs[0]);
+                        var index = this.taskMemoryRequests.FindIndex(z => z.state == refTaskId);
                         if (index >= 0)
                         {
                             actionBaseTask = this.taskMemoryRequests[index];
