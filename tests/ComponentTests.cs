@@ -286,17 +286,20 @@ namespace EltaRia.Tests
             }
         }
 
-        [Fact]
-        public void GetPrintAsksTheComponentForTheTasksItTook()
+        [Theory]
+        [InlineData(PrintPlatEnums.小红书)]
+        [InlineData(PrintPlatEnums.得物)]
+        public void GetPrintAsksTheComponentForTheTasksItTook(PrintPlatEnums plat)
         {
+            string asked = "asked-" + (int)plat, never = "never-" + (int)plat;
             using (var erp = new ErpSession(Settings.Default.WsPort))
             {
-                erp.Send(Print("asked", PrintPlatEnums.小红书, false, Bill("ASK-A"), Bill("ASK-B")));
-                Done(erp, "asked");
-                erp.Send(new { cmd = "getPrint", state = "asked", printPlat = PrintPlatEnums.小红书 });
-                var known = erp.Next(m => ((string)m["cmd"]).StartsWith("getPrint") && (string)m["state"] == "asked", 15);
-                erp.Send(new { cmd = "getPrint", state = "never", printPlat = PrintPlatEnums.小红书 });
-                var unknown = erp.Next(m => ((string)m["cmd"]).StartsWith("getPrint") && (string)m["state"] == "never", 15);
+                erp.Send(Print(asked, plat, false, Bill("ASK-A"), Bill("ASK-B")));
+                Done(erp, asked);
+                erp.Send(new { cmd = "getPrint", state = asked, printPlat = plat });
+                var known = erp.Next(m => ((string)m["cmd"]).StartsWith("getPrint") && (string)m["state"] == asked, 15);
+                erp.Send(new { cmd = "getPrint", state = never, printPlat = plat });
+                var unknown = erp.Next(m => ((string)m["cmd"]).StartsWith("getPrint") && (string)m["state"] == never, 15);
 
                 Assert.Equal(PrintResultStatus.打印完成, (PrintResultStatus)(int)known["status"]);
                 Assert.Equal(new[] { "ASK-A", "ASK-B" }, Waybills(known).Keys);

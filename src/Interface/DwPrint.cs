@@ -85,6 +85,44 @@ namespace EltaRia.Interface
             {
                 //目标结构
                 var notifyRequest = receivedMessage.DeJson<Data.DwCommand.BaseResponse>();
+                if (notifyRequest.cmd == "getTaskStatus")
+                {
+                    // The answer to GetPrintResult's query is parked under its requestID, where
+                    // GetPrintResult polls for it, and is not sent to a session.
+                    var taskStatus = receivedMessage.DeJson<Data.CainiaoCommand.GetTaskStatusResponse>();
+                    var getPrintResponse = new GetPrintResponse
+                    {
+                        cmd = "getPrintResult",
+                        state = taskStatus.requestID,
+                        message = taskStatus.msg,
+                        isSuccess = taskStatus.status == "success",
+                        PlatResponse = receivedMessage
+                    };
+                    if (taskStatus.printStatus != null && taskStatus.printStatus.Count > 0 && taskStatus.printStatus[0].detailStatus != null)
+                    {
+                        getPrintResponse.logisticsResults = taskStatus.printStatus[0].detailStatus.Select(z => new GetPrintResponse.LogiticsResult
+                        {
+                            logisticsNo = z.documentID,
+                            status = GetStatus(taskStatus.status, z.status),
+                            isSuccess = GetStatus(taskStatus.status, z.status) != PrintStatus.打印失败,
+                            message = z.msg,
+                            state = taskStatus.printStatus[0].taskID
+                        }).ToList();
+                        getPrintResponse.status = getPrintResponse.logisticsResults.All(z => z.status == PrintStatus.打印完成) ? PrintResultStatus.打印完成
+                            : getPrintResponse.logisticsResults.All(z => z.status == PrintStatus.打印失败) ? PrintResultStatus.打印失败 : PrintResultStatus.打印中;
+                    }
+                    else
+                    {
+                        getPrintResponse.status = PrintResultStatus.打印失败;
+                        getPrintResponse.isSuccess = false;
+                        getPrintResponse.message = "未找到该任务";
+                    }
+                    lock (___LockGetPrintResult___)
+                    {
+                        dicGetPrintResult[getPrintResponse.state] = getPrintResponse;
+                    }
+                    return;
+                }
                 // Routing relies on the result of NotifyPrint, whose state is the component's
                 // requestID, not on the parsed base response.
                 var notifyResponse = NotifyPrint(new NotifyPrintRequest

@@ -147,11 +147,6 @@ namespace PrintComponents
                     CainiaoPrint(s, o, cmd, req, dw);
                     return;
                 case "getTaskStatus":
-                    if (dw)
-                    {
-                        Program.Log("   得物's component answers no getTaskStatus");
-                        return;
-                    }
                     var ids = o["taskID"] is JArray a ? a.Select(x => x.ToString()).ToList() : new List<string> { Str(o, "taskID") ?? req };
                     List<object> found;
                     lock (gate)
