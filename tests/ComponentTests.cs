@@ -124,18 +124,14 @@ namespace EltaRia.Tests
             }
         }
 
-        [Fact]
-        public void TheCainiaoComponentPrintsOnePagePerWaybillWithItsData()
+        /// <summary>
+        /// The text of the PDFs the printer wrote since the given time, once it names every waybill or after 10 s.
+        /// </summary>
+        private static string PrintedText(DateTime since, params string[] waybills)
         {
             var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
-            var since = DateTime.Now.AddSeconds(-1);
-            using (var erp = new ErpSession(Settings.Default.WsPort))
-            {
-                erp.Send(Print("pages", PrintPlatEnums.菜鸟, false, Bill("PAGES-A"), Bill("PAGES-B")));
-                Done(erp, "pages");
-            }
             string text = "";
-            for (int i = 0; i < 100 && !(text.Contains("PAGES-A") && text.Contains("PAGES-B")); i++)
+            for (int i = 0; i < 100 && !waybills.All(text.Contains); i++)
             {
                 Thread.Sleep(100);
                 text = string.Join("\n", Directory.GetFiles(folder, "*.pdf").Where(f => File.GetLastWriteTime(f) >= since).Select(f =>
@@ -144,8 +140,55 @@ namespace EltaRia.Tests
                     return pdftotext.StandardOutput.ReadToEnd();
                 }));
             }
+            return text;
+        }
+
+        [Fact]
+        public void TheCainiaoComponentPrintsOnePagePerWaybillWithItsData()
+        {
+            var since = DateTime.Now.AddSeconds(-1);
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(Print("pages", PrintPlatEnums.菜鸟, false, Bill("PAGES-A"), Bill("PAGES-B")));
+                Done(erp, "pages");
+            }
+            string text = PrintedText(since, "PAGES-A", "PAGES-B");
             Assert.Contains("waybillCode: PAGES-A", text);
             Assert.Contains("waybillCode: PAGES-B", text);
+        }
+
+        [Fact]
+        public void TwoPrintsSentTogetherArePrintedAndGetPrintResultsAnswersEachTask()
+        {
+            var since = DateTime.Now.AddSeconds(-1);
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(new { cmd = "prints", state = "batch", printRequests = new[] { Print("batch-1", PrintPlatEnums.小红书, false, Bill("BATCH-1")), Print("batch-2", PrintPlatEnums.小红书, false, Bill("BATCH-2")) } });
+                var finished = new List<JObject>();
+                for (JObject m; finished.Count < 2 && (m = erp.Next(x => ((string)x["state"])?.StartsWith("batch-") == true && x["status"] != null && (int)x["status"] == (int)PrintResultStatus.打印完成, 30)) != null;)
+                {
+                    finished.Add(m);
+                }
+                erp.Send(new { cmd = "getPrintResults", state = "batch", taskList = new[] { new { state = "batch-1", printPlat = PrintPlatEnums.小红书 }, new { state = "batch-2", printPlat = PrintPlatEnums.小红书 } } });
+                var results = (JArray)erp.Next(m => (string)m["cmd"] == "getPrintResults", 15)["taskResults"];
+
+                Assert.Equal(new[] { "batch-1", "batch-2" }, finished.Select(m => (string)m["state"]).OrderBy(x => x));
+                Assert.Equal(new[] { "batch-1", "batch-2" }, results.Select(r => (string)r["state"]));
+                Assert.All(results, r => Assert.Equal(PrintResultStatus.打印完成, (PrintResultStatus)(int)r["status"]));
+            }
+            string text = PrintedText(since, "BATCH-1", "BATCH-2");
+            Assert.Contains("waybillCode: BATCH-1", text);
+            Assert.Contains("waybillCode: BATCH-2", text);
+        }
+
+        [Fact]
+        public void TestPrintPortSucceedsForARunningComponent()
+        {
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(new { cmd = "testPrintPort", state = "port-xhs", printPlat = PrintPlatEnums.小红书 });
+                Assert.Equal("SUCCESS", (string)erp.Next("port-xhs", 15)["message"]);
+            }
         }
 
         [Theory]

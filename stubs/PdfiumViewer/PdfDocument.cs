@@ -97,33 +97,6 @@ namespace PdfiumViewer
         }
 
         /// <summary>
-        /// Writes the document to the stream; a stream that refuses the bytes is left as it is.
-        /// </summary>
-        public void Save(Stream stream)
-        {
-            Native.WriteBlock write = (IntPtr self, IntPtr block, uint size) =>
-            {
-                try
-                {
-                    var buffer = new byte[size];
-                    Marshal.Copy(block, buffer, 0, (int)size);
-                    stream.Write(buffer, 0, buffer.Length);
-                    return 1;
-                }
-                catch
-                {
-                    return 0;
-                }
-            };
-            var writer = new Native.FileWrite { version = 1, writeBlock = Marshal.GetFunctionPointerForDelegate(write) };
-            lock (pdfium)
-            {
-                Native.FPDF_SaveAsCopy(document, ref writer, 2);
-            }
-            GC.KeepAlive(write);
-        }
-
-        /// <summary>
         /// Draws the page into bounds, given in device pixels of the graphics.
         /// </summary>
         public void Render(int page, Graphics graphics, float dpiX, float dpiY, Rectangle bounds, PdfRenderFlags flags)
@@ -185,16 +158,6 @@ namespace PdfiumViewer
 
         private static class Native
         {
-            [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-            public delegate int WriteBlock(IntPtr self, IntPtr data, uint size);
-
-            [StructLayout(LayoutKind.Sequential)]
-            public struct FileWrite
-            {
-                public int version;
-                public IntPtr writeBlock;
-            }
-
             [DllImport("pdfium")] public static extern void FPDF_InitLibrary();
             [DllImport("pdfium")] public static extern IntPtr FPDF_LoadMemDocument(IntPtr data, int size, string password);
             [DllImport("pdfium")] public static extern uint FPDF_GetLastError();
@@ -207,7 +170,6 @@ namespace PdfiumViewer
             [DllImport("pdfium")] public static extern void FPDFBitmap_FillRect(IntPtr bitmap, int left, int top, int width, int height, uint color);
             [DllImport("pdfium")] public static extern void FPDF_RenderPageBitmap(IntPtr bitmap, IntPtr page, int startX, int startY, int sizeX, int sizeY, int rotate, int flags);
             [DllImport("pdfium")] public static extern void FPDFBitmap_Destroy(IntPtr bitmap);
-            [DllImport("pdfium")] public static extern int FPDF_SaveAsCopy(IntPtr document, ref FileWrite writer, int flags);
             [DllImport("pdfium")] public static extern void FPDF_CloseDocument(IntPtr document);
         }
     }

@@ -36,7 +36,3 @@ namespace Spire.Pdf.Graphics
         Bitmap
     }
 }
-
-namespace Spire.Pdf.Print
-{
-}

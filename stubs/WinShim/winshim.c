@@ -1,6 +1,6 @@
 /* Stand-in for the Windows system libraries the print assistant calls through P/Invoke (user32, winspool, shell32),
  * which Linux lacks; App.config maps them to this library with dllmap.
- *   user32    GetDesktopWindow: a fixed non-null handle for the desktop; FindWindow: no window is found.
+ *   user32    GetDesktopWindow: a fixed non-null handle for the desktop.
  *   winspool  OpenPrinterA .. ClosePrinter: a RAW document is collected in memory and, at EndDocPrinter, handed
  *             unchanged to CUPS with `lp -d <printer> -o raw`; OpenPrinterA fails for a printer CUPS does not know.
  *   shell32   ShellExecute: starts <folder>/<file> directly (no shell), in that folder and detached from the caller;
@@ -16,8 +16,6 @@
 #include <sys/wait.h>
 
 void *GetDesktopWindow(void) { return (void *)(intptr_t)1; }
-
-void *FindWindow(const char *className, const char *windowName) { (void)className; (void)windowName; return 0; }
 
 typedef struct { char *name; char *title; char *data; size_t size; } printer_t;
 typedef struct { const char *docName; const char *outputFile; const char *dataType; } docinfo_t;
