@@ -194,9 +194,10 @@ namespace EltaRia.Interface
                                 string[] taskArrs = response.state.Split('$');
                                 if (taskArrs != null && taskArrs.Length > 0)
                                 {
+                                    string state = string.Join("$", taskArrs.Take(taskArrs.Length - 1));
                                     lock (___LOCKTask___)
                                     {
-                                        int taskIndex = this.taskMemoryRequests.FindIndex(z => z.state == string.Join("$", taskArrs.Take(taskArrs.Length - 1)));
+                                        int taskIndex = this.taskMemoryRequests.FindIndex(z => z.state == state);
                                         if (taskIndex >= 0)
                                             taskMemoryRequest = this.taskMemoryRequests[taskIndex];
                                     }
@@ -924,9 +925,10 @@ namespace EltaRia.Interface
                     if (taskArrs != null && taskArrs.Length > 1)
                     {
                         taskN = taskArrs[taskArrs.Length - 1].ToInt32();
+                        string state = string.Join("$", taskArrs.Take(taskArrs.Length - 1));
                         lock (___LOCKTask___)
                         {
-                            int taskIndex = this.taskMemoryRequests.FindIndex(z => z.state == string.Join("$", taskArrs.Take(taskArrs.Length - 1)));
+                            int taskIndex = this.taskMemoryRequests.FindIndex(z => z.state == state);
                             if (taskIndex >= 0)
                                 taskMemoryRequest = this.taskMemoryRequests[taskIndex];
                         }

@@ -258,11 +258,12 @@ namespace EltaRia.Interface
                                 string[] taskArrs = response.state.Split('$');
                                 if (taskArrs != null && taskArrs.Length > 0)
                                 {
+                                    // The key rule is the same as in NotifyPrint: the batch ID
+                                    // without its last '$' segment, the batch index.
+                                    string refTaskId = string.Join("$", taskArrs.Take(taskArrs.Length - 1));
                                     lock (___LOCKTask___)
                                     {
-                                        // The key rule is the same as in NotifyPrint: the batch ID
-                                        // without its last '$' segment, the batch index.
-                                        indexForMat = this.taskMemoryRequests.FindIndex(z => z.state == string.Join("$", taskArrs.Take(taskArrs.Length - 1)));
+                                        indexForMat = this.taskMemoryRequests.FindIndex(z => z.state == refTaskId);
                                         if (indexForMat >= 0)
                                         {
                                             actionBaseTask = this.taskMemoryRequests[indexForMat];
