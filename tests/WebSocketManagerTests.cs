@@ -183,10 +183,11 @@ namespace EltaRia.Tests
         {
             using (var erp = Session())
             {
-                erp.Send(new { cmd = "print", state = "jd1", printPlat = PrintPlatEnums.京东, task = new { printer = "x", logistics = new[] { new { logisticsNo = "JD1", printDataJson = "{}" } } } });
-                var reply = erp.Next("jd1", 30);
+                // 视频号 is not installed beside the program (it is left for the download job), so no restart can reach it
+                erp.Send(new { cmd = "print", state = "sph1", printPlat = PrintPlatEnums.视频号, task = new { printer = "x", logistics = new[] { new { logisticsNo = "SPH1", printDataJson = "{}" } } } });
+                var reply = erp.Next("sph1", 30);
                 Assert.False((bool)reply["isSuccess"]);
-                // 平台京东打印组件连接异常…, or 客户端连接已断开 when a client made while a component ran is kept
+                // 平台视频号打印组件连接异常…, or 客户端连接已断开 when a client made while a component ran is kept
                 Assert.Contains("连接", (string)reply["message"]);
             }
         }

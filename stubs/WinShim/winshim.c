@@ -3,7 +3,8 @@
  *   user32    GetDesktopWindow: a fixed non-null handle for the desktop.
  *   winspool  OpenPrinterA .. ClosePrinter: a RAW document is collected in memory and, at EndDocPrinter, handed
  *             unchanged to CUPS with `lp -d <printer> -o raw`; OpenPrinterA fails for a printer CUPS does not know.
- *   shell32   ShellExecute: starts <folder>/<file> directly (no shell), in that folder and detached from the caller;
+ *   shell32   ShellExecute: starts <folder>/<file> directly (no shell), in that folder, detached from the caller and
+ *             inheriting none of its handles (such as its listening sockets), as on Windows;
  *             more than 32 when it started, 2 when the file cannot be started. A Windows path's '\' is read as '/'. */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -126,6 +127,8 @@ intptr_t ShellExecute(void *hwnd, const char *operation, const char *file, const
             /* the started program is the grandchild, so no zombie is left to the caller */
             if (fork() == 0) {
                 setsid();
+                if (close_range(3, ~0U, CLOSE_RANGE_CLOEXEC) != 0)
+                    for (long fd = 3, max = sysconf(_SC_OPEN_MAX); fd < max; fd++) fcntl((int)fd, F_SETFD, FD_CLOEXEC);
                 if (!dir || chdir(dir) == 0) execv(path, argv);
                 int e = errno;
                 if (write(report[1], &e, sizeof e)) {}
