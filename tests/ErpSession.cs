@@ -5,6 +5,7 @@ using System.IO;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace EltaRia.Tests
 {
@@ -18,14 +19,16 @@ namespace EltaRia.Tests
 
         public ErpSession(int port)
         {
-            socket.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/"), CancellationToken.None).Wait(5000);
+            // Waited for on the thread pool: a test thread that made a window has the window's synchronization
+            // context, to which the socket's continuations would go while this thread blocks on them.
+            Task.Run(() => socket.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/"), CancellationToken.None)).Wait(5000);
             new Thread(Receive) { IsBackground = true }.Start();
         }
 
         public void Send(object request)
         {
             var json = JObject.FromObject(request).ToString();
-            socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(json)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+            Task.Run(() => socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(json)), WebSocketMessageType.Text, true, CancellationToken.None)).Wait();
         }
 
         /// <summary>
