@@ -239,6 +239,36 @@ namespace EltaRia.Tests
         [Theory]
         [InlineData(PrintPlatEnums.菜鸟)]
         [InlineData(PrintPlatEnums.菜鸟缓存打印)]
+        public void WithPreviewBeforePrintingAPausedPrinterAnswersItsStatusAndPrintsNothing(PrintPlatEnums plat)
+        {
+            var printer = "PAUSED" + (int)plat;
+            Process.Start("lpadmin", "-p " + printer + " -E -v rawfile:/var/spool/cups-raw -m raw").WaitForExit();
+            Process.Start("cupsdisable", printer).WaitForExit();
+            var previewFirst = Settings.Default.IsRunPreviewPrint;
+            Settings.Default.IsRunPreviewPrint = true;
+            var state = "paused-" + (int)plat;
+            try
+            {
+                using (var erp = new ErpSession(Settings.Default.WsPort))
+                {
+                    erp.Send(new { cmd = "print", state, printPlat = plat, task = new { printer, preview = false, platAppId = "app-1", logistics = new[] { Bill(state + "-A", type: "KJ") } } });
+                    var answer = erp.Next(m => ((string)m["state"] ?? "").StartsWith(state) && (bool?)m["isSuccess"] == false, 30);
+
+                    Assert.Equal("打印异常，当前打印机状态：已暂停", (string)answer["message"]);
+                }
+                var jobs = Process.Start(new ProcessStartInfo("lpstat", "-o " + printer) { UseShellExecute = false, RedirectStandardOutput = true });
+                Assert.Equal("", jobs.StandardOutput.ReadToEnd());
+            }
+            finally
+            {
+                Settings.Default.IsRunPreviewPrint = previewFirst;
+                Process.Start("lpadmin", "-x " + printer).WaitForExit();
+            }
+        }
+
+        [Theory]
+        [InlineData(PrintPlatEnums.菜鸟)]
+        [InlineData(PrintPlatEnums.菜鸟缓存打印)]
         [InlineData(PrintPlatEnums.拼多多)]
         [InlineData(PrintPlatEnums.快手)]
         [InlineData(PrintPlatEnums.小红书)]

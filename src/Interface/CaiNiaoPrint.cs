@@ -241,9 +241,11 @@ namespace EltaRia.Interface
                             }
                             else
                             {
+                                response.cmd = "print";
                                 response.PlatResponse = receivedMessage;
                                 response.isSuccess = false;
                                 response.message = "打印异常，当前打印机状态：" + printerStatusText;
+                                session.Send(JsonUtils.ToJson(response));
                             }
 
                         }

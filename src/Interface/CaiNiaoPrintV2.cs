@@ -225,8 +225,10 @@ namespace EltaRia.Interface
                                     break;
                                 default:
                                     printerReady = false;
+                                    response.cmd = "print";
                                     response.isSuccess = false;
                                     response.message = "打印异常，当前打印机状态：" + statusDescription;
+                                    session.Send(JsonUtils.ToJson(response));
                                     break;
                             }
 
