@@ -68,7 +68,7 @@ namespace EltaRia
 
         private void FrmMain_FormClosing(object sender , FormClosingEventArgs e)
         {
-            if (e.CloseReason == CloseReason.UserClosing || e.CloseReason == CloseReason.TaskManagerClosing)
+            if (e.CloseReason == CloseReason.UserClosing || e.CloseReason == CloseReason.TaskManagerClosing || e.CloseReason == CloseReason.WindowsShutDown)
             {
                 ServiceUtils.DoTryCatch("程序关闭" , () =>
                 {
@@ -578,7 +578,7 @@ namespace EltaRia
                     Directory.CreateDirectory(folder);
                 }
                 //获取url中的文件名，并创建唯一的文件名
-                String fileName = Path.GetFileName(dicDownloadUrl[platEnum]);
+                String fileName = Path.GetFileName(new Uri(dicDownloadUrl[platEnum]).AbsolutePath);
                 String savePath = folder+fileName;
                 var saveFilePath = Path.Combine(new string[] { savePath });
                 //开始下载
@@ -591,18 +591,22 @@ namespace EltaRia
                     using (var stream = response.GetResponseStream())
                     {
                         byte[] buff = new byte[10240];
-                        FileStream fs = File.Open(saveFilePath , FileMode.Create);
-                        int read = 0;
-                        while ((read = stream.Read(buff , 0 , 10240)) != 0)
+                        using (FileStream fs = File.Open(saveFilePath , FileMode.Create))
                         {
-                            fs.Write(buff , 0 , read);
-                            value = value + read;
-                            //计算进度
-                            double speed = ((double)value * 100 / (double)total);
-                            //刷新进度条
-                            this.RefreashPro(platEnum , Convert.ToInt32(speed));
+                            int read = 0;
+                            while ((read = stream.Read(buff , 0 , 10240)) != 0)
+                            {
+                                fs.Write(buff , 0 , read);
+                                value = value + read;
+                                //计算进度
+                                double speed = ((double)value * 100 / (double)total);
+                                //刷新进度条，长度未知（-1）时不刷新
+                                if (total > 0)
+                                {
+                                    this.RefreashPro(platEnum , Convert.ToInt32(speed));
+                                }
+                            }
                         }
-                        fs.Close();
                     }
                 }
                 AddLog($"【{platEnum.ToString()}】组件安装包下载完成...");
@@ -1330,6 +1334,11 @@ namespace EltaRia
                 //是否已经下载了组件并且在下载，并且正在下载
                 if (IsNeedDownload(platEnums) && dicDownloadStatus[platEnums]==false)    
                 {
+                    //在启动下载线程前置下载状态，避免连续点击启动两次下载
+                    lock (____LOCK____)
+                    {
+                        dicDownloadStatus[platEnums]=true;
+                    }
                     Thread downloadThread = new Thread(() =>
                     {
                         this.DownloadPlatApp(senderSender , platEnums);

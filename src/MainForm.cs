@@ -76,7 +76,7 @@ namespace EltaRia
         };
         public MainForm()
         {
-            dicPlatPath = JsonUtils.DeJson<Dictionary<int, string>>(Properties.Settings.Default.PlatRunKeyDicStr);
+            dicPlatPath = JsonUtils.DeJson<Dictionary<int, string>>(Properties.Settings.Default.PlatRunKeyDicStr) ?? new Dictionary<int, string>();
             Task.Run(() =>
             {
                 try
@@ -231,9 +231,11 @@ namespace EltaRia
                         if (File.Exists(Path.Combine(platDefaultPath + (platDefaultPath.EndsWith("\\") ? "" : "\\") + attr.ExeName))) //找到平台启动位置
                         {
                             var platPictureBoxControl = GetPrintPlatPictureBoxControl(printPlat);
-                            if (platPictureBoxControl == null) return;
-                            InitPrintPlatImage(platPictureBoxControl, printPlat, false, false);
-                            RemoveProBar(printPlat);
+                            if (platPictureBoxControl != null)
+                            {
+                                InitPrintPlatImage(platPictureBoxControl, printPlat, false, false);
+                                RemoveProBar(printPlat);
+                            }
                         }
                     }
 
@@ -729,7 +731,7 @@ namespace EltaRia
         private bool IsNeedDownload(PrintPlatEnums platEnum)
         {
             var attr = MyDescriptionAttribute.GetAttribute(platEnum);
-            if (attr == null) return false;
+            if (attr == null || !dicPlatPath.ContainsKey((int)platEnum)) return false;
             return !File.Exists(Path.Combine((dicPlatPath[(int)platEnum] + (dicPlatPath[(int)platEnum].EndsWith("\\") ? "" : "\\") + attr.ExeName)));
         }
         /// <summary>
@@ -744,83 +746,92 @@ namespace EltaRia
             try
             {
                 System.Threading.Monitor.Enter(obj, ref lockWasTaken);
+                if (dicDownloadStatus[platEnum]) return;
                 dicDownloadStatus[platEnum] = true;
             }
             finally
             {
                 if (lockWasTaken) System.Threading.Monitor.Exit(obj);
             }
-            string topPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory + saveFilePath);
-            if (!Directory.Exists(topPath))
+            try
             {
-                Directory.CreateDirectory(topPath);
-            }
-            string fileName = Path.GetFileName(dicDownloadUrl[platEnum]);
-            string savePath = topPath + fileName;
-            string localFilePath = Path.Combine(savePath);
-            AddLog("【" + platEnum.ToString() + "】开始下载组件安装包...");
-            using (HttpWebResponse response = HttpUtils.GetResponse(dicDownloadUrl[platEnum], null, 300000))
-            {
-                //打开网络连接
-                long totalLength = response.ContentLength;
-                int readLength = 0;//记录已经读取的长度
-
-                //百分比
-                using (Stream stream = response.GetResponseStream())
+                string topPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory + saveFilePath);
+                if (!Directory.Exists(topPath))
                 {
-                    byte[] bArr = new byte[10 * 1024];
-
-                    //创建本地文件写入流
-                    FileStream fs = File.Open(localFilePath, FileMode.Create);
-                    int size = 0;
-                    while ((size = stream.Read(bArr, 0, 10 * 1024)) != 0)
-                    {
-                        fs.Write(bArr, 0, size);
-                        readLength += size;
-
-                        //计算百分比
-                        double perent = readLength * 100.0 / totalLength;
-                        RefreashPro(platEnum, Convert.ToInt32(perent));
-                    }
-                    fs.Close();
+                    Directory.CreateDirectory(topPath);
                 }
-            }
-            AddLog("【" + platEnum.ToString() + "】组件安装包下载完成...");
-            RemoveProBar(platEnum);
-            new Action(()=> {
-                bool isUnZIPSuccess = false;
-                for (int i = 0; i < 5; i++)
+                string fileName = Path.GetFileName(new Uri(dicDownloadUrl[platEnum]).AbsolutePath);
+                string savePath = topPath + fileName;
+                string localFilePath = Path.Combine(savePath);
+                AddLog("【" + platEnum.ToString() + "】开始下载组件安装包...");
+                using (HttpWebResponse response = HttpUtils.GetResponse(dicDownloadUrl[platEnum], null, 300000))
                 {
-                    try
-                    {
-                        AddLog("【" + platEnum.ToString() + "】正在安装升级包...");
-                        ZIPUtils.UnZIPFile(localFilePath, Path.Combine(AppDomain.CurrentDomain.BaseDirectory), null, true);
-                        AddLog("【" + platEnum.ToString() + "】安装完成！");
-                        isUnZIPSuccess = true;
-                        break;
-                    }
-                    catch (Exception ex)
-                    {
-                        AddLog(ex.ToString());
-                    }
-                    Thread.Sleep(2000);
-                }
+                    //打开网络连接
+                    long totalLength = response.ContentLength;
+                    int readLength = 0;//记录已经读取的长度
 
-                if (isUnZIPSuccess)
-                {
-                    var attr = MyDescriptionAttribute.GetAttribute(platEnum);
+                    //百分比
+                    using (Stream stream = response.GetResponseStream())
+                    {
+                        byte[] bArr = new byte[10 * 1024];
+
+                        //创建本地文件写入流
+                        using (FileStream fs = File.Open(localFilePath, FileMode.Create))
+                        {
+                            int size = 0;
+                            while ((size = stream.Read(bArr, 0, 10 * 1024)) != 0)
+                            {
+                                fs.Write(bArr, 0, size);
+                                readLength += size;
+
+                                //计算百分比，长度未知（-1）时不刷新
+                                double perent = readLength * 100.0 / totalLength;
+                                if (totalLength > 0) RefreashPro(platEnum, Convert.ToInt32(perent));
+                            }
+                        }
+                    }
+                }
+                AddLog("【" + platEnum.ToString() + "】组件安装包下载完成...");
+                RemoveProBar(platEnum);
+                new Action(()=> {
+                    bool isUnZIPSuccess = false;
+                    for (int i = 0; i < 5; i++)
+                    {
+                        try
+                        {
+                            AddLog("【" + platEnum.ToString() + "】正在安装升级包...");
+                            ZIPUtils.UnZIPFile(localFilePath, Path.Combine(AppDomain.CurrentDomain.BaseDirectory), null, true);
+                            AddLog("【" + platEnum.ToString() + "】安装完成！");
+                            isUnZIPSuccess = true;
+                            break;
+                        }
+                        catch (Exception ex)
+                        {
+                            AddLog(ex.ToString());
+                        }
+                        Thread.Sleep(2000);
+                    }
+
+                    if (isUnZIPSuccess)
+                    {
+                        var attr = MyDescriptionAttribute.GetAttribute(platEnum);
                     
-                    if (attr != null)
-                    {
-                        AddLog("正在启动程序！");
-                        dicPlatPath[(int)platEnum] = Path.Combine(AppDomain.CurrentDomain.BaseDirectory +  attr.FilePath);
-                        ShellExecute(IntPtr.Zero, "open", attr.ExeName, "", dicPlatPath[(int)platEnum], 1);
-                        Properties.Settings.Default.PlatRunKeyDicStr = JsonUtils.ToJson(dicPlatPath);
-                        Properties.Settings.Default.Save();
-                        InitPrintPlatImage(picBox, platEnum, false, false);
+                        if (attr != null)
+                        {
+                            AddLog("正在启动程序！");
+                            dicPlatPath[(int)platEnum] = Path.Combine(AppDomain.CurrentDomain.BaseDirectory +  attr.FilePath);
+                            ShellExecute(IntPtr.Zero, "open", attr.ExeName, "", dicPlatPath[(int)platEnum], 1);
+                            Properties.Settings.Default.PlatRunKeyDicStr = JsonUtils.ToJson(dicPlatPath);
+                            Properties.Settings.Default.Save();
+                            InitPrintPlatImage(picBox, platEnum, false, false);
+                        }
                     }
-                }
-            }).BeginInvoke(null,null);
+                }).BeginInvoke(null,null);
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteLog(LogLevel.Error, ex.ToString());
+            }
             obj = ____LOCK____;
             lockWasTaken = false;
             try

@@ -12,20 +12,22 @@ namespace EltaRia.Tests
         private static readonly string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "PrintConfig.txt");
 
         [Fact]
-        public void SavedFoldersAreLoadedBackAndAnEmptyListKeepsThem()
+        public void SavedFoldersAreLoadedBackAndAnEmptyListClearsThem()
         {
             MemoryPrintConfig.SavePrintConfig(new List<PrintConfig>
             {
                 new PrintConfig { PrintPlat = PrintPlatEnums.菜鸟, FolderPath = "/opt/cn" },
                 new PrintConfig { PrintPlat = PrintPlatEnums.快手, FolderPath = "/opt/ks" }
             });
-            MemoryPrintConfig.SavePrintConfig(new List<PrintConfig>());
 
             var loaded = MemoryPrintConfig.LoadPrintConfig();
 
             Assert.Equal(2, loaded.Count);
             Assert.Equal(PrintPlatEnums.快手, loaded[1].PrintPlat);
             Assert.Equal("/opt/ks", loaded[1].FolderPath);
+
+            MemoryPrintConfig.SavePrintConfig(new List<PrintConfig>());
+            Assert.Empty(MemoryPrintConfig.LoadPrintConfig());
         }
 
         [Fact]

@@ -280,8 +280,51 @@ namespace EltaRia.Tests
             }
         }
 
-        [Fact]
-        public void AComponentThatIsNotInstalledIsDownloadedUnpackedAndStarted()
+        /// <summary>
+        /// A proxy for the program's web requests that passes each on to the download host, and gives the 得物 URL
+        /// of the update file a query, as a host that versions its files does.
+        /// </summary>
+        private static System.Net.Sockets.TcpListener QueryAddingProxy()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var reader = new StreamReader(stream, Encoding.ASCII);
+                            var url = reader.ReadLine().Split(' ')[1];
+                            while (reader.ReadLine() != "")
+                            {
+                            }
+                            var body = new System.Net.WebClient { Proxy = null }.DownloadData(url);
+                            if (url.EndsWith("UpgradeClient.xml"))
+                            {
+                                body = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(body).Replace("dw.zip<", "dw.zip?v=2.1<"));
+                            }
+                            var head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                            stream.Write(head, 0, head.Length);
+                            stream.Write(body, 0, body.Length);
+                        }
+                    }
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    // the test stopped the listener
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AComponentThatIsNotInstalledIsDownloadedUnpackedAndStarted(bool queryInItsUrl)
         {
             var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DwPrintClient");
             // an earlier, longer package of the same name is overwritten, not left trailing after the new one
@@ -294,6 +337,12 @@ namespace EltaRia.Tests
                 var bytes = new byte[20 * 1024 * 1024];
                 new Random(1).NextBytes(bytes);
                 entry.Write(bytes, 0, bytes.Length);
+            }
+            var proxy = queryInItsUrl ? QueryAddingProxy() : null;
+            var defaultProxy = System.Net.WebRequest.DefaultWebProxy;
+            if (proxy != null)
+            {
+                System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:" + ((System.Net.IPEndPoint)proxy.LocalEndpoint).Port + "/");
             }
             var form = new FrmMain();
             try
@@ -314,6 +363,8 @@ namespace EltaRia.Tests
             }
             finally
             {
+                System.Net.WebRequest.DefaultWebProxy = defaultProxy;
+                proxy?.Stop();
                 System.Diagnostics.Process.GetProcessesByName("DwPrintClient").ToList().ForEach(p => { p.Kill(); p.WaitForExit(5000); });
                 form.Close();
                 if (Directory.Exists(folder))

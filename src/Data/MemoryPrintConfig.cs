@@ -62,9 +62,7 @@ namespace EltaRia.Data
                 {
                     Directory.CreateDirectory(savePath);
                 }
-                // A null or empty list is not written, so the previous file stays and removing
-                // every config does not persist.
-                if (configs != null && configs.Count > 0)
+                if (configs != null)
                 {
                     System.IO.File.WriteAllText(fileVideoShowConfig, JsonUtils.ToJson(configs), Encoding.UTF8);
                 }
