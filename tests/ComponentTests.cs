@@ -287,6 +287,17 @@ namespace EltaRia.Tests
             }
         }
 
+        [Fact]
+        public void AnAikucunWaybillWithoutItsNumberFailsTheTaskTheSessionWasToldIsSent()
+        {
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(Print("akc-no-number", PrintPlatEnums.爱库存, false, Bill(null, plat: PrintPlatEnums.爱库存)));
+
+                Assert.Equal(PrintResultStatus.打印失败, (PrintResultStatus)(int)Done(erp, "akc-no-number")["status"]);
+            }
+        }
+
         [Theory]
         [InlineData(PrintPlatEnums.得物)]
         [InlineData(PrintPlatEnums.华为)]

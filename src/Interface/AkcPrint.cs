@@ -147,7 +147,7 @@ namespace EltaRia.Interface
 
 
                 // Runs in the background so Print returns at once. DoTryCatch above does not see
-                // exceptions thrown inside this task.
+                // exceptions thrown inside this task; the continuation below reports them.
                 Task.Run(() =>
                 {
                     Func<object, NotifyPrintResponse.LogiticsResult> fun = (_info) =>
@@ -167,20 +167,20 @@ namespace EltaRia.Interface
                         // 600 polls × 100 ms ≈ 60 s per waybill before it is reported as "打印超时".
                         for (int j = 0; j < 600; j++)
                         {
-                            if (DicRequestLogisticNo.ContainsKey(info.logisticsNo))
+                            lock (___LOCKRESULT___)
                             {
-                                var res = DicRequestLogisticNo[info.logisticsNo];
-                                // "00000" is the only code treated as success.
-                                result.isSuccess = (res.code == "00000");
-                                result.message = res.message;
-                                result.status = (res.code == "00000") ? PrintStatus.打印成功 : PrintStatus.打印失败;
-                                lock (___LOCKRESULT___)
+                                if (DicRequestLogisticNo.ContainsKey(info.logisticsNo))
                                 {
+                                    var res = DicRequestLogisticNo[info.logisticsNo];
+                                    // "00000" is the only code treated as success.
+                                    result.isSuccess = (res.code == "00000");
+                                    result.message = res.message;
+                                    result.status = (res.code == "00000") ? PrintStatus.打印成功 : PrintStatus.打印失败;
                                     // Removing the entry lets the same logisticsNo be printed
                                     // again later; otherwise its next push would fail on Add.
                                     DicRequestLogisticNo.Remove(info.logisticsNo);
+                                    break;
                                 }
-                                break;
                             }
 
                             System.Threading.Thread.Sleep(100);
@@ -192,6 +192,12 @@ namespace EltaRia.Interface
                     foreach (var item in request.task.logistics)
                     {
                         LogHelper.WriteLog(LogLevel.Info, request.printPlat.ToString() + ": 请求: " + item.printDataJson);
+                        lock (___LOCKRESULT___)
+                        {
+                            // A result that came after an earlier poller of this waybill timed out
+                            // is not this print's result.
+                            DicRequestLogisticNo.Remove(item.logisticsNo);
+                        }
                         socketClient.SendMessage(item.printDataJson, 5000, false);
                         // Created unstarted with item as its state, so each poller gets its own
                         // waybill. A result pushed before its poller starts stays in the
@@ -277,7 +283,33 @@ namespace EltaRia.Interface
                             session.Send(notifyPrint.ToJson());
                         }
                     }
-                });
+                }).ContinueWith(t =>
+                {
+                    LogHelper.WriteLog(LogLevel.Error, request.printPlat.ToString() + ": 打印:" + t.Exception.ToString());
+                    var notifyPrint = new NotifyPrintResponse()
+                    {
+                        printPlat = request.printPlat,
+                        isSuccess = false,
+                        cmd = "notifyPrintResult",
+                        message = t.Exception.InnerException.ToString(),
+                        state = request.state,
+                        status = PrintResultStatus.打印失败,
+                        logisticsResults = request.task.logistics.Select(p => new NotifyPrintResponse.LogiticsResult
+                        {
+                            logisticsNo = p.logisticsNo,
+                            billId = p.billId,
+                            status = PrintStatus.打印失败,
+                            isSuccess = false,
+                            storageId = p.storageId,
+                            tradeId = p.tradeId
+                        }).ToList()
+                    };
+                    AddMemeryPrintResult(notifyPrint);
+                    if (session != null && session.Connected)
+                    {
+                        session.Send(notifyPrint.ToJson());
+                    }
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }, (ex) =>
             {
                 response.isSuccess = false;

@@ -67,7 +67,15 @@ namespace EltaRia.Interface
                         if (dicTaskLogistics.ContainsKey(cmdResponse.requestId))
                         {
                             logisticss = dicTaskLogistics[cmdResponse.requestId];
+                            dicTaskLogistics.Remove(cmdResponse.requestId);
                         }
+                    }
+                    //每个请求只有这一个回复，取出会话后即移除
+                    WebSocketSession printSession;
+                    lock (___LOCK___)
+                    {
+                        DicPrintSession.TryGetValue(cmdResponse.requestId, out printSession);
+                        DicPrintSession.Remove(cmdResponse.requestId);
                     }
                     if (cmdResponse.resultCode == "0")
                     {
@@ -106,14 +114,14 @@ namespace EltaRia.Interface
                             }).ToList(),
                             PlatResponse = receivedMessage
                         };
-                        if (DicPrintSession[response.state] != null && DicPrintSession[response.state].Connected)
+                        if (printSession != null && printSession.Connected)
                         {
-                            DicPrintSession[response.state].Send(JsonUtils.ToJson(printingResp));
+                            printSession.Send(JsonUtils.ToJson(printingResp));
                         }
                         LogHelper.WriteLog(LogLevel.Info, PrintPlat.ToString() + "-" + response.cmd + "回传: " + JsonUtils.ToJson(printingResp));
-                        if (DicPrintSession[response.state] != null && DicPrintSession[response.state].Connected)
+                        if (printSession != null && printSession.Connected)
                         {
-                            DicPrintSession[response.state].Send(JsonUtils.ToJson(response));
+                            printSession.Send(JsonUtils.ToJson(response));
                         }
                         LogHelper.WriteLog(LogLevel.Info, PrintPlat.ToString() + "-" + response.cmd + "回传: " + JsonUtils.ToJson(response));
                         return;
@@ -139,9 +147,9 @@ namespace EltaRia.Interface
                             PlatResponse = receivedMessage
                         };
                     }
-                    if (DicPrintSession[response.state] != null && DicPrintSession[response.state].Connected)
+                    if (printSession != null && printSession.Connected)
                     {
-                        DicPrintSession[response.state].Send(JsonUtils.ToJson(response));
+                        printSession.Send(JsonUtils.ToJson(response));
                     }
                 }
             });

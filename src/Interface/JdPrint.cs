@@ -74,13 +74,18 @@ namespace EltaRia.Interface
                 var ResponseObj = receivedMessage.DeJson<Data.CainiaoCommand.BaseResponse>();
                 var messageResponse = NotifyPrint(new NotifyPrintRequest { notifyData = receivedMessage, printPlat = PrintPlat });
                 messageResponse.PlatResponse = receivedMessage;
-                if (messageResponse.isSuccess && !string.IsNullOrEmpty(messageResponse.previewFile) && DicPrintSession.ContainsKey(messageResponse.state))
+                SuperWebSocket.WebSocketSession printSession;
+                lock (___LOCK___)
+                {
+                    DicPrintSession.TryGetValue(messageResponse.state, out printSession);
+                }
+                if (messageResponse.isSuccess && !string.IsNullOrEmpty(messageResponse.previewFile) && printSession != null)
                 {//返回打印成功
                     //兼容新协议
                     messageResponse.cmd = "print";
-                    if (DicPrintSession[messageResponse.state] != null && DicPrintSession[messageResponse.state].Connected)
+                    if (printSession.Connected)
                     {
-                        DicPrintSession[messageResponse.state].Send(messageResponse.ToJson());
+                        printSession.Send(messageResponse.ToJson());
                     }
                     LogHelper.WriteLog(LogLevel.Info, $"{messageResponse.printPlat}-{messageResponse.cmd}回传: {messageResponse.ToJson()}");
                     lock (___LOCK___)
@@ -98,20 +103,21 @@ namespace EltaRia.Interface
                         var logisticsResults = new NotifyPrintResponse { printPlat = messageResponse.printPlat, isSuccess = messageResponse.isSuccess, cmd = messageResponse.cmd, message = messageResponse.message, state = messageResponse.state, status = messageResponse.status == PrintResultStatus.打印完成 ? PrintResultStatus.渲染中 : messageResponse.status, logisticsResults = messageResponse.logisticsResults.Select(p => { return new NotifyPrintResponse.LogiticsResult { isSuccess = p.isSuccess, logisticsNo = p.logisticsNo, message = p.message, seq = p.seq, status = p.status == PrintStatus.打印完成 ? PrintStatus.渲染中:p.status }; }).ToList(),
                             code = string.IsNullOrEmpty(messageResponse.message) ? "" : (messageResponse.message.Contains("重复")|| messageResponse.message.Contains("redefined") ? "205": ""), PlatResponse = receivedMessage
                         };
-                        if (DicPrintSession[messageResponse.state] != null && DicPrintSession[messageResponse.state].Connected)
+                        if (printSession != null && printSession.Connected)
                         {
-                            DicPrintSession[messageResponse.state].Send(logisticsResults.ToJson());
+                            printSession.Send(logisticsResults.ToJson());
                         }
                         LogHelper.WriteLog(LogLevel.Info, $"{PrintPlat}-{messageResponse.cmd}回传: {logisticsResults.ToJson()}");
                     }
-                    if (DicPrintSession[messageResponse.state] != null && DicPrintSession[messageResponse.state].Connected)
+                    if (printSession != null && printSession.Connected)
                     {
-                        DicPrintSession[messageResponse.state].Send(messageResponse.ToJson());
+                        printSession.Send(messageResponse.ToJson());
                     }
                     LogHelper.WriteLog(LogLevel.Info, $"{PrintPlat}-{messageResponse.cmd}回传: {messageResponse.ToJson()}");
                     lock (___LOCK___)
                     {
-                        if (DicPrintSession.ContainsKey(messageResponse.state))
+                        //打印中的过程通知之后还有结果通知，会话保留到结果
+                        if (messageResponse.status != PrintResultStatus.打印中 && DicPrintSession.ContainsKey(messageResponse.state))
                         {
                             DicPrintSession.Remove(messageResponse.state);
                         }
@@ -234,6 +240,14 @@ namespace EltaRia.Interface
                 string printJdJson = printJd.ToJson() ;
                 LogHelper.WriteLog(LogLevel.Info, request.printPlat.ToString() + ": 请求: " + printJdJson);
                 var result = socketClient.SendMessage(printJdJson, 5000, false);
+                if (result != "SUCCESS")
+                {
+                    //未发出的任务不会有通知
+                    lock (___LOCK___)
+                    {
+                        DicPrintSession.Remove(request.state);
+                    }
+                }
                 response.message = result;
                 response.isSuccess = result == "SUCCESS" ? true : false;
                 response.code = result == "SUCCESS" ? "" : "connect_faild";

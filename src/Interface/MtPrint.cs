@@ -56,13 +56,18 @@ namespace EltaRia.Interface
                     printPlat = this.PrintPlat
                 });
                 notifyResponse.PlatResponse = receivedMessage;
+                WebSocketSession printSession;
+                lock (___LOCK___)
+                {
+                    this.DicPrintSession.TryGetValue(notifyResponse.state, out printSession);
+                }
 
-                if (notifyResponse.isSuccess && !string.IsNullOrEmpty(notifyResponse.previewFile) && this.DicPrintSession.ContainsKey(notifyResponse.state))
+                if (notifyResponse.isSuccess && !string.IsNullOrEmpty(notifyResponse.previewFile) && printSession != null)
                 {
                     notifyResponse.cmd = "print";
-                    if (this.DicPrintSession[notifyResponse.state] != null && this.DicPrintSession[notifyResponse.state].Connected)
+                    if (printSession.Connected)
                     {
-                        this.DicPrintSession[notifyResponse.state].Send(JsonUtils.ToJson(notifyResponse));
+                        printSession.Send(JsonUtils.ToJson(notifyResponse));
                     }
                     LogHelper.WriteLog(LogLevel.Info, $"{notifyResponse.printPlat.ToString()}-{notifyResponse.cmd}回传: {JsonUtils.ToJson(notifyResponse)}");
                     lock (___LOCK___)
@@ -95,16 +100,16 @@ namespace EltaRia.Interface
                             }).ToList(),
                             PlatResponse = receivedMessage
                         };
-                        if (this.DicPrintSession[notifyResponse.state] != null && this.DicPrintSession[notifyResponse.state].Connected)
+                        if (printSession != null && printSession.Connected)
                         {
-                            this.DicPrintSession[notifyResponse.state].Send(JsonUtils.ToJson(renderResponse));
+                            printSession.Send(JsonUtils.ToJson(renderResponse));
                         }
                         LogHelper.WriteLog(LogLevel.Info, $"{this.PrintPlat.ToString()}-{notifyResponse.cmd}回传: {JsonUtils.ToJson(renderResponse)}");
                     }
 
-                    if (this.DicPrintSession[notifyResponse.state] != null && this.DicPrintSession[notifyResponse.state].Connected)
+                    if (printSession != null && printSession.Connected)
                     {
-                        this.DicPrintSession[notifyResponse.state].Send(JsonUtils.ToJson(notifyResponse));
+                        printSession.Send(JsonUtils.ToJson(notifyResponse));
                     }
                     LogHelper.WriteLog(LogLevel.Info, $"{this.PrintPlat.ToString()}-{notifyResponse.cmd}回传: {JsonUtils.ToJson(notifyResponse)}");
                     lock (___LOCK___)
@@ -154,6 +159,14 @@ namespace EltaRia.Interface
                 string json = JsonUtils.ToJson(printParam);
                 LogHelper.WriteLog(LogLevel.Info, $"{request.printPlat.ToString()}: 请求: {json}");
                 string res = socketClient.SendMessage(json, 5000, false);
+                if (res != "SUCCESS")
+                {
+                    //未发出的任务不会有通知
+                    lock (___LOCK___)
+                    {
+                        this.DicPrintSession.Remove(request.state);
+                    }
+                }
                 response.message = res;
                 response.isSuccess = res == "SUCCESS" ? true : false;
                 response.code = res == "SUCCESS" ? "" : "connect_faild";

@@ -76,10 +76,15 @@ namespace EltaRia.Interface
                 BaseResponse response = null;
                 var notify = true;       //是否回传
                 var notifyAllStatus = true;      //所有的状态都回传，包括打印中
+                WebSocketSession printSession = null;
                 switch (baseResponse.command)
                 {
                     case "print":
                         var printResponse = JsonUtils.DeJson<Data.SPHCommand.PrintResponse>(receivedMessage);
+                        lock (___LOCK___)
+                        {
+                            DicPrintSession.TryGetValue(printResponse.requestID, out printSession);
+                        }
                         // A print reply with no results means the requestID was rejected as a
                         // duplicate; every waybill stored for that request is reported failed with
                         // code 205.
@@ -159,9 +164,9 @@ namespace EltaRia.Interface
                                 // succeeds a 渲染中 notice is sent and stored before the 打印完成 reply,
                                 // keeping the client's status sequence the same as on other
                                 // platforms.
-                                if (DicPrintSession[response.state] != null && DicPrintSession[response.state].Connected)
+                                if (printSession != null && printSession.Connected)
                                 {
-                                    DicPrintSession[response.state].Send(JsonUtils.ToJson(renderdResponse));
+                                    printSession.Send(JsonUtils.ToJson(renderdResponse));
                                 }
 
                                 AddMemeryPrintResult(renderdResponse);
@@ -176,14 +181,14 @@ namespace EltaRia.Interface
 
                 // Replies are relayed only to a client that registered this requestID through
                 // Print.
-                if (response != null && DicPrintSession.ContainsKey(response.state) && notify)
+                if (response != null && printSession != null && notify)
                 {
                     //log
                     LogHelper.WriteLog(LogLevel.Info, $"{PrintPlat.ToString()}-{response.cmd}"+ "回传: " + JsonUtils.ToJson(response));
 
-                    if (DicPrintSession[response.state] != null && DicPrintSession[response.state].Connected)
+                    if (printSession.Connected)
                     {
-                        DicPrintSession[response.state].Send(JsonUtils.ToJson(response));
+                        printSession.Send(JsonUtils.ToJson(response));
                     }
                     // In this handler cmd is always "notifyPrintResult" and notifyAllStatus is
                     // always true, so the session is dropped after the first relayed reply; a

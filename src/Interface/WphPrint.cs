@@ -137,7 +137,12 @@ namespace EltaRia.Interface
 
                 // Replies are routed only for states registered by Print or SetPrinterConfig. A
                 // reply with an unknown state is neither sent nor logged here.
-                if (resposne != null && DicPrintSession.ContainsKey(resposne.state))
+                WebSocketSession printSession;
+                lock (___LOCK___)
+                {
+                    DicPrintSession.TryGetValue(resposne.state, out printSession);
+                }
+                if (resposne != null && printSession != null)
                 {
                     //打印结果通知时先回传渲染中状态
                     if (resposne.cmd == "notifyPrintResult" && resposne.isSuccess
@@ -166,18 +171,18 @@ namespace EltaRia.Interface
                         AddMemeryPrintResult(comResponse);
                         // A session that is gone or disconnected just misses the message. The log
                         // line below is still written.
-                        if (DicPrintSession[resposne.state] != null && DicPrintSession[resposne.state].Connected)
+                        if (printSession.Connected)
                         {
-                            DicPrintSession[resposne.state].Send(JsonUtils.ToJson(comResponse));
+                            printSession.Send(JsonUtils.ToJson(comResponse));
                         }
                         LogHelper.WriteLog(LogLevel.Info, this.PrintPlat.ToString() + "-" + resposne.cmd + "回传: " + JsonUtils.ToJson(comResponse));
                         // The actual reply is recorded after the rendering copy, so the record
                         // order matches the order in which the session receives them.
                         AddMemeryPrintResult((NotifyPrintResponse)resposne);
                     }
-                    if (DicPrintSession[resposne.state] != null && DicPrintSession[resposne.state].Connected)
+                    if (printSession.Connected)
                     {
-                        DicPrintSession[resposne.state].Send(JsonUtils.ToJson(resposne));
+                        printSession.Send(JsonUtils.ToJson(resposne));
                     }
                     LogHelper.WriteLog(LogLevel.Info, this.PrintPlat.ToString() + "-" + resposne.cmd + "回传: " + JsonUtils.ToJson(resposne));
                 }
