@@ -125,6 +125,7 @@ namespace EltaRia.Data
             public string printer { set; get; }
             public string taskID { set; get; }
             public string taskStatus { set; get; }
+            public string msg { set; get; }
 
             /// <summary>
             /// A single object, not a list as in NotifyPrintResult, so this form reports one

@@ -142,9 +142,8 @@ namespace EltaRia.Interface
                         {
                             response = new BaseResponse();
                             response.state = printResponse.requestID.Replace("#KJ", "");
-                            if (!this.DicPrintSession.ContainsKey(printResponse.requestID))
-                                return;
-                            var session = this.DicPrintSession[printResponse.requestID];
+                            WebSocketSession session;
+                            lock (___LOCK___) this.DicPrintSession.TryGetValue(printResponse.requestID, out session);
                             if (session == null) return;
                             var printerName = "";
                             lock (___LOCK___)
@@ -187,6 +186,8 @@ namespace EltaRia.Interface
                                         isSuccess = false,
                                         PlatResponse = receivedMessage
                                     };
+                                    session.Send(JsonUtils.ToJson(response));
+                                    return;
                                 }
                                 TaskMemoryRequest taskMemoryRequest = null;
                                 // The last "$" segment of the chunk id is the chunk number, and
@@ -290,11 +291,13 @@ namespace EltaRia.Interface
 
                             // A success with no preview URL is held back. Only failures, or
                             // results that carry a preview, reach the client from this point.
-                            if (response.isSuccess && string.IsNullOrEmpty(printResponse.previewURL))
+                            if (response.isSuccess && string.IsNullOrEmpty(previewURL))
                                 isFresponseReturn = false;
-                            if (response != null && this.DicPrintSession.ContainsKey(response.state) && isFresponseReturn && this.DicPrintSession[response.state] != null && this.DicPrintSession[response.state].Connected)
+                            WebSocketSession chunkSession;
+                            lock (___LOCK___) this.DicPrintSession.TryGetValue(response.state, out chunkSession);
+                            if (isFresponseReturn && chunkSession != null && chunkSession.Connected)
                             {
-                                this.DicPrintSession[response.state].Send(JsonUtils.ToJson(response));
+                                chunkSession.Send(JsonUtils.ToJson(response));
                             }
                             // This returns before the shared send at the end. The session entry is
                             // therefore kept here even on failure, and later callbacks for the
@@ -326,7 +329,7 @@ namespace EltaRia.Interface
                                 PlatResponse = receivedMessage
                             };
                             AddMemeryPrintResult(response as PrintResponse);
-                            if (response.isSuccess && string.IsNullOrEmpty(printResponse.previewURL))
+                            if (response.isSuccess && string.IsNullOrEmpty(previewURL))
                                 isFresponseReturn = false;
                         }
 
@@ -405,13 +408,18 @@ namespace EltaRia.Interface
                 }
                
 
-                if (response != null && this.DicPrintSession.ContainsKey(response.state) && isResponseReturn && isFresponseReturn)
+                WebSocketSession printSession = null;
+                if (response != null)
+                {
+                    lock (___LOCK___) this.DicPrintSession.TryGetValue(response.state, out printSession);
+                }
+                if (printSession != null && isResponseReturn && isFresponseReturn)
                 {
                     response.PlatResponse = receivedMessage;
                     LogHelper.WriteLog(LogLevel.Info, this.PrintPlat.ToString() + "-" + response.cmd + "回传: " + JsonUtils.ToJson(response));
-                    if (this.DicPrintSession[response.state] != null && this.DicPrintSession[response.state].Connected)
+                    if (printSession.Connected)
                     {
-                        this.DicPrintSession[response.state].Send(JsonUtils.ToJson(response));
+                        printSession.Send(JsonUtils.ToJson(response));
                     }
                     // The session is dropped once a result is final: any failure, or any non-print
                     // reply. A successful print keeps its session so that later progress
@@ -438,16 +446,21 @@ namespace EltaRia.Interface
         {
             if (taskMemoryRequest != null && taskIndex >= 0)
             {
-                // Each chunk index owns a window of 20 entries: chunk 2 marks entries 40 to 59.
-                // The loop stops early at the end of the list, so a short last chunk touches only
-                // the entries it has.
-                for (int i = taskIndex * 20; i < (taskIndex + 1) * 20; i++)
+                // Each chunk index owns a window of TaskLogisticsCount entries, as Print splits
+                // them: with 20, chunk 2 marks entries 40 to 59. The loop stops early at the end of
+                // the list, so a short last chunk touches only the entries it has.
+                for (int i = taskIndex * Settings.Default.TaskLogisticsCount; i < (taskIndex + 1) * Settings.Default.TaskLogisticsCount; i++)
                 {
                     if (taskMemoryRequest.logistics.Count <= i) break;
                     taskMemoryRequest.logistics[i].isComplete = true;
                     taskMemoryRequest.logistics[i].status = status;
                     taskMemoryRequest.logistics[i].isSuccess = true;
                 }
+            }
+            if (taskMemoryRequest == null)
+            {
+                //内存中没有该任务，没有可回传的状态
+                return;
             }
             var response = new NotifyPrintResponse()
             {
@@ -524,17 +537,18 @@ namespace EltaRia.Interface
                     using (var s = res.GetResponseStream())
                     {
                         byte[] bytes = new byte[1024 * 10];
-                        FileStream fs = File.Open(newfile, FileMode.OpenOrCreate);
-                        while (true)
+                        using (FileStream fs = File.Open(newfile, FileMode.OpenOrCreate))
                         {
-                            int l = s.Read(bytes, 0, 1024 * 10);
-                            if (l == 0)
+                            while (true)
                             {
-                                break;
+                                int l = s.Read(bytes, 0, 1024 * 10);
+                                if (l == 0)
+                                {
+                                    break;
+                                }
+                                fs.Write(bytes, 0, l);
                             }
-                            fs.Write(bytes, 0, l);
                         }
-                        fs.Close();
                     }
                 }
 
@@ -559,6 +573,8 @@ namespace EltaRia.Interface
                     iTextSharp.text.pdf.PdfImportedPage page = writer.GetImportedPage(reader, j);
                     writer.AddPage(page);
                 }
+                writer.FreeReader(reader);
+                reader.Close();
             }
 
             document.Close();

@@ -179,11 +179,11 @@ namespace EltaRia.Interface
                         {
                             response = new BaseResponse();
                             response.state = proResponse.requestID.Replace("#KJ", "");
-                            if (!this.DicPrintSession.ContainsKey(proResponse.requestID))
+                            SuperWebSocket.WebSocketSession session;
+                            lock (___LOCK___)
                             {
-                                return;
+                                this.DicPrintSession.TryGetValue(proResponse.requestID, out session);
                             }
-                            SuperWebSocket.WebSocketSession session = this.DicPrintSession[proResponse.requestID];
                             if (session == null)
                             {
                                 return;
@@ -254,6 +254,8 @@ namespace EltaRia.Interface
                                 if (!File.Exists(path))
                                 {
                                     response = new PrintResponse() { cmd = "print", state = proResponse.taskID, previewURL = proResponse.previewURL, message = "打印失效, 菜鸟路径有误，请卸载菜鸟后重新启动", isSuccess = false };
+                                    session.Send(JsonUtils.ToJson(response));
+                                    return;
                                 }
 
                                 TaskMemoryRequest actionBaseTask = null;
@@ -348,16 +350,21 @@ namespace EltaRia.Interface
                             // A success without a preview address is a continuous print. flag goes
                             // false, so nothing is sent now and the session is kept for the later
                             // results.
-                            if (response.isSuccess && string.IsNullOrEmpty(proResponse.previewURL))
+                            if (response.isSuccess && string.IsNullOrEmpty(previewUrl))
                             {
                                 flag = false;//如果是连续打印的，这次不终结打印进程
                             }
 
-                            if ((response != null && this.DicPrintSession.ContainsKey(response.state)) && flag)
+                            SuperWebSocket.WebSocketSession batchSession;
+                            lock (___LOCK___)
                             {
-                                if (this.DicPrintSession[response.state] != null && this.DicPrintSession[response.state].Connected)
+                                this.DicPrintSession.TryGetValue(response.state, out batchSession);
+                            }
+                            if (batchSession != null && flag)
+                            {
+                                if (batchSession.Connected)
                                 {
-                                    this.DicPrintSession[response.state].Send(JsonUtils.ToJson(response));
+                                    batchSession.Send(JsonUtils.ToJson(response));
                                 }
                             }
                             // This returns before the shared send at the end, so sessions
@@ -397,7 +404,7 @@ namespace EltaRia.Interface
                             };
                             this.AddMemeryPrintResult((PrintResponse)response);
 
-                            if (response.isSuccess && string.IsNullOrEmpty(proResponse.previewURL))
+                            if (response.isSuccess && string.IsNullOrEmpty(previewUrl))
                             {
                                 flag = false;//如果是连续打印的，这次不终结打印进程
                             }
@@ -473,12 +480,20 @@ namespace EltaRia.Interface
                     return;
                 }
 
-                if ((response != null && this.DicPrintSession.ContainsKey(response.state)) && flag)
+                SuperWebSocket.WebSocketSession printSession = null;
+                if (response != null)
+                {
+                    lock (___LOCK___)
+                    {
+                        this.DicPrintSession.TryGetValue(response.state, out printSession);
+                    }
+                }
+                if (printSession != null && flag)
                 {
                     LogHelper.WriteLog(LogLevel.Info, this.PrintPlat.ToString() + "-" + response.cmd + "回传: " + JsonUtils.ToJson(response));
-                    if (this.DicPrintSession[response.state] != null && this.DicPrintSession[response.state].Connected)
+                    if (printSession.Connected)
                     {
-                        this.DicPrintSession[response.state].Send(JsonUtils.ToJson(response));
+                        printSession.Send(JsonUtils.ToJson(response));
                     }
                     // Sessions stay registered after a successful print so that later
                     // notifyPrintResult messages can still reach the caller. They are dropped once
@@ -510,8 +525,8 @@ namespace EltaRia.Interface
         {
             if (taskMemoryRequest != null && taskIndex >= 0)
             {
-                //多行对齐算法, 根据批次20计算偏移次，如: 0至19为0批次, 20至39为1批次
-                for (var logiticIndex = taskIndex * 20; logiticIndex < (taskIndex + 1) * 20; logiticIndex++)
+                //多行对齐算法, 按 Print 拆分批次的 TaskLogisticsCount 计算偏移，如 20 时: 0至19为0批次, 20至39为1批次
+                for (var logiticIndex = taskIndex * EltaRia.Properties.Settings.Default.TaskLogisticsCount; logiticIndex < (taskIndex + 1) * EltaRia.Properties.Settings.Default.TaskLogisticsCount; logiticIndex++)
                 {
                     if (taskMemoryRequest.logistics.Count <= logiticIndex)
                     {
@@ -521,6 +536,11 @@ namespace EltaRia.Interface
                     taskMemoryRequest.logistics[logiticIndex].status = status;
                     taskMemoryRequest.logistics[logiticIndex].isSuccess = true;
                 }
+            }
+            if (taskMemoryRequest == null)
+            {
+                //内存中没有该任务，没有可回传的状态
+                return;
             }
 
             var response = new NotifyPrintResponse
@@ -600,13 +620,14 @@ namespace EltaRia.Interface
                     using (Stream serverStream = wr.GetResponseStream())
                     {
                         Byte[] streamByte = new Byte[10240];
-                        FileStream fileStream = System.IO.File.Open(fileName, FileMode.OpenOrCreate);
-                        int len = 0;
-                        while ((len = serverStream.Read(streamByte, 0, 10240)) != 0)
+                        using (FileStream fileStream = System.IO.File.Open(fileName, FileMode.OpenOrCreate))
                         {
-                            fileStream.Write(streamByte, 0, len);
+                            int len = 0;
+                            while ((len = serverStream.Read(streamByte, 0, 10240)) != 0)
+                            {
+                                fileStream.Write(streamByte, 0, len);
+                            }
                         }
-                        fileStream.Close();
                     }
                 }
                 lstFileName.Add(fileName);
@@ -628,6 +649,8 @@ namespace EltaRia.Interface
                     PdfImportedPage page = copy.GetImportedPage(reader, j);
                     copy.AddPage(page);
                 }
+                copy.FreeReader(reader);
+                reader.Close();
             }
             doc.Close();
 

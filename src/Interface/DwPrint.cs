@@ -133,16 +133,21 @@ namespace EltaRia.Interface
 
                 // The raw component text is kept so the client can inspect the original message.
                 notifyResponse.PlatResponse = receivedMessage;
+                WebSocketSession printSession;
+                lock (___LOCK___)
+                {
+                    DicPrintSession.TryGetValue(notifyResponse.state, out printSession);
+                }
 
                 //打印成功，会回传预览地址，超时等被取消打印也会回传
-                if (notifyResponse.isSuccess && !string.IsNullOrEmpty(notifyResponse.previewURL) && DicPrintSession.ContainsKey(notifyResponse.state))
+                if (notifyResponse.isSuccess && !string.IsNullOrEmpty(notifyResponse.previewURL) && printSession != null)
                 {
                     // A successful notification with a preview URL is relayed as a "print" reply.
                     // The session is then released, so this branch ends the task for the client.
                     notifyResponse.cmd = "print";
-                    if (DicPrintSession[notifyResponse.state] != null && DicPrintSession[notifyResponse.state].Connected)
+                    if (printSession.Connected)
                     {
-                        DicPrintSession[notifyResponse.state].Send(notifyResponse.ToJson());
+                        printSession.Send(notifyResponse.ToJson());
                     }
                     LogHelper.WriteLog(LogLevel.Info, notifyResponse.printPlat + "-" + notifyResponse.cmd + "回传: " + notifyResponse.ToJson());
                     //清空连接
@@ -184,18 +189,18 @@ namespace EltaRia.Interface
                             code = !string.IsNullOrEmpty(notifyResponse.message) && (notifyResponse.message.Contains("重复") || notifyResponse.message.Contains("redefined")) ? "205" : "",
                             PlatResponse = receivedMessage,
                         };
-                        if (DicPrintSession[notifyResponse.state] != null && DicPrintSession[notifyResponse.state].Connected)
+                        if (printSession != null && printSession.Connected)
                         {
-                            DicPrintSession[notifyResponse.state].Send(resultNotify.ToJson());
+                            printSession.Send(resultNotify.ToJson());
                         }
                         LogHelper.WriteLog(LogLevel.Info, PrintPlat + "-" + notifyResponse.cmd + "回传: " + resultNotify.ToJson());
                     }
                     // Every non-preview notification is also forwarded unchanged. Where waybills
                     // were known, this comes after the rendering copy, so the client sees
                     // rendering first and then the final status.
-                    if (DicPrintSession[notifyResponse.state] != null && DicPrintSession[notifyResponse.state].Connected)
+                    if (printSession != null && printSession.Connected)
                     {
-                        DicPrintSession[notifyResponse.state].Send(notifyResponse.ToJson());
+                        printSession.Send(notifyResponse.ToJson());
                     }
                     LogHelper.WriteLog(LogLevel.Info, PrintPlat + "-" + notifyResponse.cmd + "回传: " + notifyResponse.ToJson());
                     //清空连接
@@ -400,8 +405,9 @@ namespace EltaRia.Interface
                 }
                 response.previewURL = notifyResponse.previewUrl;
                 response.state = notifyResponse.requestID;
-                // Any status other than "failed", including unknown values, counts as 打印完成.
-                response.status = notifyResponse.status == "failed" ? PrintResultStatus.打印失败 : PrintResultStatus.打印完成;
+                // Only "success" counts as 打印完成; "failed", a cancelled or timed-out task and
+                // unknown values are 打印失败.
+                response.status = notifyResponse.status != "success" ? PrintResultStatus.打印失败 : PrintResultStatus.打印完成;
                 response.code = !string.IsNullOrEmpty(notifyResponse.msg) && (notifyResponse.msg.Contains("重复") || notifyResponse.msg.Contains("redefined")) ? "205" : "";
                 //物流
                 List<string> logistics = new List<string>();
@@ -418,12 +424,12 @@ namespace EltaRia.Interface
                 // notification is not split per waybill here.
                 response.logisticsResults = logistics.Select(p => new NotifyPrintResponse.LogiticsResult
                 {
-                    status = notifyResponse.status == "failed" ? PrintStatus.打印失败 : PrintStatus.打印完成,
-                    isSuccess = notifyResponse.status == "failed" ? false : true,
+                    status = notifyResponse.status != "success" ? PrintStatus.打印失败 : PrintStatus.打印完成,
+                    isSuccess = notifyResponse.status != "success" ? false : true,
                     logisticsNo = p,
                     message = notifyResponse.msg
                 }).ToList();
-                response.isSuccess = notifyResponse.status == "failed" ? false : true;
+                response.isSuccess = notifyResponse.status != "success" ? false : true;
                 //缓存源数据
                 AddMemeryPrintResult(response);
             }, (ex) =>

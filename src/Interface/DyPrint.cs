@@ -124,7 +124,12 @@ namespace EltaRia.Interface
                 }
                 // Only replies whose task id has a registered session are forwarded. Others are
                 // handled, stored and then dropped.
-                if (retResponse != null && DicPrintSession.ContainsKey(retResponse.state) && IsClear)
+                SuperWebSocket.WebSocketSession printSession;
+                lock (___LOCK___)
+                {
+                    DicPrintSession.TryGetValue(retResponse.state, out printSession);
+                }
+                if (printSession != null && IsClear)
                 {
                     // A successful notice with waybills is sent twice. First goes a copy where
                     // 打印完成 is shown as 渲染中, then the real response, so the caller sees rendering
@@ -150,16 +155,16 @@ namespace EltaRia.Interface
                             PlatResponse = receivedMessage//请求上游的真实数据
                         };
 
-                        if (DicPrintSession[retResponse.state] != null && DicPrintSession[retResponse.state].Connected)
+                        if (printSession.Connected)
                         {
-                            DicPrintSession[retResponse.state].Send(JsonUtils.ToJson(notifyResp));
+                            printSession.Send(JsonUtils.ToJson(notifyResp));
                         }
                         LogHelper.WriteLog(LogLevel.Info, PrintPlat + "-" + retResponse.cmd + "回传: " + JsonUtils.ToJson(notifyResp));
                     }
 
-                    if (DicPrintSession[retResponse.state] != null && DicPrintSession[retResponse.state].Connected)
+                    if (printSession.Connected)
                     {
-                        DicPrintSession[retResponse.state].Send(JsonUtils.ToJson(retResponse));
+                        printSession.Send(JsonUtils.ToJson(retResponse));
                     }
                     LogHelper.WriteLog(LogLevel.Info, PrintPlat + "-" + retResponse.cmd + "回传: " + JsonUtils.ToJson(retResponse));
 
@@ -174,6 +179,10 @@ namespace EltaRia.Interface
                             {
                                 DicPrintSession.Remove(retResponse.state);
                             }
+                        }
+                        lock (___LOCKLogistics___)
+                        {
+                            dicTaskLogistics.Remove(retResponse.state);
                         }
                     }
                 }
@@ -213,7 +222,7 @@ namespace EltaRia.Interface
                         if (dicTaskLogistics == null)
                             dicTaskLogistics = new Dictionary<string, List<string>>();
                         // The first request for a task id fixes its waybill list. A resend with
-                        // the same id keeps the original list.
+                        // the same id keeps the original list until the task's final reply.
                         if (!dicTaskLogistics.ContainsKey(request.state))
                             dicTaskLogistics.Add(request.state, request.task.logistics.Select(z => z.logisticsNo).ToList());
                     }
@@ -280,8 +289,8 @@ namespace EltaRia.Interface
                 // Task level mapping: "failed" becomes 失败, "rendered" becomes 打印完成, and anything
                 // else becomes 处理中.
                 response.status = notifyResponse.taskStatus == "failed" ? PrintResultStatus.失败 : notifyResponse.taskStatus == "rendered" ? PrintResultStatus.打印完成 : PrintResultStatus.处理中;
-                // A missing printStatus array throws here. The handler below then reports failure.
-                response.logisticsResults = notifyResponse.printStatus.Select(p =>
+                // When the notify has no printStatus list, logisticsResults stays null.
+                response.logisticsResults = notifyResponse.printStatus?.Select(p =>
                 {
                     var status = GetStatus(notifyResponse.taskStatus, p.status);
                     return new NotifyPrintResponse.LogiticsResult

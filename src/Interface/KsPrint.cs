@@ -107,7 +107,12 @@ namespace EltaRia.Interface
                 // when a client session was registered for that task ID. A successful print reply
                 // is recorded in memory and goes no further, because the later notify message
                 // reports the outcome.
-                if (responseData != null && DicPrintSession.ContainsKey(responseData.state) && isRemove)
+                WebSocketSession printSession;
+                lock (___LOCK___)
+                {
+                    DicPrintSession.TryGetValue(responseData.state, out printSession);
+                }
+                if (printSession != null && isRemove)
                 {
                     //已打印完成，只需回传打印中
                     if (responseData.cmd == "notifyPrintResult" && responseData.isSuccess && ((NotifyPrintResponse)responseData).logisticsResults != null && ((NotifyPrintResponse)responseData).logisticsResults.Count > 0)
@@ -132,12 +137,12 @@ namespace EltaRia.Interface
                             }).ToList(),
                             PlatResponse = receivedMessage,
                         };
-                        if (DicPrintSession[responseData.state] != null && DicPrintSession[responseData.state].Connected)
-                            DicPrintSession[responseData.state].Send(JsonUtils.ToJson(data));
+                        if (printSession.Connected)
+                            printSession.Send(JsonUtils.ToJson(data));
                         LogHelper.WriteLog(LogLevel.Info, PrintPlat.ToString() + "-" + responseData.cmd + "回传: " + JsonUtils.ToJson(data));
                     }
-                    if (DicPrintSession[responseData.state] != null && DicPrintSession[responseData.state].Connected)
-                        DicPrintSession[responseData.state].Send(JsonUtils.ToJson(responseData));
+                    if (printSession.Connected)
+                        printSession.Send(JsonUtils.ToJson(responseData));
                     LogHelper.WriteLog(LogLevel.Info, PrintPlat.ToString() + "-" + responseData.cmd + "回传: " + JsonUtils.ToJson(responseData));
                     // The session entry stays after a "print" reply, so the notify that follows
                     // for the same task can still reach the client. It is dropped only after a
@@ -299,6 +304,7 @@ namespace EltaRia.Interface
                     }
                     response.status = (notifyResponse.taskStatus == "failed" ? PrintResultStatus.打印失败 : (notifyResponse.taskStatus == "partPrinted" ? PrintResultStatus.渲染中 : PrintResultStatus.打印完成));
                     response.state = notifyResponse.taskID;
+                    response.code = string.IsNullOrEmpty(notifyResponse.msg) ? "" : (notifyResponse.msg.Contains("重复") || notifyResponse.msg.Contains("redefined") ? "205" : "");
                     response.logisticsResults = new List<NotifyPrintResponse.LogiticsResult>
                     {
                         new NotifyPrintResponse.LogiticsResult()
@@ -312,6 +318,7 @@ namespace EltaRia.Interface
                         }
                     };
                     response.isSuccess = notifyResponse.taskStatus == "failed" ? false : true;
+                    response.message = notifyResponse.msg;
                     AddMemeryPrintResult(response);
                 }
             }, (ex) =>

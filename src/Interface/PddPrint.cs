@@ -95,12 +95,17 @@ namespace EltaRia.Interface
                 {
                     response = NotifyPrint(new NotifyPrintRequest { notifyData = receivedMessage, printPlat = PrintPlatEnums.拼多多 });
                     response.PlatResponse = receivedMessage;
+                    bool registered;
+                    lock (___LOCK___)
+                    {
+                        registered = DicPrintSession.ContainsKey(response.state);
+                    }
                     // A notification that carries a preview URL, or that failed, is relabelled
                     // "print" so that it skips the interim rendering copy below and its session is
                     // kept for later messages. A successful notification without a preview keeps
                     // the "notifyPrintResult" command.
                     if (((response.isSuccess && !string.IsNullOrEmpty(((NotifyPrintResponse)response).previewURL)) || !response.isSuccess)
-                        && DicPrintSession.ContainsKey(response.state))
+                        && registered)
                     {
                         response.cmd = "print";
                     }
@@ -221,7 +226,15 @@ namespace EltaRia.Interface
                     // dicGetPrintResult for GetPrintResult to pick up while it polls.
                     return;
                 }
-                if (response != null && DicPrintSession.ContainsKey(response.state) && takeNotify)
+                WebSocketSession printSession = null;
+                if (response != null)
+                {
+                    lock (___LOCK___)
+                    {
+                        DicPrintSession.TryGetValue(response.state, out printSession);
+                    }
+                }
+                if (printSession != null && takeNotify)
                 {
                     // Only a successful "notifyPrintResult" that carries logistics results reaches
                     // this branch. The page then gets two messages: first this copy with 打印完成
@@ -252,15 +265,15 @@ namespace EltaRia.Interface
                         };
                         // Messages are sent only to sessions that are still connected, but they
                         // are logged either way.
-                        if (DicPrintSession[response.state] != null && DicPrintSession[response.state].Connected)
+                        if (printSession.Connected)
                         {
-                            DicPrintSession[response.state].Send(JsonUtils.ToJson(notifyPrintResponse));
+                            printSession.Send(JsonUtils.ToJson(notifyPrintResponse));
                         }
                         LogHelper.WriteLog(LogLevel.Info, PrintPlat.ToString() + "-" + response.cmd + "回传: " + JsonUtils.ToJson(notifyPrintResponse));
                     }
-                    if (DicPrintSession[response.state] != null && DicPrintSession[response.state].Connected)
+                    if (printSession.Connected)
                     {
-                        DicPrintSession[response.state].Send(JsonUtils.ToJson(response));
+                        printSession.Send(JsonUtils.ToJson(response));
                     }
                     LogHelper.WriteLog(LogLevel.Info, PrintPlat.ToString() + "-" + response.cmd + "回传: " + JsonUtils.ToJson(response));
                     // Sessions are released after any final reply other than "print". "print"
@@ -468,7 +481,7 @@ namespace EltaRia.Interface
                     }
                     response.message = msg;
                 }
-                response.logisticsResults = notifyResponse.printStatus.Select(p =>
+                response.logisticsResults = notifyResponse.printStatus?.Select(p =>
                 {
                     // Each document's status comes from GetStatus, so a failed task marks every
                     // document as failed.

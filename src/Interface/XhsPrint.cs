@@ -157,7 +157,7 @@ namespace EltaRia.Interface
 
                     // A successful print with no preview has nothing for the page yet. It is not
                     // forwarded, and the session stays for the later notification.
-                    if(toRet.isSuccess && string.IsNullOrEmpty(retPrint.previewURL))
+                    if(toRet.isSuccess && string.IsNullOrEmpty(previewUrl))
                     {
                         isSendSocket = false;
                     }
@@ -232,12 +232,20 @@ namespace EltaRia.Interface
                 }
 
                 // Replies with no waiting session are dropped after processing.
-                if (toRet != null && DicPrintSession.ContainsKey(toRet.state) && isSendSocket)
+                WebSocketSession printSession = null;
+                if (toRet != null)
+                {
+                    lock (___LOCK___)
+                    {
+                        DicPrintSession.TryGetValue(toRet.state, out printSession);
+                    }
+                }
+                if (printSession != null && isSendSocket)
                 {
                     LogHelper.WriteLog(LogLevel.Info, this.PrintPlat.ToString() + "-" + toRet.cmd + "回传: " + JsonUtils.ToJson(toRet));
-                    if (DicPrintSession[toRet.state] != null && DicPrintSession[toRet.state].Connected)
+                    if (printSession.Connected)
                     {
-                        DicPrintSession[toRet.state].Send(JsonUtils.ToJson(toRet));
+                        printSession.Send(JsonUtils.ToJson(toRet));
                     }
                     // Print sessions stay open for later notifyPrintResult messages. Other
                     // commands release the session unless held by a rendered notification. Any
@@ -509,14 +517,15 @@ namespace EltaRia.Interface
                         //创建本地文件写入流
                         byte[] nbytes = new byte[10 * 1024];
                         //创建文件写入流
-                        FileStream fs = System.IO.File.Open(fileCurPath, FileMode.OpenOrCreate);
-                        int nReadSize = 0;
-
-                        while ((nReadSize = so.Read(nbytes, 0, 10 * 1024)) != 0)
+                        using (FileStream fs = System.IO.File.Open(fileCurPath, FileMode.OpenOrCreate))
                         {
-                            fs.Write(nbytes, 0, nReadSize);
+                            int nReadSize = 0;
+
+                            while ((nReadSize = so.Read(nbytes, 0, 10 * 1024)) != 0)
+                            {
+                                fs.Write(nbytes, 0, nReadSize);
+                            }
                         }
-                        fs.Close();
                     }
                 }
 
@@ -542,6 +551,8 @@ namespace EltaRia.Interface
                             PdfImportedPage importPage = copy.GetImportedPage(reader, j);
                             copy.AddPage(importPage);
                         }
+                        copy.FreeReader(reader);
+                        reader.Close();
                     }
                     document.Close();
                 }
