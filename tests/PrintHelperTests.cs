@@ -141,6 +141,27 @@ namespace EltaRia.Tests
 
             Assert.True(Printed(rawOut, "*.raw", since, raw => File.ReadAllBytes(raw).SequenceEqual(epl)));
         }
+
+        [Fact]
+        public void AnUnscaledVectorPdfPrintsAtItsOwnSize()
+        {
+            var since = DateTime.Now.AddSeconds(-1);
+            using (var helper = new PrintHelper())
+            {
+                helper.Print(new OutputImage { ImageType = "PDF", Images = new List<byte[]> { Label(1) }, use_metadata = true }, "PDF", false, false);
+            }
+
+            // rendered at 72 dpi, one pixel a point: the label's black upper half is 288 points (4 in) wide
+            Assert.True(Printed(pdfOut, "*.pdf", since, pdf =>
+            {
+                using (var document = PdfiumViewer.PdfDocument.Load(new MemoryStream(File.ReadAllBytes(pdf))))
+                using (var image = (Bitmap)document.Render(0, (int)document.PageSizes[0].Width, (int)document.PageSizes[0].Height, 72, 72, false))
+                {
+                    var black = Enumerable.Range(0, image.Width).Count(x => image.GetPixel(x, 100).GetBrightness() < 0.5);
+                    return Math.Abs(black - 288) < 15;
+                }
+            }));
+        }
     }
 
     [Collection("assistant")]
@@ -172,6 +193,22 @@ namespace EltaRia.Tests
                 var last = erp.Next(m => (string)m["state"] == "nf1" && (int)m["status"] != (int)PrintResultStatus.打印中 && (int)m["status"] != (int)PrintResultStatus.渲染中, 20);
                 Assert.Equal((int)PrintResultStatus.打印失败, (int)last["status"]);
             }
+        }
+
+        [Fact]
+        public void AWaybillWhosePdfUrlHasAQueryPrintsAndTheOneThatCannotBeFetchedEndsFailed()
+        {
+            var since = DateTime.Now.AddSeconds(-1);
+            var pdf = TestFiles.Served("versioned.pdf", PrintHelperTests.Label(1)) + "?v=1.2";
+            using (var erp = new ErpSession(Settings.Default.WsPort))
+            {
+                erp.Send(new { cmd = "print", state = "vq1", printPlat = PrintPlatEnums.renrinix, task = new { printer = "PDF", logistics = new[] { new { logisticsNo = "V1", pdfUrl = pdf }, new { logisticsNo = "V2", pdfUrl = "http://127.0.0.1:8100/missing.pdf" } } } });
+                var last = erp.Next(m => (string)m["state"] == "vq1" && (int)m["status"] != (int)PrintResultStatus.打印中 && (int)m["status"] != (int)PrintResultStatus.渲染中, 20);
+
+                Assert.Equal((int)PrintResultStatus.打印完成, (int)last["status"]);
+                Assert.Equal(new Dictionary<string, bool> { ["V1"] = true, ["V2"] = false }, last["logisticsResults"].ToDictionary(r => (string)r["logisticsNo"], r => (bool)r["isSuccess"]));
+            }
+            Assert.True(PrintHelperTests.Printed(PrintHelperTests.pdfOut, "*.pdf", since, f => PrintHelperTests.Labels(f, 1)));
         }
 
         [Fact]

@@ -132,7 +132,7 @@ namespace EltaRia.Interface
 
                             OutputImage outputImage = new OutputImage()
                             {
-                                ImageType = Path.GetExtension(task.pdfUrl).Split('?')[0].Replace(".", "").ToUpper(),
+                                ImageType = Path.GetExtension(new Uri(task.pdfUrl).AbsolutePath).Replace(".", "").ToUpper(),
                                 PageHeight = 0,
                                 PageWidth = 0,
                                 Images = imageList,
@@ -188,6 +188,7 @@ namespace EltaRia.Interface
                 {
                     response.status = PrintResultStatus.打印失败;
                 }
+                response.logisticsResults = printResults;
                 session.Send(JsonUtils.ToJson(response));
                 this.AddMemeryPrintResult(new NotifyPrintResponse()
                 {

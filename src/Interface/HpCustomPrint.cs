@@ -165,6 +165,7 @@ namespace EltaRia.Interface
                     if (printResults.Any(z => z.isSuccess))
                         response.status = PrintResultStatus.打印完成;
                     else response.status = PrintResultStatus.打印失败;
+                    response.logisticsResults = printResults;
                     session.Send(JsonUtils.ToJson(response));
                     AddMemeryPrintResult(new NotifyPrintResponse
                     {

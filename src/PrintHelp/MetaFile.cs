@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -24,11 +25,14 @@ namespace EltaRia.PrintHelp
         /// </summary>
         public static byte[] Play(Metafile matafile)
         {
-            using (Graphics g = Graphics.FromImage(new Bitmap(matafile.Width, matafile.Height)))
+            using (Bitmap reference = new Bitmap(matafile.Width, matafile.Height))
+            using (Graphics g = Graphics.FromImage(reference))
             {
                 MemoryStream ms = new MemoryStream();
                 Rectangle tempRectangle = new Rectangle(0, 0, matafile.Width, matafile.Height);
-                Metafile metafile = new Metafile(ms, g.GetHdc(), tempRectangle, MetafileFrameUnit.Pixel, EmfType.EmfOnly);
+                IntPtr hdc = g.GetHdc();
+                Metafile metafile = new Metafile(ms, hdc, tempRectangle, MetafileFrameUnit.Pixel, EmfType.EmfOnly);
+                g.ReleaseHdc(hdc);
                 Graphics tempGraphics = Graphics.FromImage(metafile);
                 tempGraphics.DrawImage(matafile, tempRectangle);
                 tempGraphics.Dispose();

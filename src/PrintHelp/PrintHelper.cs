@@ -107,7 +107,8 @@ namespace EltaRia.PrintHelp
                                     }
                                     if (!isScale)
                                     {
-                                        pgRect = new Rectangle(0, 0, (int)(dpiX / 100.0 * pdfSize.Width), (int)(dpiY / 100.0 * pdfSize.Height));
+                                        // The PDF page size is in points, 72 per inch.
+                                        pgRect = new Rectangle(0, 0, (int)(dpiX / 72.0 * pdfSize.Width), (int)(dpiY / 72.0 * pdfSize.Height));
                                     }
                                     pdfDocument.Render(pageIndex, ev.Graphics, dpiX, dpiY, pgRect, PdfRenderFlags.Annotations | PdfRenderFlags.ForPrinting);
                                 }

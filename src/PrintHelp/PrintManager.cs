@@ -48,6 +48,7 @@ namespace EltaRia.PrintHelp
             {
                 // Ending the job reads its page settings, which Mono checks against the installed printers.
                 lock (Core.PrinterHelper.PrinterListLock) this._PagePrinter.Dispose();
+                this._PagePrinter = null;
             }
             this._lastImageType = null;
         }

@@ -22,14 +22,22 @@ namespace EltaRia.PrintHelp
                     WinDrvPort.DOCINFOA docinfoa = new WinDrvPort.DOCINFOA();
                     docinfoa.pDocName = "Printer Command";
                     docinfoa.pDataType = "RAW";
-                    // If OpenPrinter fails, nothing is stored, so the next call for that printer
-                    // tries again.
+                    // If OpenPrinter, StartDocPrinter or StartPagePrinter fails, nothing is stored,
+                    // so the next call for that printer tries again, and this page's bytes go to
+                    // no printer rather than to one opened before.
+                    this._hPrinter = IntPtr.Zero;
                     if (WinDrvPort.OpenPrinter(printerSettings.PrinterName, out printer, IntPtr.Zero))
                     {
-                        WinDrvPort.StartDocPrinter(printer, 1, docinfoa);
-                        bool isStatus = WinDrvPort.StartPagePrinter(printer);
-                        this._htPrints.Add(printerSettings.PrinterName, printer);
-                        this._hPrinter = printer;
+                        bool isStatus = WinDrvPort.StartDocPrinter(printer, 1, docinfoa) && WinDrvPort.StartPagePrinter(printer);
+                        if (isStatus)
+                        {
+                            this._htPrints.Add(printerSettings.PrinterName, printer);
+                            this._hPrinter = printer;
+                        }
+                        else
+                        {
+                            WinDrvPort.ClosePrinter(printer);
+                        }
                         Console.WriteLine(isStatus);
                     }
                 }

@@ -128,7 +128,7 @@ namespace EltaRia.PrintHelp
         {
             // FileMode.Open throws if the file is missing. The whole file is read into memory, and
             // Convert.ToInt32 throws OverflowException for lengths above Int32.MaxValue.
-            using (var fs = new FileStream(strFileName, FileMode.Open))
+            using (var fs = new FileStream(strFileName, FileMode.Open, FileAccess.Read))
             {
                 var binaryReader = new BinaryReader(fs);
                 IntPtr pUnmanagedBytes = new IntPtr(0);
@@ -153,10 +153,9 @@ namespace EltaRia.PrintHelp
             // ANSI code page, so the count matches the bytes written.
             int nLength = Encoding.Default.GetByteCount(strString);
             IntPtr pUnmanagedBytes = Marshal.StringToCoTaskMemAnsi(strString);
-            SendBytesToPrinter(strPrinterName, pUnmanagedBytes, nLength);
+            var bSuccess = SendBytesToPrinter(strPrinterName, pUnmanagedBytes, nLength);
             Marshal.FreeCoTaskMem(pUnmanagedBytes);
-            // Always returns true; the result of SendBytesToPrinter is not passed on.
-            return true;
+            return bSuccess;
         }
     }
 }

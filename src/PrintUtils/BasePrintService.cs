@@ -87,7 +87,7 @@ namespace EltaRia.PrintUtils
                 }
 
                 var curNxChild = Request.task.logistics[m_CurrentPage - 1];
-                string fileName = Path.GetFileName(curNxChild.pdfUrl);
+                string fileName = GetUrlFileName(curNxChild.pdfUrl);
                 string pdfPath1 = pdfSaveFolder + fileName;
                 string pdfPath = Path.Combine(pdfPath1);
 
@@ -99,13 +99,14 @@ namespace EltaRia.PrintUtils
                         // 创建本地文件写入流
                         byte[] bArr = new byte[1024 * 10];
                         int size = responseStream.Read(bArr, 0, (int)bArr.Length);
-                        var stream = System.IO.File.Open(pdfPath, FileMode.OpenOrCreate);
-                        while (size > 0)
+                        using (var stream = System.IO.File.Open(pdfPath, FileMode.Create))
                         {
-                            stream.Write(bArr, 0, size);
-                            size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                            while (size > 0)
+                            {
+                                stream.Write(bArr, 0, size);
+                                size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                            }
                         }
-                        stream.Close();
                     }
                 }
 
@@ -117,9 +118,11 @@ namespace EltaRia.PrintUtils
                     for (int i = 0; i < doc.Pages.Count; i++)
                     {
                         //使用 SaveAsImage 方法将指定页转换为位图
-                        Image bitmap = doc.SaveAsImage(i, Spire.Pdf.Graphics.PdfImageType.Bitmap, Convert.ToInt32(e.Graphics.DpiX), Convert.ToInt32(e.Graphics.DpiY));
-                        Rectangle resultRect = new Rectangle(0, 0, e.PageSettings.PaperSize.Width, e.PageSettings.PaperSize.Height);
-                       e.Graphics.DrawImage(bitmap, resultRect);
+                        using (Image bitmap = doc.SaveAsImage(i, Spire.Pdf.Graphics.PdfImageType.Bitmap, Convert.ToInt32(e.Graphics.DpiX), Convert.ToInt32(e.Graphics.DpiY)))
+                        {
+                            Rectangle resultRect = new Rectangle(0, 0, e.PageSettings.PaperSize.Width, e.PageSettings.PaperSize.Height);
+                            e.Graphics.DrawImage(bitmap, resultRect);
+                        }
                     }
                 }
 
@@ -195,7 +198,7 @@ namespace EltaRia.PrintUtils
          
         protected void printDocument1_endPrint(object sender, PrintEventArgs e)
         {
-            if (m_CurrentPage > Request.task.logistics.Count)
+            if (m_CurrentPage > Request.task.logistics.Count && this.Status != PrintResultStatus.打印失败)
             {
                 this.Status = PrintResultStatus.打印完成;
             }
