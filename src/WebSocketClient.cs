@@ -108,14 +108,25 @@ namespace EltaRia
         /// <returns></returns>
         public bool ConnectServer()
         {
-            // isConnected turns true only in the Opened handler, so a call while an earlier Open
-            // is still pending builds another socket.
+            // isConnected turns true only in the Opened handler. While an earlier Open is still
+            // pending, no other socket is built; a socket that failed or closed is released first.
             if (isConnected)
             {
                 return true;
             }
             try
             {
+                if (socketClient != null)
+                {
+                    if (socketClient.State == WebSocketState.Connecting)
+                    {
+                        return true;
+                    }
+                    socketClient.Opened -= SocketClient_Opened;
+                    socketClient.Closed -= SocketClient_Closed;
+                    socketClient.MessageReceived -= SocketClient_MessageReceived;
+                    socketClient.Dispose();
+                }
                 // Port 28613 is the only one reached over wss. apiName is appended straight after
                 // the port, so it needs a leading slash to form a valid path.
                 if (port == 28613)
@@ -166,6 +177,12 @@ namespace EltaRia
                     if (!isConnected)
                     {
                         this.ConnectServer();
+                        // Open does not wait for the handshake: the connection is waited for as
+                        // long as a reply would be.
+                        for (int i = 0; i < 10 && !isConnected; i++)
+                        {
+                            Thread.Sleep(timeout1);
+                        }
                         if (!isConnected)
                         {
                             connectMessage = "客户端连接已断开";
@@ -247,6 +264,8 @@ namespace EltaRia
         /// </summary>
         public bool JudgeIsConnected(int timeout)
         {
+            // A connection this client already held is left open; only the one made here is closed.
+            bool wasConnected = isConnected;
             try
             {
                 this.ConnectServer();
@@ -273,7 +292,7 @@ namespace EltaRia
             }
             finally
             {
-                if (isConnected)
+                if (isConnected && !wasConnected)
                 {
                     //关闭连接
                     socketClient.Close();
@@ -354,7 +373,7 @@ namespace EltaRia
                     timer.Dispose();
                     timer = null;
                 }
-                if (isConnected && socketClient != null)
+                if (socketClient != null)
                 {
                     //关闭连接
                     socketClient.Close();

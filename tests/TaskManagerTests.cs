@@ -1,6 +1,8 @@
 using EltaRia.TaskManager;
 using EltaRia.TaskManager.PlugIns;
 using System;
+using System.Collections.Generic;
+using System.Threading;
 using Xunit;
 
 namespace EltaRia.Tests
@@ -24,6 +26,26 @@ namespace EltaRia.Tests
             Assert.Equal("boom", seen.Message);
             Assert.True(ranAgain);
             Assert.True(job.IsStop());
+        }
+
+        [Fact]
+        public void AManagerStoppedAndStartedAgainRunsItsProbeAgain()
+        {
+            var manager = new TaskManager.TaskManager();
+            var plugIns = new List<TaskManagerPlugInsEnum> { TaskManagerPlugInsEnum.TestPrintAppIsStart };
+            var reported = new ManualResetEventSlim();
+            manager.TestPrintAppIsStartTaskManager.onConnection += (plat, isConnected) => reported.Set();
+            manager.Start(plugIns);
+            manager.Stop();
+            manager.Start(plugIns);
+            try
+            {
+                Assert.True(reported.Wait(15000));
+            }
+            finally
+            {
+                manager.Stop();
+            }
         }
 
         [Fact]

@@ -32,8 +32,8 @@ namespace EltaRia.Tests
         /// <summary>
         /// One process holds the assistant, its window, the ERP sessions and the probes. Under Mono each open wss
         /// connection (SuperSocket.ClientEngine over SslStream) keeps a pool thread, and the pool starts one thread
-        /// per core at once: on two cores a short stall made the 美团 probe time out, and its client's reconnect every
-        /// second then took every thread. Here the pool starts up to 64 at once.
+        /// per core at once: on two cores the probes' clients, which reconnect every second, could take every thread
+        /// after a short stall. Here the pool starts up to 64 at once.
         /// </summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void StartPoolThreadsAtOnce()

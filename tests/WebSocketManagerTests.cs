@@ -8,6 +8,7 @@ using iTextSharp.text.pdf;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Printing;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -80,6 +81,20 @@ namespace EltaRia.Tests
         }
 
         [Fact]
+        public void ACommandIsHandledAfterTheOneBeforeItIsAnswered()
+        {
+            using (var erp = Session())
+            {
+                // 得物 is not running: its port test waits about 3 s for a connection
+                erp.Send(new { cmd = "testPrintPort", state = "slow", printPlat = PrintPlatEnums.得物 });
+                Thread.Sleep(500);
+                erp.Send(new { cmd = "getVersion", state = "quick" });
+
+                Assert.Equal("slow", (string)erp.Next(m => (string)m["state"] == "slow" || (string)m["state"] == "quick", 15)["state"]);
+            }
+        }
+
+        [Fact]
         public void GetMacAddressAnswersAMacOfThisMachine()
         {
             using (var erp = Session())
@@ -115,6 +130,20 @@ namespace EltaRia.Tests
         }
 
         [Fact]
+        public void AClientSendsItsFirstMessageOnceItsConnectionOpens()
+        {
+            var client = new WebSocketClient(Settings.Default.WsPort, "");
+            try
+            {
+                Assert.Equal("SUCCESS", client.SendMessage("{\"cmd\":\"getVersion\",\"state\":\"first\"}"));
+            }
+            finally
+            {
+                client.Dispose();
+            }
+        }
+
+        [Fact]
         public void TestPrintPortFailsForAComponentThatIsNotRunning()
         {
             using (var erp = Session())
@@ -142,17 +171,36 @@ namespace EltaRia.Tests
         [Fact]
         public void PdfMergeJoinsTheFilesAndServesTheResult()
         {
-            var one = TestFiles.ServedPdf("merge-one.pdf", "ONE");
-            var two = TestFiles.ServedPdf("merge-two.pdf", "TWO", 2);
-            using (var erp = Session())
+            // two files of the same name, the second from another host
+            var one = TestFiles.ServedPdf("merge.pdf", "ONE");
+            TestFiles.ServedPdf("merge-two.pdf", "TWO", 2);
+            var two = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Pdf", "merge-two.pdf"));
+            var other = new HttpListener();
+            other.Prefixes.Add("http://127.0.0.1:18651/");
+            other.Start();
+            other.BeginGetContext(result =>
             {
-                erp.Send(new { cmd = "pdfMerge", state = "pm1", pdfs = new[] { one, two } });
-                var location = (string)erp.Next("pm1")["pdfLocation"];
+                var context = other.EndGetContext(result);
+                context.Response.OutputStream.Write(two, 0, two.Length);
+                context.Response.Close();
+            }, null);
+            try
+            {
+                using (var erp = Session())
+                {
+                    erp.Send(new { cmd = "pdfMerge", state = "pm1", pdfs = new[] { one, "http://127.0.0.1:18651/other/merge.pdf" } });
+                    var location = (string)erp.Next("pm1")["pdfLocation"];
 
-                Assert.StartsWith("http://127.0.0.1:8100/", location);
-                var merged = new PdfReader(new WebClient().DownloadData(location));
-                Assert.Equal(3, merged.NumberOfPages);
-                Assert.Contains("TWO page 2", Encoding.UTF8.GetString(merged.GetPageContent(3)).Replace("(", "").Replace(")", ""));
+                    Assert.StartsWith("http://127.0.0.1:8100/", location);
+                    var merged = new PdfReader(new WebClient().DownloadData(location));
+                    Assert.Equal(3, merged.NumberOfPages);
+                    Assert.Contains("ONE page 1", Encoding.UTF8.GetString(merged.GetPageContent(1)).Replace("(", "").Replace(")", ""));
+                    Assert.Contains("TWO page 2", Encoding.UTF8.GetString(merged.GetPageContent(3)).Replace("(", "").Replace(")", ""));
+                }
+            }
+            finally
+            {
+                other.Close();
             }
         }
 

@@ -22,7 +22,7 @@ namespace EltaRia.Tests
 
         /// <summary>
         /// The main window, shown, once its platform tiles are there. The program shows one per run: here each
-        /// starts the task manager with new plug-ins, as a new run does, since a stopped plug-in stays stopped.
+        /// starts the task manager with new plug-ins, as a new run does, so the probe reports to this window alone.
         /// </summary>
         private static FrmMain ShownMain()
         {

@@ -514,8 +514,8 @@ namespace EltaRia.Interface
         private string DownloadAndMerge(List<string> downloadUrls)
         {
             // A millisecond timestamp names both the download folder and the merged file, which
-            // keeps concurrent merges apart. Downloads with the same file name inside one merge
-            // share a path.
+            // keeps concurrent merges apart. Each download's name starts with its index, so two
+            // with the same file name inside one merge do not share a path.
             string timgNow = DateTime.Now.ToString("yyyyMMddHHmmssfff");
             string savePath = Path.Combine(new string[] { this.pdfSaveFolder + timgNow + "\\" });
             if (!Directory.Exists(savePath))
@@ -528,7 +528,7 @@ namespace EltaRia.Interface
             List<string> listFile = new List<string>();
             foreach (string url in downloadUrls)
             {
-                string fileName = Path.GetFileName(url);
+                string fileName = listFile.Count + "_" + Path.GetFileName(url);
                 string filePath = savePath + fileName;
                 string newfile = Path.Combine(new string[] { filePath });
 

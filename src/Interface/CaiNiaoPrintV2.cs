@@ -609,9 +609,9 @@ namespace EltaRia.Interface
             List<String> lstFileName = new List<string>();
             foreach (var downloadUrl in downloadUrls)
             {
-                string downloadFileName = Path.GetFileName(downloadUrl);
-                // Downloaded files are named after the last segment of their URL, so two URLs
-                // ending in the same name write to the same file.
+                // Downloaded files are named after their index and the last segment of their URL, so
+                // two URLs ending in the same name write to files of their own.
+                string downloadFileName = lstFileName.Count + "_" + Path.GetFileName(downloadUrl);
                 var downloadFilePath = tmpFilePath + downloadFileName;
                 string fileName = Path.Combine(downloadFilePath);
                 using (HttpWebResponse wr = HttpUtils.GetResponse(downloadUrl, null, 60000, null, null))

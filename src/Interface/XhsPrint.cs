@@ -502,9 +502,9 @@ namespace EltaRia.Interface
             var lstPath = new List<string>();
             foreach (var iUrl in downloadUrls)
             {
-                var fileName = Path.GetFileName(iUrl);
-                // The local file name is taken from the URL path, so two URLs ending in the same
-                // name write to the same file.
+                // The local file name is taken from the URL path, after the URL's index, so two
+                // URLs ending in the same name write to files of their own.
+                var fileName = lstPath.Count + "_" + Path.GetFileName(iUrl);
                 var fileCurPath = downSavePath + fileName;
 
                 using (HttpWebResponse r = Core.HttpUtils.GetResponse(iUrl))

@@ -38,6 +38,13 @@ namespace EltaRia.TaskManager
         {
             beAbort = true;
         }
+        /// <summary>
+        /// 重新启动：清除上次停止留下的退出标识
+        /// </summary>
+        public virtual void BeginStart()
+        {
+            beAbort = false;
+        }
         //是否已经停止
         public virtual bool IsStop()
         {

@@ -8,6 +8,7 @@ namespace EltaRia.TaskManager
         bool IsNeedWork(int timerPeriod);
         void Work();
         void BeginStop();
+        void BeginStart();
         bool IsStop();
     }
 }

@@ -112,6 +112,11 @@ namespace EltaRia.TaskManager
                     {
                         dataTaskManager.Add(PrintTaskManager);
                     }
+                    // A job stopped by an earlier Stop runs again.
+                    foreach (var item in dataTaskManager)
+                    {
+                        item.BeginStart();
+                    }
                     // The timer is created last, so ticks see the full job list. The first tick
                     // comes after one second, then one every second.
                     timerBase = new Timer(new TimerCallback(timerBaseCallback), null, timerPeriod, timerPeriod);

@@ -128,6 +128,12 @@ namespace EltaRia.TaskManager
 
         private void timerBaseCallback(object state)
         {
+            // The timer does not wait for a callback to end: one callback at a time drains the
+            // queue, so messages are handled one by one in arrival order.
+            if (!Monitor.TryEnter(__Timer__LOCK__))
+            {
+                return;
+            }
             try
             {
                 DoWork("收到指令消费", () =>
@@ -155,6 +161,7 @@ namespace EltaRia.TaskManager
             finally
             {
                 isInProgress = false;
+                Monitor.Exit(__Timer__LOCK__);
             }
         }
 
@@ -621,7 +628,8 @@ namespace EltaRia.TaskManager
             var fileList = new List<string>();
             foreach (var url in downloadUrls)
             {
-                string file = Path.GetFileName(url);
+                // The index keeps apart two URLs whose file names are the same.
+                string file = fileList.Count + "_" + Path.GetFileName(url);
                 string tmpfile = filefolder + file;
                 var fp = Path.Combine(tmpfile);
                 using (var response = HttpUtils.GetResponse(url))
@@ -630,13 +638,14 @@ namespace EltaRia.TaskManager
                     {
                         //创建本地文件写入流
                         byte[] bytes = new byte[1024 * 10];
-                        FileStream fileStream = System.IO.File.Open(fp, FileMode.OpenOrCreate);
-                        int dsize = 0;
-                        while ((dsize = stream.Read(bytes, 0, 1024 * 10)) != 0)
+                        using (FileStream fileStream = System.IO.File.Open(fp, FileMode.Create))
                         {
-                            fileStream.Write(bytes, 0, dsize);
+                            int dsize = 0;
+                            while ((dsize = stream.Read(bytes, 0, 1024 * 10)) != 0)
+                            {
+                                fileStream.Write(bytes, 0, dsize);
+                            }
                         }
-                        fileStream.Close();
                     }
                 }
                 fileList.Add(fp);
@@ -655,6 +664,8 @@ namespace EltaRia.TaskManager
                     PdfImportedPage page = writer.GetImportedPage(reader, j);
                     writer.AddPage(page);
                 }
+                writer.FreeReader(reader);
+                reader.Close();
             }
             doc.Close();
 

@@ -78,20 +78,24 @@ namespace EltaRia.TaskManager.PlugIns
                                     String filename = process?.MainModule?.FileName;
                                     if (!string.IsNullOrEmpty(filename))
                                     {
-                                        if (matchindex >= 0)
+                                        //各平台的探测并行运行，共用的配置列表依次修改和保存
+                                        lock (__LOCK__)
                                         {
-                                            PrintConfigList[matchindex].FolderPath = Path.GetDirectoryName(filename);
-                                        }
-                                        else if (matchindex < 0)
-                                        {
-                                            PrintConfigList.Add(new PrintConfig()
+                                            if (matchindex >= 0)
                                             {
-                                                PrintPlat = platEnum,
-                                                FolderPath = Path.GetDirectoryName(filename)
-                                            });
-                                        }
+                                                PrintConfigList[matchindex].FolderPath = Path.GetDirectoryName(filename);
+                                            }
+                                            else if (matchindex < 0)
+                                            {
+                                                PrintConfigList.Add(new PrintConfig()
+                                                {
+                                                    PrintPlat = platEnum,
+                                                    FolderPath = Path.GetDirectoryName(filename)
+                                                });
+                                            }
 
-                                        MemoryPrintConfig.SavePrintConfig(PrintConfigList);
+                                            MemoryPrintConfig.SavePrintConfig(PrintConfigList);
+                                        }
                                     }
 
 
@@ -106,11 +110,12 @@ namespace EltaRia.TaskManager.PlugIns
                             }
 
                             onConnection?.Invoke(platEnum, process != null);
+                            process?.Dispose();
 
                         }
-                        catch
+                        catch (Exception ex)
                         {
-
+                            LogHelper.WriteLog(LogLevel.Error, "探测【" + platObj + "】" + ex.ToString());
                         }
 
                     }, printPlatType);
