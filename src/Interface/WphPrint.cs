@@ -142,7 +142,7 @@ namespace EltaRia.Interface
                 {
                     DicPrintSession.TryGetValue(resposne.state, out printSession);
                 }
-                if (resposne != null && printSession != null)
+                if (printSession != null)
                 {
                     //打印结果通知时先回传渲染中状态
                     if (resposne.cmd == "notifyPrintResult" && resposne.isSuccess
