@@ -741,17 +741,10 @@ namespace EltaRia
         /// <param name="platEnum"></param>
         private void DownloadPlatApp(PictureBox picBox, PrintPlatEnums platEnum)
         {
-            object obj = ____LOCK____;
-            bool lockWasTaken = false;
-            try
+            lock (____LOCK____)
             {
-                System.Threading.Monitor.Enter(obj, ref lockWasTaken);
                 if (dicDownloadStatus[platEnum]) return;
                 dicDownloadStatus[platEnum] = true;
-            }
-            finally
-            {
-                if (lockWasTaken) System.Threading.Monitor.Exit(obj);
             }
             try
             {
@@ -832,16 +825,9 @@ namespace EltaRia
             {
                 LogHelper.WriteLog(LogLevel.Error, ex.ToString());
             }
-            obj = ____LOCK____;
-            lockWasTaken = false;
-            try
+            lock (____LOCK____)
             {
-                System.Threading.Monitor.Enter(obj, ref lockWasTaken);
                 dicDownloadStatus[platEnum] = false;
-            }
-            finally
-            {
-                if (lockWasTaken) System.Threading.Monitor.Exit(obj);
             }
         }
         /// <summary>
