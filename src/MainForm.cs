@@ -1279,10 +1279,9 @@ namespace EltaRia
             }
             else
             {
-                string str = attr.AppProcessesNames;
-                string[] strArray = attr.AppProcessesNames.Split('|');
-                string str2 = strArray[0];
-                if (!string.IsNullOrEmpty(str2) && Process.GetProcessesByName(str2).Length != 0)
+                string[] processNameArray = attr.AppProcessesNames.Split('|');
+                string processName = processNameArray[0];
+                if (!string.IsNullOrEmpty(processName) && Process.GetProcessesByName(processName).Length != 0)
                 {
                     return true;
                 }
