@@ -438,8 +438,7 @@ namespace EltaRia
         }
         public void SetPictureBoxTransparent(Control control, Icon image)
         {
-            GraphicsPath graphics = null;
-            graphics = NoteGraphicsPath(image);
+            GraphicsPath graphics = NoteGraphicsPath(image);
             if (graphics == null) return;
             control.Region = new Region(graphics);
         }
@@ -932,8 +931,7 @@ namespace EltaRia
                     checkedNameList.Add(((int)printPlat).ToString());
                 }
             }
-            string str = string.Join(",", checkedNameList);
-            Properties.Settings.Default.PowerOnPrintApps = str;
+            Properties.Settings.Default.PowerOnPrintApps = string.Join(",", checkedNameList);
             Properties.Settings.Default.Save();
         }
         private void BtClose_Click(object sender, EventArgs e)
