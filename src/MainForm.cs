@@ -164,10 +164,10 @@ namespace EltaRia
                     platPathInfo = JsonUtils.DeJson<Dictionary<int, string>>(Properties.Settings.Default.PlatRunKeyDicStr);
                 }
 
-                foreach (var da in Enum.GetNames(typeof(PrintPlatEnums)))
+                foreach (var name in Enum.GetNames(typeof(PrintPlatEnums)))
                 {
                     MyDescriptionAttribute attr;
-                    var printPlat = (PrintPlatEnums)Enum.Parse(typeof(PrintPlatEnums), da, true);
+                    var printPlat = (PrintPlatEnums)Enum.Parse(typeof(PrintPlatEnums), name, true);
                     if (printPlat == PrintPlatEnums.renrinix ||
                         printPlat == PrintPlatEnums.万里牛自定义打印 ||
                         printPlat == PrintPlatEnums.菜鸟缓存打印) continue;
@@ -615,9 +615,9 @@ namespace EltaRia
             string[] powerOnPrintApps = Properties.Settings.Default.PowerOnPrintApps.Split(',');
             List<Task> runTasks = new List<Task>();
 
-            foreach (string da in Enum.GetNames(typeof(PrintPlatEnums)))
+            foreach (string name in Enum.GetNames(typeof(PrintPlatEnums)))
             {
-                var platEnum = (PrintPlatEnums)Enum.Parse(typeof(PrintPlatEnums), da, true);
+                var platEnum = (PrintPlatEnums)Enum.Parse(typeof(PrintPlatEnums), name, true);
                 if (platEnum == PrintPlatEnums.renrinix || platEnum == PrintPlatEnums.万里牛自定义打印 || platEnum == PrintPlatEnums.菜鸟缓存打印) continue;
 
                 PictureBox picControl = GetPrintPlatPictureBoxControl(platEnum);
