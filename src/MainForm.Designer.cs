@@ -20,8 +20,8 @@ namespace EltaRia
             this.LbTitle = new System.Windows.Forms.Label();
             this.tip = new System.Windows.Forms.ToolTip(this.components);
             this.LbAppVersion = new System.Windows.Forms.Label();
-            this.BTSettings = new System.Windows.Forms.Button();
             this.BtClose = new System.Windows.Forms.Button();
+            this.BtHide = new System.Windows.Forms.Button();
             this.PnBody = new System.Windows.Forms.Panel();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.Tblog = new System.Windows.Forms.TextBox();
@@ -85,39 +85,39 @@ namespace EltaRia
             this.LbAppVersion.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             this.tip.SetToolTip(this.LbAppVersion, "当前软件版本");
             // 
-            // BTSettings
-            // 
-            this.BTSettings.BackgroundImage = global::EltaRia.Properties.Resources.icon_close_dark;
-            this.BTSettings.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
-            this.BTSettings.FlatAppearance.BorderSize = 0;
-            this.BTSettings.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.BTSettings.Font = new System.Drawing.Font("微软雅黑", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
-            this.BTSettings.ForeColor = System.Drawing.SystemColors.Control;
-            this.BTSettings.Location = new System.Drawing.Point(374, 4);
-            this.BTSettings.Margin = new System.Windows.Forms.Padding(6);
-            this.BTSettings.Name = "BTSettings";
-            this.BTSettings.Size = new System.Drawing.Size(20, 20);
-            this.BTSettings.TabIndex = 23;
-            this.tip.SetToolTip(this.BTSettings, "关闭");
-            this.BTSettings.UseVisualStyleBackColor = true;
-            this.BTSettings.Click += new System.EventHandler(this.BtClose_Click);
-            // 
             // BtClose
             // 
-            this.BtClose.BackgroundImage = global::EltaRia.Properties.Resources.icon_minus_dark;
+            this.BtClose.BackgroundImage = global::EltaRia.Properties.Resources.icon_close_dark;
             this.BtClose.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
             this.BtClose.FlatAppearance.BorderSize = 0;
             this.BtClose.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.BtClose.Font = new System.Drawing.Font("微软雅黑", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
             this.BtClose.ForeColor = System.Drawing.SystemColors.Control;
-            this.BtClose.Location = new System.Drawing.Point(347, 3);
+            this.BtClose.Location = new System.Drawing.Point(374, 4);
             this.BtClose.Margin = new System.Windows.Forms.Padding(6);
             this.BtClose.Name = "BtClose";
             this.BtClose.Size = new System.Drawing.Size(20, 20);
-            this.BtClose.TabIndex = 19;
-            this.tip.SetToolTip(this.BtClose, "最小化");
+            this.BtClose.TabIndex = 23;
+            this.tip.SetToolTip(this.BtClose, "关闭");
             this.BtClose.UseVisualStyleBackColor = true;
-            this.BtClose.Click += new System.EventHandler(this.BtHide_Click);
+            this.BtClose.Click += new System.EventHandler(this.BtClose_Click);
+            // 
+            // BtHide
+            // 
+            this.BtHide.BackgroundImage = global::EltaRia.Properties.Resources.icon_minus_dark;
+            this.BtHide.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
+            this.BtHide.FlatAppearance.BorderSize = 0;
+            this.BtHide.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.BtHide.Font = new System.Drawing.Font("微软雅黑", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
+            this.BtHide.ForeColor = System.Drawing.SystemColors.Control;
+            this.BtHide.Location = new System.Drawing.Point(347, 3);
+            this.BtHide.Margin = new System.Windows.Forms.Padding(6);
+            this.BtHide.Name = "BtHide";
+            this.BtHide.Size = new System.Drawing.Size(20, 20);
+            this.BtHide.TabIndex = 19;
+            this.tip.SetToolTip(this.BtHide, "最小化");
+            this.BtHide.UseVisualStyleBackColor = true;
+            this.BtHide.Click += new System.EventHandler(this.BtHide_Click);
             // 
             // PnBody
             // 
@@ -384,9 +384,9 @@ namespace EltaRia
             this.BackColor = System.Drawing.SystemColors.Control;
             this.Border = 0;
             this.ClientSize = new System.Drawing.Size(402, 508);
-            this.Controls.Add(this.BTSettings);
-            this.Controls.Add(this.PnMain);
             this.Controls.Add(this.BtClose);
+            this.Controls.Add(this.PnMain);
+            this.Controls.Add(this.BtHide);
             this.Controls.Add(this.LbTitle);
             this.Controls.Add(this.picIcon);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
@@ -416,14 +416,14 @@ namespace EltaRia
 
         private System.Windows.Forms.PictureBox picIcon;
         private System.Windows.Forms.Label LbTitle;
-        private System.Windows.Forms.Button BtClose;
+        private System.Windows.Forms.Button BtHide;
         private System.Windows.Forms.ToolTip tip;
         private System.Windows.Forms.Panel PnBody;
         private System.Windows.Forms.NotifyIcon NiMain;
         private System.Windows.Forms.Panel PnMain;
         private System.Windows.Forms.Panel PnBotton;
         private System.Windows.Forms.Label LbAppVersion;
-        private System.Windows.Forms.Button BTSettings;
+        private System.Windows.Forms.Button BtClose;
         private System.Windows.Forms.GroupBox gbControl;
         private System.Windows.Forms.MenuStrip menuStrip1;
         private System.Windows.Forms.ToolStripMenuItem 开始ToolStripMenuItem;
