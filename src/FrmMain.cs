@@ -1329,8 +1329,8 @@ namespace EltaRia
             if (e.Button == MouseButtons.Left || e.Button == MouseButtons.Right)
             {
                 this.HideMenu();
-                var senderSender = sender as PictureBox;
-                PrintPlatEnums platEnums = GetPrintPlatEnum(senderSender);
+                var appPicBox = sender as PictureBox;
+                PrintPlatEnums platEnums = GetPrintPlatEnum(appPicBox);
                 //是否已经下载了组件并且在下载，并且正在下载
                 if (IsNeedDownload(platEnums) && dicDownloadStatus[platEnums]==false)    
                 {
@@ -1341,16 +1341,16 @@ namespace EltaRia
                     }
                     Thread downloadThread = new Thread(() =>
                     {
-                        this.DownloadPlatApp(senderSender , platEnums);
+                        this.DownloadPlatApp(appPicBox , platEnums);
                     });
                     downloadThread.IsBackground = true;
                     downloadThread.Start();
                     return;
                 }
-                var pt = new Point(this.pnPrintPlat.Left + senderSender.Left + e.Location.X , this.pnPrintPlat.Top + senderSender.Top + e.Location.Y);
+                var pt = new Point(this.pnPrintPlat.Left + appPicBox.Left + e.Location.X , this.pnPrintPlat.Top + appPicBox.Top + e.Location.Y);
                 ucContextMenu1.BringToFront();
-                ucContextMenu1.Name =senderSender.Name.Replace("pic_", "");
-                ucContextMenu1.PanelName = senderSender.Name.Replace("pic_" , "");
+                ucContextMenu1.Name =appPicBox.Name.Replace("pic_", "");
+                ucContextMenu1.PanelName = appPicBox.Name.Replace("pic_" , "");
                 ucContextMenu1.Location = pt;
                 ucContextMenu1.Show();
             }
