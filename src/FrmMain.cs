@@ -1511,12 +1511,12 @@ namespace EltaRia
                     UCCheckBox print = (item as Button).Controls[0] as UCCheckBox;
                     if (print.Checked)
                     {
-                        PrintPlatEnums print0 = (PrintPlatEnums)Enum.Parse(typeof(PrintPlatEnums) , platStr , true);
-                        if (print0 == PrintPlatEnums.renrinix || print0 == PrintPlatEnums.万里牛自定义打印 || print0 == PrintPlatEnums.菜鸟缓存打印)
+                        PrintPlatEnums checkedPlat = (PrintPlatEnums)Enum.Parse(typeof(PrintPlatEnums) , platStr , true);
+                        if (checkedPlat == PrintPlatEnums.renrinix || checkedPlat == PrintPlatEnums.万里牛自定义打印 || checkedPlat == PrintPlatEnums.菜鸟缓存打印)
                         {
                             continue;
                         }
-                        starts.Add(((int)print0).ToString());
+                        starts.Add(((int)checkedPlat).ToString());
                     }
                 }
             }
