@@ -1825,9 +1825,9 @@ namespace EltaRia
             {
                 return false;
             }
-            var imagePath = usePrintConfig.FolderPath.TrimEnd('\\') + "\\"+printMsg.ExeName;
+            var exePath = usePrintConfig.FolderPath.TrimEnd('\\') + "\\"+printMsg.ExeName;
             //判断是否需要下载
-            return !System.IO.File.Exists(Path.Combine(new String[] { imagePath }));
+            return !System.IO.File.Exists(Path.Combine(new String[] { exePath }));
         }
 
         private void lbMenu_Click(object sender , EventArgs e)
