@@ -2383,8 +2383,7 @@ namespace EltaRia
         private void btnSysConfig_Click(object sender , EventArgs e)
         {
             this.HideMenu();
-            var view = new FrmSystemConfig();
-            Form form = view;
+            Form form = new FrmSystemConfig();
             form.StartPosition = FormStartPosition.CenterScreen;
             form.ShowDialog();
         }
