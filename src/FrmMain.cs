@@ -599,11 +599,11 @@ namespace EltaRia
                                 fs.Write(buff , 0 , read);
                                 value = value + read;
                                 //计算进度
-                                double speed = ((double)value * 100 / (double)total);
+                                double percent = ((double)value * 100 / (double)total);
                                 //刷新进度条，长度未知（-1）时不刷新
                                 if (total > 0)
                                 {
-                                    this.RefreashPro(platEnum , Convert.ToInt32(speed));
+                                    this.RefreashPro(platEnum , Convert.ToInt32(percent));
                                 }
                             }
                         }
@@ -780,15 +780,15 @@ namespace EltaRia
         /// 刷新进度
         /// </summary>
         /// <param name="platEnum"></param>
-        /// <param name="speed"></param>
-        private void RefreashPro(PrintPlatEnums platEnum, int speed)
+        /// <param name="percent"></param>
+        private void RefreashPro(PrintPlatEnums platEnum, int percent)
         {
             this.BeginInvoke(new Action(() =>
             {
                 var member = this.pnPrintPlat.Controls.Find("pb_" + platEnum.ToString() , true);
                 if (member != null && member.Length > 0)
                 {
-                    (member[0] as ProgressBar).Value = speed;
+                    (member[0] as ProgressBar).Value = percent;
                 }
             }));
         }

@@ -862,12 +862,12 @@ namespace EltaRia
             }
         }
 
-        private void RefreashPro(PrintPlatEnums platEnum, int speed)
+        private void RefreashPro(PrintPlatEnums platEnum, int percent)
         {
             this.BeginInvoke(new Action(() => {
                 var procont = gbControl.Controls.Find("pb_" + platEnum.ToString(), true);
                 if (procont != null && procont.Length > 0)
-                    (procont[0] as ProgressBar).Value = speed;
+                    (procont[0] as ProgressBar).Value = percent;
             }));
         }
         private void RemoveProBar(PrintPlatEnums platEnum)
