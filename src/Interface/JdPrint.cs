@@ -357,7 +357,7 @@ namespace EltaRia.Interface
 
         public SetPrinterConfigResponse SetPrinterConfig(SuperWebSocket.WebSocketSession session, SetPrinterConfigRequest request)
         {
-            var res = new SetPrinterConfigResponse
+            return new SetPrinterConfigResponse
             {
                 cmd = request.cmd,
                 printPlat = request.printPlat,
@@ -365,7 +365,6 @@ namespace EltaRia.Interface
                 message = $"平台{request.printPlat.ToString()}暂不支持设置打印机配置",
                 isSuccess = false
             };
-            return res;
         }
 
         public bool IsConnect(int timeOut)
