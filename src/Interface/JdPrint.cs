@@ -71,7 +71,7 @@ namespace EltaRia.Interface
         private void SocketClient_dealReceivedMessage(string receivedMessage)
         {
             DealMessageTryCatch($"{PrintPlat.ToString()}收到通知", receivedMessage, () => {
-                var ResponseObj = receivedMessage.DeJson<Data.CainiaoCommand.BaseResponse>();
+                receivedMessage.DeJson<Data.CainiaoCommand.BaseResponse>();
                 var messageResponse = NotifyPrint(new NotifyPrintRequest { notifyData = receivedMessage, printPlat = PrintPlat });
                 messageResponse.PlatResponse = receivedMessage;
                 SuperWebSocket.WebSocketSession printSession;
