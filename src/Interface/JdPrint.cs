@@ -144,10 +144,10 @@ namespace EltaRia.Interface
                     var contents = new List<PrintInfo.PrintInfoV2>();
                     foreach (var logisticsItem in request.task.logistics)
                     {
-                        var loginInfo = logisticsItem.printDataJson.DeJson<PrintInfo>();
-                        if (loginInfo.contents != null && loginInfo.contents.Count>0)
+                        var itemInfo = logisticsItem.printDataJson.DeJson<PrintInfo>();
+                        if (itemInfo.contents != null && itemInfo.contents.Count>0)
                         {
-                            for (int i = 0; i < loginInfo.contents.Count; i++)
+                            for (int i = 0; i < itemInfo.contents.Count; i++)
                             {
                                 if (i == 0)
                                 {
@@ -158,7 +158,7 @@ namespace EltaRia.Interface
                                     logisticsNos.Add($"{logisticsItem.logisticsNo}_$");
                                 }
                             }
-                            contents.AddRange(loginInfo.contents);
+                            contents.AddRange(itemInfo.contents);
                         }
                     }
                     printJd = new Dictionary<string, Object> {
@@ -178,11 +178,11 @@ namespace EltaRia.Interface
                     List<object> customData = new List<object>();
                     foreach (var logisticsItem in request.task.logistics)
                     {
-                        var loginInfo = logisticsItem.printDataJson.DeJson<PrintInfo>();
-                        if (loginInfo.printData != null && loginInfo.printData.Count >0)
+                        var itemInfo = logisticsItem.printDataJson.DeJson<PrintInfo>();
+                        if (itemInfo.printData != null && itemInfo.printData.Count >0)
                         {
-                            printData.AddRange(loginInfo.printData);
-                            customData.AddRange(loginInfo.customData);
+                            printData.AddRange(itemInfo.printData);
+                            customData.AddRange(itemInfo.customData);
                         }
                         logisticsNos.Add(logisticsItem.logisticsNo);
                     }
