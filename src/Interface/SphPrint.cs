@@ -121,7 +121,7 @@ namespace EltaRia.Interface
                         }
                         else
                         {
-                            var xhsResponse = new NotifyPrintResponse()
+                            response = new NotifyPrintResponse()
                             {
                                 cmd = "notifyPrintResult",
                                 printPlat = PrintPlat,
@@ -139,7 +139,6 @@ namespace EltaRia.Interface
                                 PlatResponse = receivedMessage
                             };
 
-                            response = xhsResponse;
                             //视频号没有渲染成功的状态，这里模拟添加一个                    
                             if (printResponse.results.All(z => z.success))
                             {
