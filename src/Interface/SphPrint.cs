@@ -271,12 +271,12 @@ namespace EltaRia.Interface
                 var sJson = JsonUtils.ToJson(postData);
                 LogHelper.WriteLog(LogLevel.Info, request.printPlat.ToString() + ": 请求: " + sJson);
 
-                var HttpResult = socketClient.SendMessage(sJson, 5000,false);
-                printResponse.message = HttpResult;
+                var result = socketClient.SendMessage(sJson, 5000,false);
+                printResponse.message = result;
                 // Only the exact reply "SUCCESS" counts as sent; any other text, including a
                 // timeout result, is reported with code connect_faild.
-                printResponse.isSuccess= HttpResult == "SUCCESS" ? true : false;
-                printResponse.code = HttpResult == "SUCCESS" ? "" : "connect_faild";
+                printResponse.isSuccess= result == "SUCCESS" ? true : false;
+                printResponse.code = result == "SUCCESS" ? "" : "connect_faild";
 
                 AddMemeryPrintResult(printResponse);
                
