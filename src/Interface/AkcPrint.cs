@@ -210,10 +210,9 @@ namespace EltaRia.Interface
                         m.Start();
                     }
 
-                    var taskArray = list.ToArray();
                     // Pollers run in parallel, so the worst case is about n × 0.2 + 60 s, e.g. 5
                     // waybills ≈ 61 s.
-                    Task.WaitAll(taskArray);
+                    Task.WaitAll(list.ToArray());
 
 
                     // One failed or timed-out waybill marks the whole task as failed.
