@@ -25,8 +25,7 @@ namespace EltaRia.Interface
             {
                 // This port is used only when the enum value has no MyDescriptionAttribute.
                 int port = 12233;
-                PrintPlatEnums platEnums = PrintPlatEnums.唯品会;
-                MyDescriptionAttribute desDescription = MyDescriptionAttribute.GetAttribute(platEnums);
+                MyDescriptionAttribute desDescription = MyDescriptionAttribute.GetAttribute(PrintPlatEnums.唯品会);
                 if (desDescription != null)
                     return desDescription.WsPort;
                 return port;
