@@ -468,7 +468,7 @@ namespace EltaRia.Interface
                 message = "SUCCESS",
                 isSuccess = true,
             };
-            if (taskMemoryRequest.logistics.All(z => z.status != 0))
+            if (taskMemoryRequest.logistics.All(z => z.status != PrintStatus.无))
             {
                 var isCompleteSuccess = taskMemoryRequest.logistics.All(z => z.status == PrintStatus.打印完成);
                 var isCompleteFailed = taskMemoryRequest.logistics.All(z => z.status == PrintStatus.打印失败);
@@ -974,7 +974,7 @@ namespace EltaRia.Interface
                             }
                         }
 
-                        if (taskMemoryRequest.logistics.All(z => z.status != 0))
+                        if (taskMemoryRequest.logistics.All(z => z.status != PrintStatus.无))
                         {
                             var isCompleteSuccess = taskMemoryRequest.logistics.All(z => z.status == PrintStatus.打印完成);
                             var isCompleteFailed = taskMemoryRequest.logistics.All(z => z.status == PrintStatus.打印失败);
