@@ -1044,11 +1044,11 @@ namespace EltaRia.Interface
 
                 TaskMemoryRequest actionBaseTask = null;
                 string[] taskArrs = notifyResponse.taskID.Split('$');
-                int SettingTaskId = 0;
+                int taskIndex = 0;
                 // A taskID with no '$' is a single, unsplit job and skips the cache lookup.
                 if (taskArrs != null && taskArrs.Length > 1)
                 {
-                    SettingTaskId = (taskArrs[taskArrs.Length - 1]).ToInt32();
+                    taskIndex = (taskArrs[taskArrs.Length - 1]).ToInt32();
                     string refTaskId = string.Join("$", taskArrs.Take(taskArrs.Length - 1));
                     lock (___LOCKTask___)
                     {
@@ -1069,7 +1069,7 @@ namespace EltaRia.Interface
                         {
                             var logisticsResultStatus = GetStatus(notifyResponse.taskStatus, logisticsResult.status);
                             //多行对齐算法, 根据每批次数量计算偏移次
-                            var logiticIndex = SettingTaskId * EltaRia.Properties.Settings.Default.TaskLogisticsCount + (numIndex++);
+                            var logiticIndex = taskIndex * EltaRia.Properties.Settings.Default.TaskLogisticsCount + (numIndex++);
                             if (logiticIndex < actionBaseTask.logistics.Count)
                             {
                                 actionBaseTask.logistics[logiticIndex].status = logisticsResultStatus;
