@@ -240,15 +240,15 @@ namespace EltaRia.Interface
                                     return;
                                 }
 
-                                List<PrintConfig> indexPrinterService = MemoryPrintConfig.LoadPrintConfig();
+                                List<PrintConfig> printConfigs = MemoryPrintConfig.LoadPrintConfig();
                                 // The rendered file is found by the file name of the preview URL,
                                 // in an output folder under the component's install path. A saved
                                 // print config for this platform replaces that folder.
                                 string path = Path.Combine((AppDomain.CurrentDomain.BaseDirectory.TrimEnd(new char[] { '\\' }) + myDescription.FilePath) + "\\output\\" + Path.GetFileName(proResponse.previewURL));
-                                int indexForMat = indexPrinterService.FindIndex(z => z.PrintPlat == PrintPlat);
-                                if (indexForMat >= 0)
+                                int index = printConfigs.FindIndex(z => z.PrintPlat == PrintPlat);
+                                if (index >= 0)
                                 {
-                                    path = Path.Combine(indexPrinterService[indexForMat].FolderPath + "\\output\\" + Path.GetFileName(proResponse.previewURL));
+                                    path = Path.Combine(printConfigs[index].FolderPath + "\\output\\" + Path.GetFileName(proResponse.previewURL));
                                 }
 
                                 if (!File.Exists(path))
@@ -267,10 +267,10 @@ namespace EltaRia.Interface
                                     string refTaskId = string.Join("$", taskArrs.Take(taskArrs.Length - 1));
                                     lock (___LOCKTask___)
                                     {
-                                        indexForMat = this.taskMemoryRequests.FindIndex(z => z.state == refTaskId);
-                                        if (indexForMat >= 0)
+                                        index = this.taskMemoryRequests.FindIndex(z => z.state == refTaskId);
+                                        if (index >= 0)
                                         {
-                                            actionBaseTask = this.taskMemoryRequests[indexForMat];
+                                            actionBaseTask = this.taskMemoryRequests[index];
                                         }
                                     }
                                 }
