@@ -258,7 +258,7 @@ namespace EltaRia.Interface
                                     return;
                                 }
 
-                                TaskMemoryRequest actionBaseTask = null;
+                                TaskMemoryRequest taskMemoryRequest = null;
                                 string[] taskArrs = response.state.Split('$');
                                 if (taskArrs != null && taskArrs.Length > 0)
                                 {
@@ -270,14 +270,14 @@ namespace EltaRia.Interface
                                         index = this.taskMemoryRequests.FindIndex(z => z.state == refTaskId);
                                         if (index >= 0)
                                         {
-                                            actionBaseTask = this.taskMemoryRequests[index];
+                                            taskMemoryRequest = this.taskMemoryRequests[index];
                                         }
                                     }
                                 }
                                 int taskIndex = (taskArrs[taskArrs.Length - 1]).ToInt32();
-                                NotifyTaskMemoryStatus(actionBaseTask, taskIndex, PrintStatus.打印中, session);
+                                NotifyTaskMemoryStatus(taskMemoryRequest, taskIndex, PrintStatus.打印中, session);
                                 System.Threading.Thread.Sleep(100);
-                                NotifyTaskMemoryStatus(actionBaseTask, taskIndex, PrintStatus.渲染中, session);
+                                NotifyTaskMemoryStatus(taskMemoryRequest, taskIndex, PrintStatus.渲染中, session);
                                 try
                                 {
                                     List<byte[]> images = new List<byte[]>();
@@ -295,7 +295,7 @@ namespace EltaRia.Interface
                                     }
                                     images = null;
                                     runImages = null;
-                                    NotifyTaskMemoryStatus(actionBaseTask, taskIndex, PrintStatus.打印完成, session);
+                                    NotifyTaskMemoryStatus(taskMemoryRequest, taskIndex, PrintStatus.打印完成, session);
                                 }
                                 catch (Exception e)
                                 {
@@ -1042,7 +1042,7 @@ namespace EltaRia.Interface
                     return;
                 }
 
-                TaskMemoryRequest actionBaseTask = null;
+                TaskMemoryRequest taskMemoryRequest = null;
                 string[] taskArrs = notifyResponse.taskID.Split('$');
                 int taskIndex = 0;
                 // A taskID with no '$' is a single, unsplit job and skips the cache lookup.
@@ -1055,12 +1055,12 @@ namespace EltaRia.Interface
                         var index = this.taskMemoryRequests.FindIndex(z => z.state == refTaskId);
                         if (index >= 0)
                         {
-                            actionBaseTask = this.taskMemoryRequests[index];
+                            taskMemoryRequest = this.taskMemoryRequests[index];
                         }
                     }
                 }
 
-                if (actionBaseTask != null)
+                if (taskMemoryRequest != null)
                 {
                     if (notifyResponse.printStatus != null && notifyResponse.printStatus.Count > 0)
                     {
@@ -1070,26 +1070,26 @@ namespace EltaRia.Interface
                             var logisticsResultStatus = GetStatus(notifyResponse.taskStatus, logisticsResult.status);
                             //多行对齐算法, 根据每批次数量计算偏移次
                             var logiticIndex = taskIndex * EltaRia.Properties.Settings.Default.TaskLogisticsCount + (numIndex++);
-                            if (logiticIndex < actionBaseTask.logistics.Count)
+                            if (logiticIndex < taskMemoryRequest.logistics.Count)
                             {
-                                actionBaseTask.logistics[logiticIndex].status = logisticsResultStatus;
-                                actionBaseTask.logistics[logiticIndex].isSuccess = logisticsResultStatus == PrintStatus.打印失败 ? false : true;
-                                actionBaseTask.logistics[logiticIndex].isComplete = true;
-                                actionBaseTask.logistics[logiticIndex].message = logisticsResult.msg;
+                                taskMemoryRequest.logistics[logiticIndex].status = logisticsResultStatus;
+                                taskMemoryRequest.logistics[logiticIndex].isSuccess = logisticsResultStatus == PrintStatus.打印失败 ? false : true;
+                                taskMemoryRequest.logistics[logiticIndex].isComplete = true;
+                                taskMemoryRequest.logistics[logiticIndex].message = logisticsResult.msg;
                             }
                         }
                     }
 
-                    if (actionBaseTask.logistics.All(z => z.status != PrintStatus.无))
+                    if (taskMemoryRequest.logistics.All(z => z.status != PrintStatus.无))
                     {
-                        var resSuccess = actionBaseTask.logistics.All(z => z.status == PrintStatus.打印完成);
-                        var resFailed = actionBaseTask.logistics.All(z => z.status == PrintStatus.打印失败);
-                        var resContainFail = actionBaseTask.logistics.Any(z => z.status == PrintStatus.打印失败);
+                        var resSuccess = taskMemoryRequest.logistics.All(z => z.status == PrintStatus.打印完成);
+                        var resFailed = taskMemoryRequest.logistics.All(z => z.status == PrintStatus.打印失败);
+                        var resContainFail = taskMemoryRequest.logistics.Any(z => z.status == PrintStatus.打印失败);
 
-                        response.state = actionBaseTask.state;
+                        response.state = taskMemoryRequest.state;
                         // This is the same roll-up as in NotifyTaskMemoryStatus.
                         response.status = resSuccess ? PrintResultStatus.打印成功 : resFailed ? PrintResultStatus.打印失败 : resContainFail ? PrintResultStatus.打印异常 : PrintResultStatus.打印中;
-                        response.logisticsResults = actionBaseTask.logistics.Select(p => new NotifyPrintResponse.LogiticsResult
+                        response.logisticsResults = taskMemoryRequest.logistics.Select(p => new NotifyPrintResponse.LogiticsResult
                         {
                             status = p.status,
                             isSuccess = p.isSuccess,
@@ -1102,9 +1102,9 @@ namespace EltaRia.Interface
                     }
                     else
                     {
-                        response.state = actionBaseTask.state;
+                        response.state = taskMemoryRequest.state;
                         response.status = PrintResultStatus.打印中;
-                        response.logisticsResults = actionBaseTask.logistics.Select(p => new NotifyPrintResponse.LogiticsResult
+                        response.logisticsResults = taskMemoryRequest.logistics.Select(p => new NotifyPrintResponse.LogiticsResult
                         {
                             status = p.status,
                             isSuccess = p.isSuccess,
