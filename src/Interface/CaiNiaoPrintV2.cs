@@ -1195,12 +1195,12 @@ namespace EltaRia.Interface
                                         // or .bmp, in any case, are downloaded. Each is saved
                                         // under a new GUID name, and the value is replaced with
                                         // the local address of that file.
-                                        string fileUrl = GetUrlExtension(ifUrl);
-                                        string localExtension = Guid.NewGuid().ToString();
-                                        var localPath = appFolder + localExtension + fileUrl;
+                                        string extension = GetUrlExtension(ifUrl);
+                                        string localName = Guid.NewGuid().ToString();
+                                        var localPath = appFolder + localName + extension;
 
                                         //下载
-                                        if (fileUrl.ToUpper() == ".PNG" || fileUrl.ToUpper() == ".IMG" || fileUrl.ToUpper() == ".JPG" || fileUrl.ToUpper() == ".BMP")
+                                        if (extension.ToUpper() == ".PNG" || extension.ToUpper() == ".IMG" || extension.ToUpper() == ".JPG" || extension.ToUpper() == ".BMP")
                                         {
                                             using (var client = new RestClient(ifUrl))
                                             {
@@ -1211,7 +1211,7 @@ namespace EltaRia.Interface
                                                 {
                                                     fs.Write(response.RawBytes, 0, response.RawBytes.Length);
                                                 }
-                                                content.data[ifKey] = downloadUrlPrex + localExtension + fileUrl;
+                                                content.data[ifKey] = downloadUrlPrex + localName + extension;
                                             }
                                         }
                                         else
