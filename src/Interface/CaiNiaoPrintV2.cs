@@ -1181,28 +1181,28 @@ namespace EltaRia.Interface
                         {
                             try
                             {
-                                var ifKey = content.data.Keys.ElementAt(i);
-                                var ifValue = content.data[ifKey];
+                                var key = content.data.Keys.ElementAt(i);
+                                var value = content.data[key];
 
                                 //解析地址
-                                if (ifValue != null && ifValue is string)
+                                if (value != null && value is string)
                                 {
                                     // 获取扩展名
-                                    var ifUrl = ifValue.ToString();
-                                    if (IsValidUrl(ifUrl))
+                                    var url = value.ToString();
+                                    if (IsValidUrl(url))
                                     {
                                         // Only http and https addresses ending in .png, .img, .jpg
                                         // or .bmp, in any case, are downloaded. Each is saved
                                         // under a new GUID name, and the value is replaced with
                                         // the local address of that file.
-                                        string extension = GetUrlExtension(ifUrl);
+                                        string extension = GetUrlExtension(url);
                                         string localName = Guid.NewGuid().ToString();
                                         var localPath = appFolder + localName + extension;
 
                                         //下载
                                         if (extension.ToUpper() == ".PNG" || extension.ToUpper() == ".IMG" || extension.ToUpper() == ".JPG" || extension.ToUpper() == ".BMP")
                                         {
-                                            using (var client = new RestClient(ifUrl))
+                                            using (var client = new RestClient(url))
                                             {
                                                 var request = new RestRequest();
                                                 request.Method = Method.Get;
@@ -1211,7 +1211,7 @@ namespace EltaRia.Interface
                                                 {
                                                     fs.Write(response.RawBytes, 0, response.RawBytes.Length);
                                                 }
-                                                content.data[ifKey] = downloadUrlPrex + localName + extension;
+                                                content.data[key] = downloadUrlPrex + localName + extension;
                                             }
                                         }
                                         else
