@@ -765,11 +765,11 @@ namespace EltaRia.Interface
                     // ".." or a rooted path from reading outside the settings folder.
                     if (IsInsideFolder(systemPath, AppDomain.CurrentDomain.BaseDirectory + saveFilePath) && File.Exists(systemPath))
                     {
-                        string pdfJsonSetting = File.ReadAllText(systemPath, Encoding.Unicode);
-                        if (!string.IsNullOrEmpty(pdfJsonSetting))
+                        string printerConfigJson = File.ReadAllText(systemPath, Encoding.Unicode);
+                        if (!string.IsNullOrEmpty(printerConfigJson))
                         {
-                            View.PrintPropertyConfig PaperSize = JsonUtils.DeJson<View.PrintPropertyConfig>(pdfJsonSetting);
-                            if (PaperSize.Width > 0 && PaperSize.Height > 0)
+                            View.PrintPropertyConfig printerConfig = JsonUtils.DeJson<View.PrintPropertyConfig>(printerConfigJson);
+                            if (printerConfig.Width > 0 && printerConfig.Height > 0)
                             {
                                 var printRequest = new Data.CainiaoCommand.SetPrinterConfigRequest()
                                 {
@@ -784,8 +784,8 @@ namespace EltaRia.Interface
                                         forceNoPageMargins = true,
                                         paperSize = new Data.CainiaoCommand.SetPrinterConfigRequest.PrinterConfig.PaperInfo()
                                         {
-                                            width = PaperSize.Width,
-                                            height = PaperSize.Height
+                                            width = printerConfig.Width,
+                                            height = printerConfig.Height
                                         }
                                     }
                                 };
