@@ -616,7 +616,6 @@ namespace EltaRia.Interface
                 string fileName = Path.Combine(downloadFilePath);
                 using (HttpWebResponse wr = HttpUtils.GetResponse(downloadUrl, null, 60000, null, null))
                 {
-                    Int32 fileSize = (Int32)wr.ContentLength;
                     using (Stream serverStream = wr.GetResponseStream())
                     {
                         Byte[] streamByte = new Byte[10240];

@@ -509,8 +509,6 @@ namespace EltaRia.Interface
 
                 using (HttpWebResponse r = Core.HttpUtils.GetResponse(iUrl))
                 {
-                    long totalBytes = r.ContentLength;
-
                     using (Stream so = r.GetResponseStream())
                     {
                         //存储文件
