@@ -282,7 +282,7 @@ namespace EltaRia.Interface
                                 {
                                     List<byte[]> images = new List<byte[]>();
                                     images.Add(GetFileByte(path));
-                                    OutputImage runImages = new OutputImage()
+                                    OutputImage outputImage = new OutputImage()
                                     {
                                         ImageType = Path.GetExtension(path).Replace(".", "").ToUpper(),
                                         PageHeight = 0,
@@ -291,10 +291,10 @@ namespace EltaRia.Interface
                                     };
                                     using (PrintHelper printHelper = new PrintHelper())
                                     {
-                                        printHelper.Print(runImages, printerName, true, true);
+                                        printHelper.Print(outputImage, printerName, true, true);
                                     }
                                     images = null;
-                                    runImages = null;
+                                    outputImage = null;
                                     NotifyTaskMemoryStatus(taskMemoryRequest, taskIndex, PrintStatus.打印完成, session);
                                 }
                                 catch (Exception e)
