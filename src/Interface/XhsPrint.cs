@@ -362,12 +362,12 @@ namespace EltaRia.Interface
                  };
 
                 //发送查询任务状态命令
-                string sendResult2 = socketClient.SendMessage(JsonUtils.ToJson(getTaskInfo), 5 * 1000, false);
-                if (sendResult2 != "SUCCESS")
+                string sendResult = socketClient.SendMessage(JsonUtils.ToJson(getTaskInfo), 5 * 1000, false);
+                if (sendResult != "SUCCESS")
                 {
-                    response.message = sendResult2;
-                    response.isSuccess = sendResult2 == "SUCCESS" ? true : false;
-                    response.code = sendResult2 == "SUCCESS" ? "" : "connect_faild";
+                    response.message = sendResult;
+                    response.isSuccess = sendResult == "SUCCESS" ? true : false;
+                    response.code = sendResult == "SUCCESS" ? "" : "connect_faild";
                     return;
                 }
 
