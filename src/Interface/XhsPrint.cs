@@ -486,9 +486,9 @@ namespace EltaRia.Interface
         private string DownloadAndMerge(List<string> downloadUrls)
         {
             //按时间生成合并名称
-            string file1Dir = DateTime.Now.ToString("yyyyMMddHHmmssfff");
+            string timeKey = DateTime.Now.ToString("yyyyMMddHHmmssfff");
 
-            var downSavePath = Path.Combine(pdfSaveFolder + file1Dir + "\\");
+            var downSavePath = Path.Combine(pdfSaveFolder + timeKey + "\\");
 
             if (!Directory.Exists(downSavePath))
             {
@@ -496,7 +496,7 @@ namespace EltaRia.Interface
             }
 
             //预览地址
-            var filejoinPath = Path.Combine(pdfSaveFolder + file1Dir + ".pdf");
+            var filejoinPath = Path.Combine(pdfSaveFolder + timeKey + ".pdf");
 
             //存储待合并的文件路径
             var lstPath = new List<string>();
@@ -558,7 +558,7 @@ namespace EltaRia.Interface
 
             // The preview address uses the same timestamp name as filejoinPath, on local port
             // 8100.
-            return "http://127.0.0.1:" + "8100" + "/" + file1Dir + ".pdf";
+            return "http://127.0.0.1:" + "8100" + "/" + timeKey + ".pdf";
         }
 
 
