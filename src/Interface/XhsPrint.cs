@@ -325,11 +325,11 @@ namespace EltaRia.Interface
                 }
 
                 //发送打印命令
-                string returnString = JsonUtils.ToJson(printInfo);
-                LogHelper.WriteLog(LogLevel.Info, request.printPlat.ToString() + ": 请求: " + returnString);
+                string requestJson = JsonUtils.ToJson(printInfo);
+                LogHelper.WriteLog(LogLevel.Info, request.printPlat.ToString() + ": 请求: " + requestJson);
                 // SendMessage yields "SUCCESS" on success. Any other text is returned to the page
                 // as the message, with code connect_faild.
-                string sendResult = socketClient.SendMessage(returnString, 5 * 1000, false);
+                string sendResult = socketClient.SendMessage(requestJson, 5 * 1000, false);
 
                 response.message = sendResult;
                 response.isSuccess = sendResult == "SUCCESS" ? true : false;
