@@ -55,7 +55,7 @@ namespace EltaRia.Interface
                 Data.BaseResponse responseData = null;
                 // A successful "print" reply sets this to false, which stops it from being relayed
                 // to the client.
-                bool isRemove = true;
+                bool isRelay = true;
                 if (response.cmd == "notifyPrintResult")
                 {
                     responseData = NotifyPrint(new NotifyPrintRequest() { notifyData = receivedMessage, printPlat = PrintPlat });
@@ -95,7 +95,7 @@ namespace EltaRia.Interface
                     responseData.PlatResponse = receivedMessage;
                     AddMemeryPrintResult((PrintResponse)responseData);
                     if (responseData.isSuccess)
-                        isRemove = false;
+                        isRelay = false;
                 }
                 else
                 {
@@ -112,7 +112,7 @@ namespace EltaRia.Interface
                 {
                     DicPrintSession.TryGetValue(responseData.state, out printSession);
                 }
-                if (printSession != null && isRemove)
+                if (printSession != null && isRelay)
                 {
                     //已打印完成，只需回传打印中
                     if (responseData.cmd == "notifyPrintResult" && responseData.isSuccess && ((NotifyPrintResponse)responseData).logisticsResults != null && ((NotifyPrintResponse)responseData).logisticsResults.Count > 0)
