@@ -102,7 +102,7 @@ namespace EltaRia.Interface
                 var basePrint = JsonUtils.DeJson<Data.CainiaoCommand.BaseResponse>(receivedMessage);
 
                 BaseResponse response = null;
-                bool isFresponseReturn = true;
+                bool isPrintResponseReturn = true;
                 bool isResponseReturn = true;
                 if (basePrint.cmd == "notifyPrintResult")
                 {
@@ -292,10 +292,10 @@ namespace EltaRia.Interface
                             // A success with no preview URL is held back. Only failures, or
                             // results that carry a preview, reach the client from this point.
                             if (response.isSuccess && string.IsNullOrEmpty(previewURL))
-                                isFresponseReturn = false;
+                                isPrintResponseReturn = false;
                             WebSocketSession chunkSession;
                             lock (___LOCK___) this.DicPrintSession.TryGetValue(response.state, out chunkSession);
-                            if (isFresponseReturn && chunkSession != null && chunkSession.Connected)
+                            if (isPrintResponseReturn && chunkSession != null && chunkSession.Connected)
                             {
                                 chunkSession.Send(JsonUtils.ToJson(response));
                             }
@@ -330,7 +330,7 @@ namespace EltaRia.Interface
                             };
                             AddMemeryPrintResult(response as PrintResponse);
                             if (response.isSuccess && string.IsNullOrEmpty(previewURL))
-                                isFresponseReturn = false;
+                                isPrintResponseReturn = false;
                         }
 
                     }
@@ -413,7 +413,7 @@ namespace EltaRia.Interface
                 {
                     lock (___LOCK___) this.DicPrintSession.TryGetValue(response.state, out printSession);
                 }
-                if (printSession != null && isResponseReturn && isFresponseReturn)
+                if (printSession != null && isResponseReturn && isPrintResponseReturn)
                 {
                     response.PlatResponse = receivedMessage;
                     LogHelper.WriteLog(LogLevel.Info, this.PrintPlat.ToString() + "-" + response.cmd + "回传: " + JsonUtils.ToJson(response));
@@ -424,7 +424,7 @@ namespace EltaRia.Interface
                     // The session is dropped once a result is final: any failure, or any non-print
                     // reply. A successful print keeps its session so that later progress
                     // notifications for the same state can still be delivered.
-                    if ((response.cmd != "print" && isFresponseReturn) || !response.isSuccess)
+                    if ((response.cmd != "print" && isPrintResponseReturn) || !response.isSuccess)
                     {
                         lock (___LOCK___)
                         {
