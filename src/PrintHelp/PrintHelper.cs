@@ -207,7 +207,7 @@ namespace EltaRia.PrintHelp
         {
             PrinterSettings printerSettings = new PrinterSettings();
             printerSettings.PrinterName = printer;
-            PaperSize paperSize = new PaperSize("custom", (int)outputImage.PageWidth, (int)outputImage.PageHeight);
+            PaperSize paperSize = new PaperSize("custom", outputImage.PageWidth, outputImage.PageHeight);
             printerSettings.DefaultPageSettings.PaperSize = paperSize;
             foreach (var file in outputImage.Images)
             {
@@ -226,7 +226,7 @@ namespace EltaRia.PrintHelp
         {
             PrinterSettings printerSettings = new PrinterSettings();
             printerSettings.PrinterName = printer;
-            PaperSize paperSize = new PaperSize("custom", (int)outputImage.PageWidth, (int)outputImage.PageHeight);
+            PaperSize paperSize = new PaperSize("custom", outputImage.PageWidth, outputImage.PageHeight);
             printerSettings.DefaultPageSettings.PaperSize = paperSize;
             foreach (var file in outputImage.Images)
             {
@@ -250,7 +250,7 @@ namespace EltaRia.PrintHelp
         {
             PrinterSettings printerSettings = new PrinterSettings();
             printerSettings.PrinterName = printer;
-            PaperSize paperSize = new PaperSize("custom", (int)outputImage.PageWidth, (int)outputImage.PageHeight);
+            PaperSize paperSize = new PaperSize("custom", outputImage.PageWidth, outputImage.PageHeight);
             printerSettings.DefaultPageSettings.PaperSize = paperSize;
             foreach (var file in outputImage.Images)
             {
