@@ -98,13 +98,13 @@ namespace EltaRia.PrintUtils
                     {
                         // 创建本地文件写入流
                         byte[] bArr = new byte[1024 * 10];
-                        int size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                        int size = responseStream.Read(bArr, 0, bArr.Length);
                         using (var stream = System.IO.File.Open(pdfPath, FileMode.Create))
                         {
                             while (size > 0)
                             {
                                 stream.Write(bArr, 0, size);
-                                size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                                size = responseStream.Read(bArr, 0, bArr.Length);
                             }
                         }
                     }
