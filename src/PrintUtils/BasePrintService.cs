@@ -88,8 +88,7 @@ namespace EltaRia.PrintUtils
 
                 var curNxChild = Request.task.logistics[m_CurrentPage - 1];
                 string fileName = GetUrlFileName(curNxChild.pdfUrl);
-                string pdfPath1 = pdfSaveFolder + fileName;
-                string pdfPath = Path.Combine(pdfPath1);
+                string pdfPath = Path.Combine(pdfSaveFolder + fileName);
 
                 using (System.Net.HttpWebResponse myResp = EltaRia.Core.HttpUtils.GetResponse(curNxChild.pdfUrl))
                 {
@@ -271,9 +270,7 @@ namespace EltaRia.PrintUtils
                     //获取文件名
                     string fileName = GetUrlFileName(nxChild.pdfUrl);
 
-                    string pdfPath1 = pdfFolder + fileName;
-
-                    string pdfPath = Path.Combine(pdfPath1);
+                    string pdfPath = Path.Combine(pdfFolder + fileName);
 
                     System.IO.File.WriteAllBytes(pdfPath, resp.RawBytes);
 
