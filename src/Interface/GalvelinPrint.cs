@@ -258,10 +258,10 @@ namespace EltaRia.Interface
                 return;
             }
 
-            var pageSettingsSession = PageSizes[m_CurrentPage - 1];
-            if (pageSettingsSession.Width > pageSettingsSession.Height)
+            var pageSize = PageSizes[m_CurrentPage - 1];
+            if (pageSize.Width > pageSize.Height)
             {
-                e.PageSettings.PaperSize = new PaperSize("galvelin", printDocument.DefaultPageSettings.PaperSize.Width, Convert.ToInt32(printDocument.DefaultPageSettings.PaperSize.Width * pageSettingsSession.Height / pageSettingsSession.Width));
+                e.PageSettings.PaperSize = new PaperSize("galvelin", printDocument.DefaultPageSettings.PaperSize.Width, Convert.ToInt32(printDocument.DefaultPageSettings.PaperSize.Width * pageSize.Height / pageSize.Width));
             }
             else
             {
