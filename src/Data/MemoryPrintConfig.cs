@@ -16,7 +16,7 @@ namespace EltaRia.Data
         /// <summary>
         /// Configs are stored as JSON in App_Data beside the program.
         /// </summary>
-        static string fileVideoShowConfig = AppDomain.CurrentDomain.BaseDirectory + "\\App_Data\\" + "PrintConfig.txt";//打印配置
+        static string printConfigFile = AppDomain.CurrentDomain.BaseDirectory + "\\App_Data\\" + "PrintConfig.txt";//打印配置
         /// <summary>
         /// 读取打印配置
         /// </summary>
@@ -24,12 +24,12 @@ namespace EltaRia.Data
         public static List<PrintConfig> LoadPrintConfig()
         {
             List<PrintConfig> lstPrintConfigLoad = new List<PrintConfig>();
-            var dir = Path.GetDirectoryName(fileVideoShowConfig);
+            var dir = Path.GetDirectoryName(printConfigFile);
             if (!Directory.Exists(dir))
             {
                 Directory.CreateDirectory(dir);
             }
-            if (System.IO.File.Exists(fileVideoShowConfig))
+            if (System.IO.File.Exists(printConfigFile))
             {
                 lock (__LOCK__)
                 {
@@ -37,7 +37,7 @@ namespace EltaRia.Data
                     {
                         // Read errors are logged and swallowed, so a broken file looks the same as
                         // no saved configs.
-                        lstPrintConfigLoad = JsonUtils.DeJson<List<PrintConfig>>(System.IO.File.ReadAllText(fileVideoShowConfig, Encoding.UTF8));
+                        lstPrintConfigLoad = JsonUtils.DeJson<List<PrintConfig>>(System.IO.File.ReadAllText(printConfigFile, Encoding.UTF8));
                     }
                     catch (Exception ex)
                     {
@@ -57,14 +57,14 @@ namespace EltaRia.Data
         {
             lock (__LOCK__)
             {
-                var savePath = Path.GetDirectoryName(fileVideoShowConfig);
+                var savePath = Path.GetDirectoryName(printConfigFile);
                 if (!Directory.Exists(savePath))
                 {
                     Directory.CreateDirectory(savePath);
                 }
                 if (configs != null)
                 {
-                    System.IO.File.WriteAllText(fileVideoShowConfig, JsonUtils.ToJson(configs), Encoding.UTF8);
+                    System.IO.File.WriteAllText(printConfigFile, JsonUtils.ToJson(configs), Encoding.UTF8);
                 }
             }
         }
