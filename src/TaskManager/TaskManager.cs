@@ -160,15 +160,15 @@ namespace EltaRia.TaskManager
                     for (int i = 0; i < 200; i++)
                     {
                         // This stays true only if every job reports stopped.
-                        bool isHaveIsNotStop = true;
+                        bool isAllStopped = true;
                         foreach (var item in dataTaskManager)
                         {
                             if (!item.IsStop())
                             {
-                                isHaveIsNotStop = false;
+                                isAllStopped = false;
                             }
                         }
-                        if (isHaveIsNotStop)
+                        if (isAllStopped)
                         {
                             break;
                         }
