@@ -303,18 +303,18 @@ namespace EltaRia.TaskManager
                 }
                 else if (request.cmd.ToLower() == StartPrintAppCmdString.ToLower())
                 {
-                    var getPrintersResponse = new BaseResponse()
+                    var startPrintAppResponse = new BaseResponse()
                     {
                         cmd = StartPrintAppCmdString,
                         state = request.state,
                     };
                     ServiceUtils.DoTryCatch("启动打印机", () =>
                     {
-                        StartPrintAppRequest setPrinterConfigRequest = JsonUtils.DeJson<StartPrintAppRequest>(receivedMessage);
-                        if (setPrinterConfigRequest.PrintPlats == null || setPrinterConfigRequest.PrintPlats.Count == 0)
+                        StartPrintAppRequest startPrintAppRequest = JsonUtils.DeJson<StartPrintAppRequest>(receivedMessage);
+                        if (startPrintAppRequest.PrintPlats == null || startPrintAppRequest.PrintPlats.Count == 0)
                         {
-                            getPrintersResponse.isSuccess = false;
-                            getPrintersResponse.message = "请输入需要启动的平台值！";
+                            startPrintAppResponse.isSuccess = false;
+                            startPrintAppResponse.message = "请输入需要启动的平台值！";
                             return;
                         }
                         var oldApps = Settings.Default.PowerOnPrintApps?.Split(',')?.ToList();
@@ -323,7 +323,7 @@ namespace EltaRia.TaskManager
                             oldApps = new List<string>();
                         }
                         var needSave = false;
-                        foreach (var v in setPrinterConfigRequest.PrintPlats)
+                        foreach (var v in startPrintAppRequest.PrintPlats)
                         {
                             if (!oldApps.Contains(((int)v).ToString()))
                             {
@@ -336,18 +336,18 @@ namespace EltaRia.TaskManager
                             Settings.Default.PowerOnPrintApps = string.Join(",", oldApps);
                             Settings.Default.Save();
                         }
-                        var res = printManage.StartPrintApp(setPrinterConfigRequest.PrintPlats);
-                        getPrintersResponse.isSuccess = string.IsNullOrEmpty(res) ? true : false;
-                        getPrintersResponse.message = res;
+                        var res = printManage.StartPrintApp(startPrintAppRequest.PrintPlats);
+                        startPrintAppResponse.isSuccess = string.IsNullOrEmpty(res) ? true : false;
+                        startPrintAppResponse.message = res;
                     }, (Exception ex) =>
                     {
-                        getPrintersResponse.isSuccess = false;
-                        getPrintersResponse.message = ex.ToString();
+                        startPrintAppResponse.isSuccess = false;
+                        startPrintAppResponse.message = ex.ToString();
                     });
 
                     if (session != null && session.Connected)
                     {
-                        session.Send(JsonUtils.ToJson(getPrintersResponse));
+                        session.Send(JsonUtils.ToJson(startPrintAppResponse));
                     }
                 }
                 else if (request.cmd.ToLower() == testPrintPortCmdString.ToLower())
