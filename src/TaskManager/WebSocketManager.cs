@@ -555,8 +555,7 @@ namespace EltaRia.TaskManager
                 {
                     request.state = CoreUtils.GetGuid();
                 }
-                var returnItem = printManage.SetPrinterConfig(session, request.printPlat, request);
-                response = returnItem;
+                response = printManage.SetPrinterConfig(session, request.printPlat, request);
             }, (Exception ex) =>
             {
                 response.isSuccess = false;
@@ -587,8 +586,7 @@ namespace EltaRia.TaskManager
                 response.state = request.state;
                 response.printPlat = request.printPlat;
 
-                string returnPdfLocation = DownloadAndMerge(request.pdfs);
-                response.pdfLocation = returnPdfLocation;
+                response.pdfLocation = DownloadAndMerge(request.pdfs);
                 response.isSuccess = true;
             }, (Exception ex) =>
             {
