@@ -283,9 +283,8 @@ namespace EltaRia.Interface
                 taskList.Add(task);
                 task.Start();
             }
-            Task[] taskArray = taskList.ToArray();
             //等待所有任务完成
-            Task.WaitAll(taskArray);
+            Task.WaitAll(taskList.ToArray());
             for (var i = 0; i < taskList.Count;i++)
             {
                 if (taskList[i].Result==false)

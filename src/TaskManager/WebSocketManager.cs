@@ -239,8 +239,7 @@ namespace EltaRia.TaskManager
                         tasks.Add(responseTask);
                         responseTask.Start();
                     }
-                    Task[] taskArray = tasks.ToArray();
-                    Task.WaitAll(taskArray);
+                    Task.WaitAll(tasks.ToArray());
 
                     GetPrintsResponse response = new GetPrintsResponse()
                     {
