@@ -92,7 +92,6 @@ namespace EltaRia.PrintUtils
 
                 using (System.Net.HttpWebResponse myResp = EltaRia.Core.HttpUtils.GetResponse(curNxChild.pdfUrl))
                 {
-                    long totalBytes = myResp.ContentLength;
                     using (System.IO.Stream responseStream = myResp.GetResponseStream())
                     {
                         // 创建本地文件写入流
